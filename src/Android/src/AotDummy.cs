@@ -1,0 +1,11 @@
+using System.Collections;
+using System.Collections.Generic;
+using SSTools;
+
+public class AOTDummy
+{
+	public static void Dummy()
+	{
+		Dictionary<int,SSChunkData<IList> > dict;
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BusDoorCallback : MonoBehaviour {
+    public BusInputManager Bus;
+
+    void OnOpenDoor(int val)
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ExtractChildObjects : MonoBehaviour
+{
+	public GameObject MainObject;
+	public GameObject[] Objects;
+
+	public ExtractChildObjects ()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CameraSettings : MonoBehaviour {
+	public float Distance;
+	public float Height;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ExitGameSheet : MenuSheet {
+	public override void ActivateSheet() {
+		base.ActivateSheet();
+		Application.Quit();
+	}
+}

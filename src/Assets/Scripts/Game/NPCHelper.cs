@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class NPCHelper : MonoBehaviour {
+    
+    public IWNPCMovement NPC;
+    
+    void OnBecameVisible() {
+        NPC.SetVisible(true);
+    }
+    
+    void OnBecameInvisible() {
+        NPC.SetVisible(false);
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class LCDHelper : MonoBehaviour {
+
+	public LCDText[]	Long;
+	public LCDText[]	Short;
+}

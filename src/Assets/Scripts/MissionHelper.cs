@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class MissionHelper : MonoBehaviour {
+	public MissionData Mission;
+	public int MissionIdx;
+	public int Level;
+	public GameObject Locked;
+	public UILabel NumberLabel;
+	public UISprite Background;
+	public PelneVia.Callback OnCheckedCallback;
+
+	public void OnChecked() {
+		if (OnCheckedCallback != null) {
+			OnCheckedCallback();
+		}
+	}
+}

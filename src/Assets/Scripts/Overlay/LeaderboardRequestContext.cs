@@ -1,0 +1,5 @@
+public class LeaderboardRequestContext
+{
+    public int Offset;
+    public int Count;
+}

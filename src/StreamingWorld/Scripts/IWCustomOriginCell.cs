@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class IWCustomOriginCell : IWCell
+{
+    public Transform CellOrigin;
+
+    protected override Transform Origin
+    {
+        get
+        {
+            return CellOrigin;
+        }
+    }
+}
