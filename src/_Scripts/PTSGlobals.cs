@@ -5,6 +5,11 @@ using UnityEngine.SocialPlatforms;
 
 public class PTSGlobals
 {
+    public enum Specials
+    {
+        HAT = 1
+    }
+
     static string __VERSION = "v1.33";
 
     public static string PRIVACY_URL = "https://www.iubenda.com/privacy-policy/35351136";

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using SSTools;
+using static SSTools;
 
 public class AchievementManager
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using PelneVia = SSTools;
 
 public class IronSourceAd : AdOffers {
 
@@ -110,7 +111,7 @@ public class IronSourceAd : AdOffers {
 		_videoAvailable = available;
 
 		if (_onAvailabilityChanged != null) {
-			_onAvailabilityChanged(_videoAvailable, _wallAvailable);
+			_onAvailabilityChanged(new object[] { _videoAvailable, _wallAvailable });
 		}
 	}
 
@@ -149,7 +150,7 @@ public class IronSourceAd : AdOffers {
 	{
 		_wallAvailable = canShowOfferwall;
 		if (_onAvailabilityChanged != null) {
-			_onAvailabilityChanged(_videoAvailable, _wallAvailable);
+			_onAvailabilityChanged(new object[] { _videoAvailable, _wallAvailable });
 		}
 	}
 

@@ -11,7 +11,11 @@ public class GameDataProperties : MonoBehaviour
 	void Initialize ()
 	{
 		_vehicles = GetComponentsInChildren<VehicleProperties> ();
-		_idmap = new int[_vehicles.Length];
+		int maxid = 0;
+		foreach (VehicleProperties vp in _vehicles) {
+			maxid = Mathf.Max (maxid, vp.ID);
+		}
+		_idmap = new int[maxid + 1];
 		for (int i=0; i<_vehicles.Length; ++i) {
 			_vehicles [i].DataIdx = i;
 			_idmap [_vehicles [i].ID] = i;

@@ -1,0 +1,74 @@
+// Stand-in for the UnityEngine components and assets the game touches (lights, audio, materials,
+// colliders, physics settings, animators, render settings): they hold their values, nothing is
+// drawn or heard. Written from the game's calls; not Unity's code.
+using System;
+
+namespace UnityEngine
+{
+    public class Light : Behaviour
+    {
+        public float intensity = 1f;
+    }
+
+    public class AudioClip : Object { }
+
+    public class AudioSource : Behaviour
+    {
+        public float volume = 1f;
+        public AudioClip clip;
+
+        public void PlayOneShot(AudioClip c) { }
+        public void Play() { }
+    }
+
+    public static class AudioListener
+    {
+        public static bool pause;
+    }
+
+    public class Shader : Object { }
+
+    public class Material : Object
+    {
+        public Shader shader;
+
+        public Material(Shader shader) { this.shader = shader; }
+
+        public void CopyPropertiesFromMaterial(Material m) { }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true;
+
+        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center;
+        public Vector3 size = Vector3.one;
+
+        public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(transform.lossyScale, size)); } }
+    }
+
+    public static class Physics
+    {
+        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly System.Collections.Generic.Dictionary<string, bool> _bools = new System.Collections.Generic.Dictionary<string, bool>();
+
+        public void SetBool(string name, bool value) { _bools[name] = value; }
+        public bool GetBool(string name) { return _bools.TryGetValue(name, out bool v) && v; }
+    }
+
+    public static class RenderSettings
+    {
+        public static Material skybox;
+    }
+}

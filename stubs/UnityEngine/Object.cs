@@ -1,0 +1,255 @@
+// Stand-in for UnityEngine's object model (Object, GameObject, Component, Behaviour, MonoBehaviour,
+// ScriptableObject): plain C# objects with Unity's null rules, hierarchy, activation and Instantiate.
+// Written from the game's calls; not Unity's code.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        [NonSerialized] internal bool destroyed;
+        string _name;
+
+        public virtual string name { get { return _name; } set { _name = value; } }
+
+        static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
+
+        public static implicit operator bool(Object o) { return !IsNull(o); }
+
+        public static bool operator ==(Object a, Object b)
+        {
+            bool an = IsNull(a), bn = IsNull(b);
+            if (an || bn) return an && bn;
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b) { return !(a == b); }
+
+        public override bool Equals(object other) { return ReferenceEquals(this, other); }
+
+        public override int GetHashCode() { return base.GetHashCode(); }
+
+        public override string ToString() { return name + " (" + GetType().Name + ")"; }
+
+        public static void Destroy(Object o, float t = 0f) { PlayerLoop.Destroy(o, t); }
+
+        public static void DestroyImmediate(Object o) { PlayerLoop.DestroyNow(o); }
+
+        public static void DontDestroyOnLoad(Object o)
+        {
+            GameObject go = o as GameObject ?? (o as Component)?.gameObject;
+            if (go != null) go.transform.root.gameObject.dontDestroy = true;
+        }
+
+        public static T Instantiate<T>(T original) where T : Object { return Cloner.Clone(original); }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            T copy = Cloner.Clone(original);
+            GameObject go = copy as GameObject ?? (copy as Component)?.gameObject;
+            if (go != null)
+            {
+                go.transform.position = position;
+                go.transform.rotation = rotation;
+            }
+            return copy;
+        }
+
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            T[] all = FindObjectsOfType<T>();
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            List<T> found = new List<T>();
+            foreach (GameObject go in PlayerLoop.objects.ToArray())
+            {
+                if (!go.activeInHierarchy) continue;
+                foreach (Component c in go.components)
+                {
+                    if (c is T t && !(c is Behaviour b && !b.enabled)) found.Add(t);
+                }
+            }
+            return found.ToArray();
+        }
+    }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool active = true;
+        internal bool dontDestroy;
+        readonly Transform _transform;
+
+        public string tag = "Untagged";
+        public int layer;
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name)
+        {
+            this.name = name;
+            _transform = new Transform();
+            Attach(_transform);
+            PlayerLoop.objects.Add(this);
+        }
+
+        public GameObject(string name, params Type[] types) : this(name)
+        {
+            foreach (Type t in types) AddComponent(t);
+        }
+
+        public Transform transform { get { return _transform; } }
+        public GameObject gameObject { get { return this; } }
+        public bool activeSelf { get { return active; } }
+
+        public bool activeInHierarchy
+        {
+            get { return active && !destroyed && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy); }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (active == value) return;
+            bool was = activeInHierarchy;
+            active = value;
+            if (was != activeInHierarchy) PlayerLoop.ActivationChanged(this, !was);
+        }
+
+        internal void Attach(Component c)
+        {
+            c.gameObject = this;
+            components.Add(c);
+        }
+
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+        public Component AddComponent(Type type)
+        {
+            Component c = (Component)Activator.CreateInstance(type, true);
+            Attach(c);
+            PlayerLoop.Added(c);
+            return c;
+        }
+
+        public T GetComponent<T>()
+        {
+            foreach (Component c in components) if (c is T t) return t;
+            return default(T);
+        }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in components) if (type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            List<T> l = new List<T>();
+            foreach (Component c in components) if (c is T t) l.Add(t);
+            return l.ToArray();
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            T[] all = GetComponentsInChildren<T>(includeInactive);
+            return all.Length > 0 ? all[0] : default(T);
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            List<T> l = new List<T>();
+            Collect(_transform, includeInactive, l);
+            return l.ToArray();
+        }
+
+        static void Collect<T>(Transform t, bool includeInactive, List<T> l)
+        {
+            if (!includeInactive && !t.gameObject.activeInHierarchy) return;
+            foreach (Component c in t.gameObject.components) if (c is T x) l.Add(x);
+            for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), includeInactive, l);
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = _transform; t != null; t = t.parent)
+            {
+                T c = t.gameObject.GetComponent<T>();
+                if (c != null) return c;
+            }
+            return default(T);
+        }
+
+        public bool CompareTag(string t) { return tag == t; }
+
+        public static GameObject Find(string name)
+        {
+            foreach (GameObject go in PlayerLoop.objects)
+            {
+                if (go.name == name && go.activeInHierarchy) return go;
+            }
+            return null;
+        }
+    }
+
+    public class Component : Object
+    {
+        public GameObject gameObject { get; internal set; }
+        public Transform transform { get { return gameObject.transform; } }
+        public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
+        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
+
+        public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
+        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
+        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
+        public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
+        public bool CompareTag(string t) { return gameObject.tag == t; }
+    }
+
+    public class Behaviour : Component
+    {
+        [SerializeField] bool m_Enabled = true;
+
+        public bool enabled
+        {
+            get { return m_Enabled; }
+            set
+            {
+                if (m_Enabled == value) return;
+                m_Enabled = value;
+                PlayerLoop.EnabledChanged(this);
+            }
+        }
+
+        public bool isActiveAndEnabled { get { return m_Enabled && gameObject.activeInHierarchy; } }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        [NonSerialized] internal bool awoken, started, live;
+
+        public Coroutine StartCoroutine(IEnumerator routine) { return PlayerLoop.StartCoroutine(this, routine); }
+
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
+
+        public void StopAllCoroutines() { PlayerLoop.StopCoroutines(this); }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class CreateAssetMenuAttribute : Attribute { }
+}
