@@ -20,12 +20,9 @@ namespace Example
             string line;
             while (!Application.quitRequested && (line = Console.ReadLine()) != null)
             {
-                string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 0) continue;
-                if (words[0] == "quit") break;
                 try
                 {
-                    Run(words);
+                    if (!Command(line)) break;
                 }
                 catch (Exception e)
                 {
@@ -34,10 +31,15 @@ namespace Example
             }
         }
 
-        static void Run(string[] w)
+        /// <summary>Runs one typed command; false for quit.</summary>
+        public static bool Command(string line)
         {
+            string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0) return true;
             switch (w[0])
             {
+                case "quit":
+                    return false;
                 case "wait":
                     PlayerLoop.Run(float.Parse(w[1], CultureInfo.InvariantCulture));
                     break;
@@ -46,6 +48,9 @@ namespace Example
                     break;
                 case "press":
                     Press(w[1], w.Length > 2 ? string.Join(" ", w.Skip(2)) : null);
+                    break;
+                case "set":
+                    Set(w[1], w[2], w.Length > 3 ? w[3] : null);
                     break;
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
@@ -57,18 +62,73 @@ namespace Example
                     else Input.SetAxis(w[1], v);
                     break;
                 default:
-                    Console.WriteLine("unknown command: " + w[0] + " (wait, show, press, key, axis, quit)");
+                    Console.WriteLine("unknown command: " + w[0] + " (wait, show, press, set, key, axis, quit)");
                     break;
             }
+            return true;
         }
 
         static void Show()
         {
             Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+            MenuSheetManager menu = UnityEngine.Object.FindObjectOfType<MenuSheetManager>();
+            MenuSheet sheet = menu != null ? menu.ActiveSheet : null;
+            if (sheet != null) Console.WriteLine("sheet: " + sheet.name);
             foreach (UILabel l in UnityEngine.Object.FindObjectsOfType<UILabel>())
             {
-                if (l.text.Length > 0) Console.WriteLine("label: " + l.text.Replace("\n", " | "));
+                if (l.text.Length > 0 && l.GetComponentInParent<SSNotification>() == null) Console.WriteLine("label: " + l.text.Replace("\n", " | "));
             }
+            if (sheet != null)
+            {
+                foreach (FieldInfo f in sheet.GetType().GetFields())
+                {
+                    object v = f.GetValue(sheet);
+                    if (v is Array a)
+                    {
+                        for (int i = 0; i < a.Length; i++) Widget(f.Name + "[" + i + "]", a.GetValue(i));
+                    }
+                    else Widget(f.Name, v);
+                }
+            }
+            foreach (SSNotification n in UnityEngine.Object.FindObjectsOfType<SSNotification>())
+            {
+                if (n._label.text.Length > 0) Console.WriteLine("notice: " + n._label.text);
+            }
+        }
+
+        static void Widget(string name, object w)
+        {
+            object v = w is UIToggle t ? t.value : w is UIProgressBar p ? p.value : w is UIInput i ? (object)i.value : null;
+            if (v != null) Console.WriteLine("widget: " + name + " = " + string.Format(CultureInfo.InvariantCulture, "{0}", v));
+        }
+
+        static void Set(string target, string value, string method)
+        {
+            string[] parts = target.Split('.', '[', ']');
+            Component c = Active(FindType(parts[0]));
+            object w = c.GetType().GetField(parts[1]).GetValue(c);
+            if (parts.Length > 2) w = ((Array)w).GetValue(int.Parse(parts[2]));
+            if (w is UIToggle t)
+            {
+                t.value = bool.Parse(value);
+                UIToggle.current = t;
+            }
+            else if (w is UIProgressBar p)
+            {
+                p.value = float.Parse(value, CultureInfo.InvariantCulture);
+                UIProgressBar.current = p;
+            }
+            else if (w is UIInput i)
+            {
+                i.value = value;
+                UIInput.current = i;
+            }
+            else throw new ArgumentException(target + " is no toggle, slider or input");
+            if (method != null) c.GetType().GetMethod(method).Invoke(c, null);
+            UIToggle.current = null;
+            UIProgressBar.current = null;
+            UIInput.current = null;
+            PlayerLoop.Frame();
         }
 
         static Type FindType(string name)
@@ -78,11 +138,13 @@ namespace Example
             return t;
         }
 
+        /// <summary>The active component of that type; of the menu's sheets, only the one on screen.</summary>
         static Component Active(Type t)
         {
+            MenuSheetManager menu = UnityEngine.Object.FindObjectOfType<MenuSheetManager>();
             foreach (Component c in UnityEngine.Object.FindObjectsOfType<Component>())
             {
-                if (t.IsInstanceOfType(c)) return c;
+                if (t.IsInstanceOfType(c) && !(c is MenuSheet && c != menu.ActiveSheet)) return c;
             }
             throw new ArgumentException("no active " + t.Name);
         }
@@ -92,7 +154,9 @@ namespace Example
             string[] parts = target.Split('.');
             Component c = Active(FindType(parts[0]));
             MethodInfo m = c.GetType().GetMethods().First(x => x.Name == parts[1] && x.GetParameters().Length == (arg == null ? 0 : 1));
-            object[] args = arg == null ? null : new[] { Convert.ChangeType(arg, m.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
+            Type type = m.GetParameters().Length > 0 ? m.GetParameters()[0].ParameterType : null;
+            object[] args = arg == null ? null : new[] { typeof(Component).IsAssignableFrom(type)
+                ? GameObject.Find(arg).GetComponent(type) : Convert.ChangeType(arg, type, CultureInfo.InvariantCulture) };
             m.Invoke(c, args);
             PlayerLoop.Frame();
         }

@@ -67,8 +67,155 @@ namespace Example
             };
         }
 
+        static T Sheet<T>(string name, Transform parent, out Transform content) where T : MenuSheet
+        {
+            T sheet = Add<T>(name, parent);
+            content = new GameObject(name + " content").transform;
+            content.SetParent(sheet.transform);
+            sheet.Objs = new[] { content.gameObject };
+            return sheet;
+        }
+
+        static UIToggle[] Toggles(Transform parent, int group, params string[] notices)
+        {
+            UIToggle[] toggles = new UIToggle[notices.Length];
+            for (int i = 0; i < notices.Length; i++)
+            {
+                toggles[i] = Add<UIToggle>(notices[i], parent);
+                toggles[i].group = group;
+                Tag tag = toggles[i].gameObject.AddComponent<Tag>();
+                tag.IntValue = i;
+                tag.StringValue = notices[i];
+            }
+            return toggles;
+        }
+
         static void Menu()
         {
+            MainMenuManager menu = Add<MainMenuManager>("_GameManager_");
+            menu.gameObject.AddComponent<AudioSource>();
+            menu.GameDataPrefab = GameData();
+            menu.API = Add<APIManager>("APIManager");
+
+            MenuSheetManager sheets = Add<MenuSheetManager>("UI Root");
+            menu.SheetManager = sheets;
+            sheets.Overlay = Add<UISprite>("Overlay", sheets.transform).gameObject.AddComponent<TweenAlpha>();
+            sheets.Overlay.duration = 0.25f;
+            sheets.Overlay.to = 0f;
+            sheets.Overlay.enabled = false;
+            sheets.Overlay.gameObject.SetActive(false);
+            sheets.Notification = Add<SSNotification>("Notification", sheets.transform);
+            sheets.Notification.gameObject.AddComponent<UISprite>();
+            TweenAlpha fade = sheets.Notification.gameObject.AddComponent<TweenAlpha>();
+            fade.duration = 0.25f;
+            fade.from = 0f;
+            fade.enabled = false;
+            sheets.Notification._label = Label("Notice", sheets.Notification.transform);
+            Transform root = sheets.transform, c;
+
+            WelcomSheet welcome = Sheet<WelcomSheet>("Welcome", root, out c);
+            menu.Welcome = welcome;
+            welcome.MainMenu = menu;
+            welcome.Version = Label("Version", c);
+            welcome.ProfileName = Label("ProfileName", c);
+            welcome.Characters = new[] { Add<Animator>("Driver", c), Add<Animator>("Passenger", c) };
+            welcome.Achievements = new GameObject("Achievements");
+            welcome.Achievements.transform.SetParent(c);
+            welcome.SkyBox = new Material(null);
+
+            OptionsSheet options = Sheet<OptionsSheet>("Options", root, out c);
+            welcome.Options = options;
+            options.PrevSheet = welcome;
+            Label("Title", c, "Options");
+            options.Music = Add<UISlider>("Music", c);
+            options.SoundFx = Add<UISlider>("SoundFx", c);
+            options.PlayerInput = Toggles(c, 1, "Tilt steering", "Button steering", "Slider steering");
+            options.Quality = Toggles(c, 2, "High quality", "Low quality");
+            options.Gearbox = Toggles(c, 3, "Automatic gearbox", "Semi-automatic gearbox", "Manual gearbox");
+            options.Force512 = Add<UIToggle>("Force512", c);
+            options.Traffic = Add<UIToggle>("TrafficOff", c);
+            options.Development = new GameObject("Development");
+            options.Development.transform.SetParent(c);
+
+            AdvOptionsSheet advanced = Sheet<AdvOptionsSheet>("AdvancedOptions", root, out c);
+            options.NextSheet = advanced;
+            advanced.PrevSheet = options;
+            Label("Title", c, "Advanced options");
+            advanced.SteeringSensitivity = Add<UISlider>("SteeringSensitivity", c);
+            advanced.SensitivityLbl = Label("Sensitivity", c);
+            advanced.Difficulty = Add<UISlider>("Difficulty", c);
+            advanced.DifficultyLbl = Label("DifficultyLbl", c);
+
+            RateSheet rate = Sheet<RateSheet>("Rate", root, out c);
+            rate.NextSheet = rate.PrevSheet = welcome;
+            Label("Title", c, "Enjoying the game? Rate it!");
+
+            ExitGameSheet exit = Sheet<ExitGameSheet>("Exit", root, out c);
+            welcome.PrevSheet = exit;
+            Label("Title", c, "Goodbye!");
+
+            CookiesSheet cookies = Sheet<CookiesSheet>("Cookies", root, out c);
+            cookies.NextSheet = cookies.PrevSheet = welcome;
+            Label("Title", c, "This game uses cookies for its ads.");
+
+            MapSelectionSheet maps = Sheet<MapSelectionSheet>("MapSelection", root, out c);
+            maps.PrevSheet = welcome;
+            maps.XPValue = Label("XP", c);
+
+            LoadLevelSheet load = Sheet<LoadLevelSheet>("LoadLevel", root, out c);
+            Label("Title", c, "Loading...");
+
+            GearboxSheet gearbox = Sheet<GearboxSheet>("Gearbox", root, out c);
+            gearbox.NextSheet = load;
+            gearbox.Gearbox = Toggles(c, 5, "Automatic gearbox", "Semi-automatic gearbox", "Manual gearbox");
+
+            SelectInputSheet input = Sheet<SelectInputSheet>("SelectInput", root, out c);
+            input.NextSheet = load;
+            input.PrevSheet = welcome;
+            input.Gearbox = gearbox;
+            input.PlayerInput = Toggles(c, 4, "Tilt steering", "Button steering", "Slider steering");
+
+            ChangeNameSheet change = Sheet<ChangeNameSheet>("ChangeProfile", root, out c);
+            welcome.ChangeProfile = change;
+            change.PrevSheet = welcome;
+            change.ProfileName = Add<UIInput>("ProfileName", c);
+            change.Password = Add<UIInput>("Password", c);
+            change.SaveBtn = Add<UIButton>("Save", c);
+            change.SelectSave = Sheet<SelectSaveSheet>("SelectSave", root, out c);
+            change.SelectSave.NextSheet = change.SelectSave.PrevSheet = welcome;
+            welcome.SelectSave = change.SelectSave;
+
+            LeaderboardsSheet boards = Sheet<LeaderboardsSheet>("Leaderboards", root, out c);
+            welcome.Leaderboards = boards;
+            boards.PrevSheet = welcome;
+            boards.LeaderboardMgr = Add<LeaderboardManager>("Leaderboards", c);
+            boards.LeaderboardMgr.View = boards.LeaderboardMgr.gameObject.AddComponent<UIScrollView>();
+            boards.LeaderboardMgr.CoC = boards.LeaderboardMgr.gameObject.AddComponent<UICenterOnChild>();
+            boards.LeaderboardMgr.Leaderboards = new Leaderboard[]
+            {
+                Board<LeaderboardDistance>("Distance", boards.LeaderboardMgr.transform),
+                Board<LeaderboardGameTime>("PlayTime", boards.LeaderboardMgr.transform)
+            };
+        }
+
+        static Leaderboard Board<T>(string name, Transform parent) where T : Leaderboard
+        {
+            T board = Add<T>(name, parent);
+            board.URL = "/leaderboard/" + name.ToLowerInvariant();
+            board.Loading = Label("Loading", board.transform, "Loading...").gameObject;
+            board.ShowMe = Label("ShowMe", board.transform, "Show Me");
+            UIPanel panel = Add<UIPanel>("Panel", board.transform);
+            panel.gameObject.AddComponent<UIScrollView>().movement = UIScrollView.Movement.Vertical;
+            board.Wrap = Add<SSWrapTable>("Rows", panel.transform);
+            for (int i = 0; i < 8; i++)
+            {
+                Transform row = new GameObject("Row" + i).transform;
+                row.SetParent(board.Wrap.transform);
+                row.localPosition = new Vector3(0f, -i * 100f, 0f);
+                Label("Name", row);
+                Label("Value", row);
+            }
+            return board;
         }
 
         /// <summary>The GameData prefab: one bus and one taxi, each with a level of a few missions.</summary>

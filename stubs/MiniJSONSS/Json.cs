@@ -8,8 +8,6 @@ using System.IO;
 using System.Text;
 using System.Text.Json;
 
-namespace MiniJSON { }
-
 namespace MiniJSONSS
 {
     public static class Json

@@ -353,7 +353,7 @@ namespace UnityEngine
         /// <summary>Unloads the scene's objects (not those kept by DontDestroyOnLoad) and builds the named scene.</summary>
         public static void Load(string name)
         {
-            if (!Scenes.TryGetValue(name, out Action make))
+            if (name == null || !Scenes.TryGetValue(name, out Action make))
             {
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
                 return;
@@ -362,7 +362,7 @@ namespace UnityEngine
             {
                 if (go.transform.parent == null && !go.dontDestroy) DestroyNow(go);
             }
-            SceneManager.active = name;
+            foreach (string key in Scenes.Keys) if (string.Equals(key, name, StringComparison.OrdinalIgnoreCase)) SceneManager.active = key;
             Time.levelStart = Time.time;
             Build(make);
         }

@@ -109,7 +109,7 @@ namespace UnityEngine
         public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "pts");
 
         /// <summary>Set once the game has asked to quit.</summary>
-        public static bool quitRequested { get; private set; }
+        public static bool quitRequested;
 
         public static void Quit()
         {

@@ -13,7 +13,23 @@ namespace Game.Tests
     {
         public static void Fresh()
         {
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "pts-tests", Guid.NewGuid().ToString("N"));
+            Application.persistentDataPath = NewFolder();
+            Restart();
+        }
+
+        static string NewFolder() { return Path.Combine(Path.GetTempPath(), "pts-tests", Guid.NewGuid().ToString("N")); }
+
+        /// <summary>A later start of the game that finds the saves of the earlier ones.</summary>
+        public static void Restart()
+        {
+            string saves = Application.persistentDataPath;
+            Application.persistentDataPath = NewFolder();
+            if (Directory.Exists(saves))
+            {
+                Directory.CreateDirectory(Application.persistentDataPath);
+                foreach (string f in Directory.GetFiles(saves)) File.Copy(f, Path.Combine(Application.persistentDataPath, Path.GetFileName(f)));
+            }
+            Application.quitRequested = false;
             PlayerLoop.Clear();
             Example.Scenes.Register();
             Reset(typeof(LocalPlayer));
@@ -29,6 +45,23 @@ namespace Game.Tests
         public static LocalPlayer NewLocalPlayer()
         {
             return (LocalPlayer)Activator.CreateInstance(typeof(LocalPlayer), true);
+        }
+
+        /// <summary>Runs typed commands as the example reads them.</summary>
+        public static void Do(params string[] commands)
+        {
+            foreach (string c in commands) Example.Program.Command(c);
+        }
+
+        /// <summary>What the game logs (the stand-ins log opened URLs and quitting) while the commands run.</summary>
+        public static string Log(params string[] commands)
+        {
+            TextWriter before = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            try { Do(commands); }
+            finally { Console.SetError(before); }
+            return log.ToString();
         }
 
         public static GameDataProperties NewGameData()

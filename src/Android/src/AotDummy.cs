@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using SSTools;
+using static SSTools;
 
 public class AOTDummy
 {

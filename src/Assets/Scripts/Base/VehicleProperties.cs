@@ -5,6 +5,7 @@ using System.Collections.Generic;
 public class VehicleProperties : MonoBehaviour
 {
     public int ID;
+    public int UnlockCost;
     public LevelProperties[] Levels;
     public UpgradeProperties[] Upgrades;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SSTools;
-using MiniJSON;
+using static SSTools;
 
 public class WelcomSheet : MenuSheet
 {

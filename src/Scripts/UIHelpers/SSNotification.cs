@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-public class SFNotification : MonoBehaviour
+public class SSNotification : MonoBehaviour
 {
 	private class SFMessage
 	{
@@ -74,6 +74,13 @@ public class SFNotification : MonoBehaviour
 			HideMessage();
 		}
 		_messages.Clear();
+	}
+
+	public void Add(string text, bool queue = false)
+	{
+		if (!queue)
+			CancelActiveMessage(true);
+		ShowSuccess(text);
 	}
 
 	public void ShowSuccess(string text)

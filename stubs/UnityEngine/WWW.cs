@@ -1,0 +1,61 @@
+// Stand-in for UnityEngine.WWW: a real HTTP GET (or POST when there is a body) with HttpClient. The
+// coroutine that yields it resumes on the next frame with the answer, waiting for it up to 10 s of
+// real time, so replies arrive in step with game time. Not Unity's code.
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+
+        readonly Task _task;
+
+        public string error { get; private set; }
+        public string text { get; private set; }
+        public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
+        public bool isDone { get { return _task.IsCompleted; } }
+        public override bool keepWaiting { get { return !_task.Wait(TimeSpan.FromSeconds(10)); } }
+
+        public WWW(string url, byte[] postData = null, Dictionary<string, string> headers = null)
+        {
+            _task = Send(url, postData, headers);
+        }
+
+        async Task Send(string url, byte[] postData, Dictionary<string, string> headers)
+        {
+            try
+            {
+                HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+                if (postData != null) request.Content = new ByteArrayContent(postData);
+                foreach (KeyValuePair<string, string> h in headers ?? new Dictionary<string, string>())
+                {
+                    if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null)
+                    {
+                        request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                    }
+                }
+                using (HttpResponseMessage response = await Client.SendAsync(request).ConfigureAwait(false))
+                {
+                    foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers) responseHeaders[h.Key] = string.Join(",", h.Value);
+                    text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
+                }
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+            }
+        }
+
+        public void Dispose() { }
+    }
+
+    public static class Resources
+    {
+        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { progress = 1f, isDone = true }; }
+    }
+}
