@@ -76,7 +76,7 @@ namespace Example
             if (sheet != null) Console.WriteLine("sheet: " + sheet.name);
             foreach (UILabel l in UnityEngine.Object.FindObjectsOfType<UILabel>())
             {
-                if (l.text.Length > 0 && l.GetComponentInParent<SSNotification>() == null) Console.WriteLine("label: " + l.text.Replace("\n", " | "));
+                if (l.enabled && l.text.Length > 0 && l.GetComponentInParent<SSNotification>() == null) Console.WriteLine("label: " + l.text.Replace("\n", " | "));
             }
             if (sheet != null)
             {
@@ -144,7 +144,7 @@ namespace Example
             MenuSheetManager menu = UnityEngine.Object.FindObjectOfType<MenuSheetManager>();
             foreach (Component c in UnityEngine.Object.FindObjectsOfType<Component>())
             {
-                if (t.IsInstanceOfType(c) && !(c is MenuSheet && c != menu.ActiveSheet)) return c;
+                if (t.IsInstanceOfType(c) && !(c is Behaviour b && !b.enabled) && !(c is MenuSheet && c != menu.ActiveSheet)) return c;
             }
             throw new ArgumentException("no active " + t.Name);
         }

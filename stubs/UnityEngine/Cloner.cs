@@ -73,6 +73,12 @@ namespace UnityEngine
             }
         }
 
+        static object Value(object v, Dictionary<object, object> map)
+        {
+            object copy = Copy(v, map);
+            return copy == Skip ? null : copy;
+        }
+
         static object Copy(object v, Dictionary<object, object> map)
         {
             if (v == null) return null;
@@ -93,13 +99,13 @@ namespace UnityEngine
             if (v is Array a)
             {
                 Array copy = Array.CreateInstance(t.GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) copy.SetValue(Copy(a.GetValue(i), map), i);
+                for (int i = 0; i < a.Length; i++) copy.SetValue(Value(a.GetValue(i), map), i);
                 return copy;
             }
             if (v is IList l && t.IsGenericType)
             {
                 IList copy = (IList)Activator.CreateInstance(t);
-                foreach (object item in l) copy.Add(Copy(item, map));
+                foreach (object item in l) copy.Add(Value(item, map));
                 return copy;
             }
             if (t.IsSerializable && t.Assembly != typeof(object).Assembly)

@@ -71,7 +71,7 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 foreach (Component c in go.components)
                 {
-                    if (c is T t && !(c is Behaviour b && !b.enabled)) found.Add(t);
+                    if (c is T t) found.Add(t);
                 }
             }
             return found.ToArray();
