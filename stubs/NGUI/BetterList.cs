@@ -1,8 +1,7 @@
 // Stand-in for the NGUI plug-in's BetterList<T>: a list with both size and Count. Not NGUI's code.
-using System.Collections;
 using System.Collections.Generic;
 
-public class BetterList<T> : IEnumerable<T>
+public class BetterList<T>
 {
     readonly List<T> _items = new List<T>();
 
@@ -13,11 +12,6 @@ public class BetterList<T> : IEnumerable<T>
 
     public void Add(T item) { _items.Add(item); }
     public void RemoveAt(int i) { _items.RemoveAt(i); }
-    public bool Remove(T item) { return _items.Remove(item); }
-    public bool Contains(T item) { return _items.Contains(item); }
     public void Clear() { _items.Clear(); }
     public T[] ToArray() { return _items.ToArray(); }
-
-    public IEnumerator<T> GetEnumerator() { return _items.GetEnumerator(); }
-    IEnumerator IEnumerable.GetEnumerator() { return _items.GetEnumerator(); }
 }

@@ -10,7 +10,6 @@ public class UIButton : MonoBehaviour
     public static UIButton current;
 
     public bool isEnabled = true;
-    public List<EventDelegate> onClick = new List<EventDelegate>();
 }
 
 public class UIToggle : MonoBehaviour

@@ -31,8 +31,6 @@ public abstract class UITweener : MonoBehaviour
     float _factor;
     bool _forward = true;
 
-    public float tweenFactor { get { return _factor; } set { _factor = Mathf.Clamp01(value); } }
-
     protected virtual void Update()
     {
         float step = duration > 0f ? Time.deltaTime / duration : 1f;
@@ -53,16 +51,10 @@ public abstract class UITweener : MonoBehaviour
     public void PlayForward() { Play(true); }
     public void PlayReverse() { Play(false); }
 
-    public void Play(bool forward)
+    void Play(bool forward)
     {
         _forward = forward;
         enabled = true;
-    }
-
-    public void ResetToBeginning()
-    {
-        _factor = _forward ? 0f : 1f;
-        OnUpdate(_factor);
     }
 
     public void SetOnFinished(EventDelegate del)

@@ -14,7 +14,4 @@ public class UILabel : UIWidget
     public string text = string.Empty;
 }
 
-public class UISprite : UIWidget
-{
-    public string spriteName;
-}
+public class UISprite : UIWidget { }

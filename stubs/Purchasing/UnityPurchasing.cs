@@ -27,7 +27,6 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition = new ProductDefinition();
         public ProductMetadata metadata = new ProductMetadata();
         public string receipt;
-        public bool availableToPurchase;
     }
 
     public class ProductCollection

@@ -42,8 +42,6 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(t.name);
             go.active = t.gameObject.active;
-            go.tag = t.gameObject.tag;
-            go.layer = t.gameObject.layer;
             go.transform.SetParent(parent, false);
             go.transform.localPosition = t.localPosition;
             go.transform.localRotation = t.localRotation;

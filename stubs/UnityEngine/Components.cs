@@ -15,10 +15,8 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public float volume = 1f;
-        public AudioClip clip;
 
         public void PlayOneShot(AudioClip c) { }
-        public void Play() { }
     }
 
     public static class AudioListener
@@ -64,7 +62,6 @@ namespace UnityEngine
         readonly System.Collections.Generic.Dictionary<string, bool> _bools = new System.Collections.Generic.Dictionary<string, bool>();
 
         public void SetBool(string name, bool value) { _bools[name] = value; }
-        public bool GetBool(string name) { return _bools.TryGetValue(name, out bool v) && v; }
     }
 
     public static class RenderSettings

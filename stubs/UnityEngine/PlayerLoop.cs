@@ -32,7 +32,6 @@ namespace UnityEngine
     {
         public float progress { get; internal set; }
         public bool isDone { get; internal set; }
-        public bool allowSceneActivation = true;
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -128,12 +127,6 @@ namespace UnityEngine
             if (!(behaviour is MonoBehaviour b) || !b.awoken || !b.gameObject.activeInHierarchy) return;
             if (b.enabled) Wake(b);
             else Sleep(b);
-        }
-
-        /// <summary>Calls a message on every live script of the object and its children (as SendMessage/BroadcastMessage).</summary>
-        public static void Broadcast(GameObject go, string message, params object[] args)
-        {
-            foreach (MonoBehaviour b in go.GetComponentsInChildren<MonoBehaviour>()) if (b.live) Send(b, message, args);
         }
 
         internal static object Send(MonoBehaviour b, string message, params object[] args)
@@ -255,7 +248,7 @@ namespace UnityEngine
             foreach (KeyValuePair<AsyncOperation, string> l in loads.ToArray())
             {
                 l.Key.progress = Mathf.Min(0.9f, l.Key.progress + 0.3f);
-                if (l.Key.progress >= 0.9f && l.Key.allowSceneActivation)
+                if (l.Key.progress >= 0.9f)
                 {
                     loads.Remove(l);
                     Load(l.Value);

@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float fixedDeltaTime = 0.02f;
-        public static float timeScale = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup { get { return time; } }
         public static float timeSinceLevelLoad { get { return time - levelStart; } }
@@ -24,7 +23,7 @@ namespace UnityEngine
 
         internal static void Advance()
         {
-            deltaTime = step * timeScale;
+            deltaTime = step;
             time += deltaTime;
             frameCount++;
         }
@@ -41,7 +40,6 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
         public static float GetAxis(string name) { return _axes.TryGetValue(name, out float v) ? v : 0f; }
-        public static float GetAxisRaw(string name) { return GetAxis(name); }
 
         /// <summary>The key is down for the next frame.</summary>
         public static void PressKey(KeyCode key) { _down.Add(key); }
@@ -76,9 +74,6 @@ namespace UnityEngine
         public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
         public static string GetString(string key, string defaultValue = "") { return Prefs.TryGetValue(key, out string v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Prefs[key] = value ?? string.Empty; }
-        public static int GetInt(string key, int defaultValue = 0) { return int.TryParse(GetString(key, null), out int v) ? v : defaultValue; }
-        public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
-        public static void DeleteKey(string key) { Prefs.Remove(key); }
         public static void DeleteAll() { Prefs.Clear(); }
 
         public static void Save()
@@ -91,7 +86,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.Error.WriteLine(message); }
-        public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
         public static void LogException(Exception e) { Console.Error.WriteLine("Exception: " + e); }
     }

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
@@ -50,8 +50,6 @@ namespace UnityEngine
                 error = e.Message;
             }
         }
-
-        public void Dispose() { }
     }
 
     public static class Resources
