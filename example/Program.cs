@@ -50,7 +50,10 @@ namespace Example
                     Press(w[1], w.Length > 2 ? string.Join(" ", w.Skip(2)) : null);
                     break;
                 case "set":
-                    Set(w[1], w[2], w.Length > 3 ? w[3] : null);
+                    // a value in double quotes may hold spaces
+                    string[] q = line.Split('"');
+                    if (q.Length > 2) Set(w[1], q[1], q[2].Trim().Length > 0 ? q[2].Trim() : null);
+                    else Set(w[1], w[2], w.Length > 3 ? w[3] : null);
                     break;
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
@@ -80,14 +83,19 @@ namespace Example
             }
             if (sheet != null)
             {
+                var named = new System.Collections.Generic.HashSet<object>();
                 foreach (FieldInfo f in sheet.GetType().GetFields())
                 {
                     object v = f.GetValue(sheet);
                     if (v is Array a)
                     {
-                        for (int i = 0; i < a.Length; i++) Widget(f.Name + "[" + i + "]", a.GetValue(i));
+                        for (int i = 0; i < a.Length; i++) Widget(f.Name + "[" + i + "]", a.GetValue(i), named);
                     }
-                    else Widget(f.Name, v);
+                    else Widget(f.Name, v, named);
+                }
+                foreach (Component c in sheet.GetComponentsInChildren<Component>())
+                {
+                    if (!named.Contains(c) && !(c is UIButton)) Widget(c.name, c, named);
                 }
             }
             foreach (SSNotification n in UnityEngine.Object.FindObjectsOfType<SSNotification>())
@@ -96,18 +104,32 @@ namespace Example
             }
         }
 
-        static void Widget(string name, object w)
+        static void Widget(string name, object w, System.Collections.Generic.HashSet<object> named)
         {
-            object v = w is UIToggle t ? t.value : w is UIProgressBar p ? p.value : w is UIInput i ? (object)i.value : null;
-            if (v != null) Console.WriteLine("widget: " + name + " = " + string.Format(CultureInfo.InvariantCulture, "{0}", v));
+            object v = w is UIToggle t ? t.value : w is UIProgressBar p ? p.value : w is UIInput i ? i.value
+                : w is UIButton b && b.GetComponent<UIToggle>() == null ? (b.isEnabled ? "enabled" : "disabled") : null;
+            if (v != null && named.Add(w) && ((Component)w).gameObject.activeInHierarchy)
+                Console.WriteLine("widget: " + name + " = " + string.Format(CultureInfo.InvariantCulture, "{0}", v));
         }
 
         static void Set(string target, string value, string method)
         {
             string[] parts = target.Split('.', '[', ']');
-            Component c = Active(FindType(parts[0]));
-            object w = c.GetType().GetField(parts[1]).GetValue(c);
-            if (parts.Length > 2) w = ((Array)w).GetValue(int.Parse(parts[2]));
+            Component c = null;
+            object w;
+            if (parts.Length == 1 || !target.Contains('.'))
+            {
+                GameObject go = Find(target);
+                w = (object)go.GetComponent<UIToggle>() ?? (object)go.GetComponent<UIProgressBar>() ?? go.GetComponent<UIInput>();
+                UIButton button = go.GetComponent<UIButton>();
+                if (button != null && !button.isEnabled) throw new ArgumentException(target + " is disabled");
+            }
+            else
+            {
+                c = Active(FindType(parts[0]));
+                w = c.GetType().GetField(parts[1]).GetValue(c);
+                if (parts.Length > 2) w = ((Array)w).GetValue(int.Parse(parts[2]));
+            }
             if (w is UIToggle t)
             {
                 t.value = bool.Parse(value);
@@ -124,7 +146,11 @@ namespace Example
                 UIInput.current = i;
             }
             else throw new ArgumentException(target + " is no toggle, slider or input");
-            if (method != null) c.GetType().GetMethod(method).Invoke(c, null);
+            if (method != null)
+            {
+                if (method.Contains('.')) c = Active(FindType(method.Split('.')[0]));
+                c.GetType().GetMethod(method.Split('.').Last()).Invoke(c, null);
+            }
             UIToggle.current = null;
             UIProgressBar.current = null;
             UIInput.current = null;
@@ -149,15 +175,38 @@ namespace Example
             throw new ArgumentException("no active " + t.Name);
         }
 
+        /// <summary>The active object of that name; NAME[K] is the K-th of several (from 0).</summary>
+        static GameObject Find(string name)
+        {
+            string[] parts = name.Split('[', ']');
+            int k = parts.Length > 1 ? int.Parse(parts[1]) : 0;
+            GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == parts[0]).Skip(k).FirstOrDefault();
+            if (go == null) throw new ArgumentException("no active object " + name);
+            return go;
+        }
+
         static void Press(string target, string arg)
         {
             string[] parts = target.Split('.');
-            Component c = Active(FindType(parts[0]));
-            MethodInfo m = c.GetType().GetMethods().First(x => x.Name == parts[1] && x.GetParameters().Length == (arg == null ? 0 : 1));
-            Type type = m.GetParameters().Length > 0 ? m.GetParameters()[0].ParameterType : null;
-            object[] args = arg == null ? null : new[] { typeof(Component).IsAssignableFrom(type)
-                ? GameObject.Find(arg).GetComponent(type) : Convert.ChangeType(arg, type, CultureInfo.InvariantCulture) };
-            m.Invoke(c, args);
+            Type t = FindType(parts[0]);
+            MethodInfo m = t.GetMethods().FirstOrDefault(x => x.Name == parts[1] && x.GetParameters().Length == 1 && arg != null)
+                ?? t.GetMethods().First(x => x.Name == parts[1] && x.GetParameters().Length == 0);
+            object[] args = null;
+            Component c = null;
+            if (m.GetParameters().Length > 0)
+            {
+                Type type = m.GetParameters()[0].ParameterType;
+                args = new[] { typeof(Component).IsAssignableFrom(type) ? Find(arg).GetComponent(type) : Convert.ChangeType(arg, type, CultureInfo.InvariantCulture) };
+            }
+            else if (arg != null)
+            {
+                // ARG names the button that was clicked: its own component of that type, else the active one.
+                GameObject button = Find(arg);
+                UIButton.current = button.GetComponent<UIButton>();
+                for (Transform p = button.transform; p != null && c == null; p = p.parent) c = p.GetComponent(t);
+            }
+            m.Invoke(c ?? Active(t), args);
+            UIButton.current = null;
             PlayerLoop.Frame();
         }
     }

@@ -25,6 +25,9 @@ namespace Example
             PlayerLoop.Scenes["Intro"] = Intro;
             PlayerLoop.Scenes["LevelLoader"] = LevelLoader;
             PlayerLoop.Scenes["Menu"] = Menu;
+            // The levels' scenes, empty until the driving scene is joined.
+            PlayerLoop.Scenes["TrainingTrack"] = delegate { };
+            PlayerLoop.Scenes["IW_World"] = delegate { };
         }
 
         static T Add<T>(string name, Transform parent = null) where T : Component
@@ -196,6 +199,212 @@ namespace Example
                 Board<LeaderboardDistance>("Distance", boards.LeaderboardMgr.transform),
                 Board<LeaderboardGameTime>("PlayTime", boards.LeaderboardMgr.transform)
             };
+
+            ShopSheet shop = Sheet<ShopSheet>("Shop", root, out c);
+            welcome.Shop = shop;
+            shop.ItemName = Label("Price", c);
+            shop.CoC = Carousel(c, "Items", 400f);
+            foreach (string sku in new[] { "cars", "upgrades", "doublexp", "levels" })
+            {
+                Tag item = Add<Tag>("com.jallerel.pts." + sku, shop.CoC.transform);
+                item.StringValue = "Unlocks " + sku;
+                item.FloatValue = 1.99f;
+                Add<UIButton>("Buy", item.transform);
+            }
+            shop.CoC.GetComponent<UIGrid>().Reposition();
+
+            MissionsSheet missions = Sheet<MissionsSheet>("Missions", root, out c);
+            missions.PrevSheet = welcome;
+            missions.NextSheet = load;
+            missions.InputSheet = input;
+            missions.Gearbox = gearbox;
+            input.PrevSheet = missions;
+            gearbox.PrevSheet = missions;
+            missions.CoC = Carousel(c, "Levels", 400f);
+            missions.NextButton = Add<UIButton>("Go", c);
+            missions.LevelName = Label("LevelName", c);
+            missions.DayNightBtn = Add<UIButton>("DayNight", c);
+            missions.DayNightSprite = missions.DayNightBtn.gameObject.AddComponent<UISprite>();
+            missions.WeatherBtn = Add<UIButton>("Weather", c);
+            missions.WeatherSprite = missions.WeatherBtn.gameObject.AddComponent<UISprite>();
+            missions.BackGroundVehicles = new[] { new GameObject("BusBackground"), new GameObject("TaxiBackground"), new GameObject("OtherBackground") };
+            foreach (GameObject bg in missions.BackGroundVehicles) bg.transform.SetParent(c);
+            missions.LevelItemPrefab = LevelItem();
+
+            CarSelectionSheet cars = Cars(root, shop, menu.GameDataPrefab);
+            welcome.NextSheet = cars;
+            cars.PrevSheet = welcome;
+            cars.NextSheet = missions;
+
+            TeaserSheet teaser = Sheet<TeaserSheet>("Teaser", root, out c);
+            teaser.Tex = Add<UITexture>("Teaser", c);
+            teaser.TeasersTextures = new[] { new Texture2D(512, 256), new Texture2D(512, 256) };
+            teaser.TexMaxXP = new[] { 1500, 5000 };
+            teaser.CloseLabel = Label("Close", c);
+
+            CompletedSheet completed = Sheet<CompletedSheet>("Completed", root, out c);
+            menu.Completed = completed;
+            completed.PrevSheet = welcome;
+            completed.Teaser = teaser;
+            completed.Rate = rate;
+            completed.Missions = missions;
+            completed.Cars = cars;
+            completed.XP = Progress<VehicleProgress>("XP", c, true);
+            completed.XP.Unlock = Unlocked(c);
+            completed.UpgradeXP = Progress<UpgradeProgress>("UpgradeXP", c, true);
+            completed.UpgradeXP.Unlock = completed.XP.Unlock;
+            completed.UpgradeXP.VehicleIcon = Add<UISprite>("VehicleIcon", c);
+            completed.Passengers = Progress<ProgressScroller>("Passengers", c, false);
+            completed.Distance = Progress<ProgressScroller>("Distance", c, false);
+            completed.Accidents = Progress<ProgressScroller>("Accidents", c, false);
+            completed.BonusButton = Add<UIButton>("Bonus", c).gameObject;
+            completed.BonusLabel = Label("BonusXP", completed.BonusButton.transform);
+
+            PhotosSheet photos = Sheet<PhotosSheet>("Photos", root, out c);
+            welcome.Photos = photos;
+            photos.PrevSheet = welcome;
+            photos.CoC = Carousel(c, "Photos", 400f);
+            photos.Grid = photos.CoC.GetComponent<UIGrid>();
+            photos.Wrap = photos.CoC.gameObject.AddComponent<SSWrapContent>();
+            photos.Wrap.itemSize = 400;
+            for (int i = 0; i < 3; i++)
+            {
+                UITexture item = Add<UITexture>("Photo" + (i + 1), photos.CoC.transform);
+                item.gameObject.AddComponent<Tag>();
+                WidgetHelper h = item.gameObject.AddComponent<WidgetHelper>();
+                h.Objects = new[] { Label("Loading", item.transform, "Loading...").gameObject, Add<UIButton>("Delete" + (i + 1), item.transform).gameObject };
+                h.Widgets = new UIWidget[] { Label("Number", item.transform) };
+            }
+            photos.Grid.Reposition();
+        }
+
+        /// <summary>A horizontal carousel: a clipped panel whose grid has one item a page.</summary>
+        static UICenterOnChild Carousel(Transform parent, string name, float width)
+        {
+            UIPanel panel = Add<UIPanel>(name + "Panel", parent);
+            panel.clipSize = new Vector2(width, 600f);
+            panel.gameObject.AddComponent<UIScrollView>();
+            UICenterOnChild coc = Add<UICenterOnChild>(name, panel.transform);
+            coc.gameObject.AddComponent<UIGrid>().cellWidth = width;
+            return coc;
+        }
+
+        /// <summary>A level of the Missions sheet: its four mission buttons, one of them chosen.</summary>
+        static GameObject LevelItem()
+        {
+            GameObject level = new GameObject("Level");
+            level.SetActive(false);
+            GameObject[] buttons = new GameObject[4];
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                MissionHelper m = Add<MissionHelper>("Mission" + (i + 1), level.transform);
+                m.Locked = new GameObject("Locked");
+                m.Locked.transform.SetParent(m.transform);
+                m.NumberLabel = Label("Number", m.transform);
+                m.Background = m.gameObject.AddComponent<UISprite>();
+                m.gameObject.AddComponent<UIButton>();
+                UIToggle t = m.gameObject.AddComponent<UIToggle>();
+                t.group = 6;
+                t.onChange.Add(new EventDelegate(m.OnChecked));
+                buttons[i] = m.gameObject;
+            }
+            level.AddComponent<WidgetHelper>().Objects = buttons;
+            return level;
+        }
+
+        /// <summary>The Cars sheet: a carousel of the GameData's vehicles with a preview each, paints,
+        /// upgrades and the bus's display texts.</summary>
+        static CarSelectionSheet Cars(Transform root, ShopSheet shop, GameObject gameData)
+        {
+            Transform c;
+            CarSelectionSheet cars = Sheet<CarSelectionSheet>("Cars", root, out c);
+            cars.Shop = shop;
+            cars.Layers = new[] { 8, 9, 10, 11 };
+            cars.RenderTexs = new[] { new RenderTexture(), new RenderTexture(), new RenderTexture(), new RenderTexture() };
+            cars._defaultPaint = new Texture2D(256, 256);
+            cars.MenuCarsRoot = new GameObject("MenuCars");
+            foreach (VehicleProperties vp in gameData.GetComponentsInChildren<VehicleProperties>(true))
+            {
+                CarPaintManager cpm = Add<CarPaintManager>(vp.Name, cars.MenuCarsRoot.transform);
+                cpm.LockedObject = new GameObject("Padlock");
+                cpm.LockedObject.transform.SetParent(cpm.transform);
+                cpm.ItemLight = Add<Light>("Light", cpm.transform);
+                cpm.ItemCamera = Add<Camera>("Camera", cpm.transform);
+                cpm.CarPrefab = CarModel(vp.Name);
+            }
+            cars.CarItemPrefab = new GameObject("CarItem");
+            cars.CarItemPrefab.SetActive(false);
+            CarItem ci = cars.CarItemPrefab.AddComponent<CarItem>();
+            ci.Tex = cars.CarItemPrefab.AddComponent<UITexture>();
+            cars.CarItemPrefab.AddComponent<UIButton>();
+            ci.ShopButton = Add<UIButton>("ShopButton", ci.transform);
+            ci.TweenShop = ci.ShopButton.gameObject.AddComponent<TweenAlpha>();
+            ci.TweenShop.from = 0f;
+            ci.TweenShop.enabled = false;
+            cars.CoC = Carousel(c, "Vehicles", 400f);
+            cars.NextButton = Add<UIButton>("Next", c);
+            cars.XPValue = Label("XP", c);
+            cars.PaintContainer = Add<UIWidget>("Paints", c);
+            cars.UpgradeContainer = Add<UIWidget>("Upgrades", c);
+            for (int i = 0; i < 2; i++)
+            {
+                PaintHelper ph = Add<PaintHelper>("Paint" + (i + 1), cars.PaintContainer.transform);
+                ph.Background = ph.gameObject.AddComponent<UISprite>();
+                ph.Face = Add<UISprite>("Padlock", ph.transform);
+                ph.gameObject.AddComponent<UIButton>();
+                UIToggle t = ph.gameObject.AddComponent<UIToggle>();
+                t.group = 7;
+                t.onChange.Add(new EventDelegate(ph.OnPaintSelected));
+
+                VehicleUpgradeHelper vuh = Add<VehicleUpgradeHelper>("Upgrade" + (i + 1), cars.UpgradeContainer.transform);
+                vuh.Face = Add<UISprite>("Face", vuh.transform);
+                vuh.Locked = new GameObject("Padlock");
+                vuh.Locked.transform.SetParent(vuh.transform);
+                vuh.gameObject.AddComponent<UIButton>();
+                vuh.gameObject.AddComponent<UIToggle>().onChange.Add(new EventDelegate(vuh.OnUpgradeChanged));
+            }
+            cars.EditDisplayBtn = Add<UIButton>("EditDisplay", c);
+            cars.LCDInput = new GameObject("DisplayTexts");
+            cars.LCDInput.transform.SetParent(c);
+            cars.LongLCD = Add<PTSInput>("RouteName", cars.LCDInput.transform);
+            cars.ShortLCD = Add<PTSInput>("RouteNumber", cars.LCDInput.transform);
+            cars.LCDInput.SetActive(false);
+            return cars;
+        }
+
+        /// <summary>A vehicle's menu model: a painted body and the route name and number displays.</summary>
+        static GameObject CarModel(string name)
+        {
+            GameObject car = new GameObject(name + " model");
+            car.SetActive(false);
+            Add<Renderer>("Body", car.transform).sharedMaterials = new[] { new Material(null) };
+            LCDHelper lcd = Add<LCDHelper>("Displays", car.transform);
+            lcd.Long = new[] { Add<LCDText>("RouteName", lcd.transform) };
+            lcd.Short = new[] { Add<LCDText>("RouteNumber", lcd.transform) };
+            foreach (LCDText t in lcd.GetComponentsInChildren<LCDText>(true))
+            {
+                t.gameObject.AddComponent<TMPro.TMP_Text>();
+                t.gameObject.AddComponent<RectTransform>().rect.width = 12f;
+            }
+            return car;
+        }
+
+        static T Progress<T>(string name, Transform parent, bool bar) where T : ProgressScroller
+        {
+            UILabel value = Label(name, parent);
+            value.gameObject.AddComponent<TweenScale>().enabled = false;
+            T p = value.gameObject.AddComponent<T>();
+            if (bar) p.Progress = Add<UISlider>(name + "Bar", parent);
+            return p;
+        }
+
+        static FadeAndMove Unlocked(Transform parent)
+        {
+            FadeAndMove f = Add<FadeAndMove>("Unlocked", parent);
+            f.gameObject.AddComponent<UISprite>();
+            f.gameObject.AddComponent<TweenAlpha>().enabled = false;
+            f.gameObject.AddComponent<TweenPosition>().enabled = false;
+            return f;
         }
 
         static Leaderboard Board<T>(string name, Transform parent) where T : Leaderboard
@@ -218,38 +427,71 @@ namespace Example
             return board;
         }
 
-        /// <summary>The GameData prefab: one bus and one taxi, each with a level of a few missions.</summary>
+        /// <summary>The GameData prefab: two buses (the second locked until 1500 XP) and a taxi, each with
+        /// two paints, two upgrades and two levels of four missions, the second opened by the first.</summary>
         public static GameObject GameData()
         {
             GameObject data = new GameObject("GameData");
             data.SetActive(false);
             data.AddComponent<GameDataProperties>();
-            Vehicle(data.transform, "City Bus", 0, GameMode.eBus);
-            Vehicle(data.transform, "Taxi", (int)GameVehicle.Type.Taxi_City, GameMode.eTaxi);
+            Vehicle(data.transform, "City Bus", 0, 0, GameMode.eBus);
+            Vehicle(data.transform, "Taxi", (int)GameVehicle.Type.Taxi_City, 0, GameMode.eTaxi);
+            Vehicle(data.transform, "Articulated Bus", (int)GameVehicle.Type.Articulated, 1500, GameMode.eBus);
             return data;
         }
 
-        static void Vehicle(Transform parent, string name, int id, GameMode mode)
+        static void Vehicle(Transform parent, string name, int id, int cost, GameMode mode)
         {
             VehicleProperties vp = Add<VehicleProperties>(name, parent);
             vp.ID = id;
+            vp.Name = name;
+            vp.SpriteName = name.Replace(" ", "");
+            vp.UnlockCost = cost;
+            LevelProperties training = Level(vp, "Training", 2, mode);
+            LevelProperties city = Level(vp, "City", 0, mode);
+            city.MaxMission = 0;
+            city.UnlockMission = 3;
+            city.UnlockLevel = training;
+            vp.Levels = new[] { city, training };
+            vp.Paints = new[] { Paint(vp, "White", 0), Paint(vp, "Red", 200) };
+            vp.Upgrades = new[] { Upgrade(vp, "Air conditioning", 300), Upgrade(vp, "Seatbelt", 100) };
+        }
+
+        static LevelProperties Level(VehicleProperties vp, string name, int id, GameMode mode)
+        {
             LevelData ld = ScriptableObject.CreateInstance<LevelData>();
-            ld.Name = "City";
-            ld.Map = "city";
+            ld.Name = name;
+            ld.LevelID = id;
+            ld.Map = name.ToLowerInvariant();
             ld.Missions = new MissionData[4];
             for (int i = 0; i < ld.Missions.Length; i++)
             {
-                ld.Missions[i] = new MissionData { Mode = i == 0 ? GameMode.eFreedrive : mode };
+                ld.Missions[i] = new MissionData { Mode = i == 3 ? GameMode.eFreedrive : mode, MaxStops = i + 1 };
             }
-            LevelProperties level = Add<LevelProperties>("City", vp.transform);
+            LevelProperties level = Add<LevelProperties>(name, vp.transform);
             level.LevelData = ld;
-            level.MaxMission = 0;
-            level.UnlockMission = 3;
-            vp.Levels = new[] { level };
-            UpgradeProperties seatbelt = Add<UpgradeProperties>("Seatbelt", vp.transform);
-            seatbelt.Name = "Seatbelt";
-            seatbelt.UnlockCost = 100;
-            vp.Upgrades = new[] { seatbelt };
+            return level;
+        }
+
+        static PaintProperties Paint(VehicleProperties vp, string name, int cost)
+        {
+            PaintProperties p = Add<PaintProperties>(name, vp.transform);
+            p.Name = name;
+            p.SpriteName = name;
+            p.UnlockCost = cost;
+            p.Asset = vp.SpriteName + name;
+            p.Mat = new Material(null);
+            p.PaintData = new[] { new CustomPaintData { MaterialSlot = 0, RendererObject = "Body" } };
+            return p;
+        }
+
+        static UpgradeProperties Upgrade(VehicleProperties vp, string name, int cost)
+        {
+            UpgradeProperties u = Add<UpgradeProperties>(name, vp.transform);
+            u.Name = name;
+            u.SpriteName = name;
+            u.UnlockCost = cost;
+            return u;
         }
     }
 }

@@ -10,6 +10,7 @@ public class UIButton : MonoBehaviour
     public static UIButton current;
 
     public bool isEnabled = true;
+    public List<EventDelegate> onClick = new List<EventDelegate>();
 }
 
 public class UIToggle : MonoBehaviour
@@ -91,4 +92,6 @@ public class UIInput : MonoBehaviour
             current = before;
         }
     }
+
+    protected virtual void OnSelect(bool isSelected) { }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the NGUI plug-in's layout and scrolling parts (UIPanel, UIScrollView, UIGrid,
-// UICenterOnChild, UICamera, NGUITools): a panel is a clip rectangle around its transform; centring on a
-// child is immediate; nothing is drawn or touched. Written from the game's calls; not NGUI's code.
+// UICenterOnChild, UIWrapContent, UICamera, NGUITools): a panel is a clip rectangle around its transform;
+// a grid lays its children out in a row; centring on a child moves the clip onto it at once; nothing is drawn or touched. Written from the game's calls; not NGUI's code.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,6 +14,13 @@ public class UIPanel : MonoBehaviour
     public Vector2 clipSize = new Vector2(400f, 600f);
 
     public Vector2 GetViewSize() { return clipSize; }
+
+    /// <summary>Whether the widget's centre lies inside the clip rectangle.</summary>
+    public bool IsVisible(UIWidget w)
+    {
+        Vector3 p = transform.InverseTransformPoint(w.transform.position);
+        return Mathf.Abs(p.x - clipOffset.x) < clipSize.x / 2f && Mathf.Abs(p.y - clipOffset.y) < clipSize.y / 2f;
+    }
 
     /// <summary>The clip rectangle's corners in world space: bottom left, top left, top right, bottom right.</summary>
     public Vector3[] worldCorners
@@ -41,6 +48,22 @@ public class UIScrollView : MonoBehaviour
 
 public class UIGrid : MonoBehaviour
 {
+    public float cellWidth = 200f;
+
+    public List<Transform> GetChildList()
+    {
+        List<Transform> list = new List<Transform>();
+        for (int i = 0; i < transform.childCount; i++) list.Add(transform.GetChild(i));
+        return list;
+    }
+
+    /// <summary>Lays the children out left to right, a cell apart.</summary>
+    public void Reposition()
+    {
+        List<Transform> list = GetChildList();
+        for (int i = 0; i < list.Count; i++) list[i].localPosition = new Vector3(i * cellWidth, 0f, 0f);
+    }
+
     public static int SortByName(Transform a, Transform b) { return string.Compare(a.name, b.name); }
     public static int SortHorizontal(Transform a, Transform b) { return a.localPosition.x.CompareTo(b.localPosition.x); }
     public static int SortVertical(Transform a, Transform b) { return b.localPosition.y.CompareTo(a.localPosition.y); }
@@ -60,7 +83,34 @@ public class UICenterOnChild : MonoBehaviour
     public void CenterOn(Transform target)
     {
         centeredObject = target.gameObject;
+        UIPanel panel = NGUITools.FindInParents<UIPanel>(gameObject);
+        if (panel != null)
+        {
+            Vector3 p = panel.transform.InverseTransformPoint(target.position);
+            panel.clipOffset = new Vector2(p.x, p.y);
+            if (panel.onClipMove != null) panel.onClipMove(panel);
+        }
         if (onFinished != null) onFinished();
+    }
+}
+
+/// <summary>Hands its children to onInitializeItem with their index in the row (by position, a cell
+/// apart) each time it is enabled.</summary>
+public class UIWrapContent : MonoBehaviour
+{
+    public delegate void OnInitializeItem(GameObject go, int wrapIndex, int realIndex);
+
+    public int itemSize = 100;
+    public OnInitializeItem onInitializeItem;
+
+    void OnEnable()
+    {
+        for (int i = 0; i < transform.childCount; i++) UpdateItem(transform.GetChild(i), i);
+    }
+
+    protected virtual void UpdateItem(Transform item, int index)
+    {
+        if (onInitializeItem != null) onInitializeItem(item.gameObject, index, Mathf.RoundToInt(item.localPosition.x / itemSize));
     }
 }
 
@@ -72,6 +122,22 @@ public static class UICamera
 public static class NGUITools
 {
     public static T FindInParents<T>(GameObject go) where T : Component { return go == null ? null : go.GetComponentInParent<T>(); }
+
+    public static T FindInParents<T>(Transform t) where T : Component { return t == null ? null : t.GetComponentInParent<T>(); }
+
+    public static GameObject AddChild(GameObject parent, GameObject prefab)
+    {
+        GameObject go = Object.Instantiate(prefab);
+        go.transform.SetParent(parent.transform, false);
+        go.layer = parent.layer;
+        return go;
+    }
+
+    public static void SetLayer(GameObject go, int layer)
+    {
+        go.layer = layer;
+        for (int i = 0; i < go.transform.childCount; i++) SetLayer(go.transform.GetChild(i).gameObject, layer);
+    }
 
     public static void SetActive(GameObject go, bool state, bool compatibilityMode) { go.SetActive(state); }
 }

@@ -1,9 +1,10 @@
-// Stand-in for the NGUI plug-in's tweens (UITweener, TweenAlpha) and EventDelegate: a tween plays over
+// Stand-in for the NGUI plug-in's tweens (UITweener, TweenAlpha, TweenScale, TweenPosition) and EventDelegate: a tween plays over
 // its duration in game time, then stops and runs its onFinished delegates. Written from the game's
 // calls; not NGUI's code.
 using System.Collections.Generic;
 using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
@@ -11,6 +12,8 @@ public class EventDelegate
     public Callback callback;
 
     public EventDelegate(Callback call) { callback = call; }
+
+    EventDelegate() { }
 
     public void Execute() { if (callback != null) callback(); }
 
@@ -47,6 +50,12 @@ public abstract class UITweener : MonoBehaviour
     }
 
     protected abstract void OnUpdate(float factor);
+
+    public void ResetToBeginning()
+    {
+        _factor = _forward ? 0f : 1f;
+        OnUpdate(_factor);
+    }
 
     public void PlayForward() { Play(true); }
     public void PlayReverse() { Play(false); }
@@ -85,4 +94,20 @@ public class TweenAlpha : UITweener
     }
 
     protected override void OnUpdate(float factor) { value = Mathf.Lerp(from, to, factor); }
+}
+
+public class TweenScale : UITweener
+{
+    public Vector3 from = Vector3.one;
+    public Vector3 to = Vector3.one;
+
+    protected override void OnUpdate(float factor) { transform.localScale = Vector3.Lerp(from, to, factor); }
+}
+
+public class TweenPosition : UITweener
+{
+    public Vector3 from;
+    public Vector3 to;
+
+    protected override void OnUpdate(float factor) { transform.localPosition = Vector3.Lerp(from, to, factor); }
 }

@@ -27,6 +27,7 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition = new ProductDefinition();
         public ProductMetadata metadata = new ProductMetadata();
         public string receipt;
+        public bool availableToPurchase = true;
     }
 
     public class ProductCollection

@@ -42,6 +42,7 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(t.name);
             go.active = t.gameObject.active;
+            go.layer = t.gameObject.layer;
             go.transform.SetParent(parent, false);
             go.transform.localPosition = t.localPosition;
             go.transform.localRotation = t.localRotation;

@@ -2,12 +2,14 @@
 // colliders, physics settings, animators, render settings): they hold their values, nothing is
 // drawn or heard. Written from the game's calls; not Unity's code.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Light : Behaviour
     {
         public float intensity = 1f;
+        public int cullingMask = -1;
     }
 
     public class AudioClip : Object { }
@@ -32,7 +34,13 @@ namespace UnityEngine
 
         public Material(Shader shader) { this.shader = shader; }
 
+        readonly Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
+
         public void CopyPropertiesFromMaterial(Material m) { }
+
+        public void SetTexture(string name, Texture t) { _textures[name] = t; }
+
+        public Texture GetTexture(string name) { Texture t; return _textures.TryGetValue(name, out t) ? t : null; }
     }
 
     public class Collider : Component

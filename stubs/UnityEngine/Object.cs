@@ -85,6 +85,8 @@ namespace UnityEngine
         internal bool dontDestroy;
         readonly Transform _transform;
 
+        public int layer;
+
         public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)

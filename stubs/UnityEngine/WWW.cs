@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.WWW: a real HTTP GET (or POST when there is a body) with HttpClient. The
 // coroutine that yields it resumes on the next frame with the answer, waiting for it up to 10 s of
-// real time, so replies arrive in step with game time. Not Unity's code.
+// real time, so replies arrive in step with game time. Also Resources, which has no art to load.
+// Not Unity's code.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -54,6 +55,14 @@ namespace UnityEngine
 
     public static class Resources
     {
+        /// <summary>There is no art here: every asset loads as a blank one of its type, named by its path.</summary>
+        public static Object Load(string path, System.Type type)
+        {
+            Object o = (Object)System.Activator.CreateInstance(type, true);
+            o.name = path;
+            return o;
+        }
+
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { progress = 1f, isDone = true }; }
     }
 }

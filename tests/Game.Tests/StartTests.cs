@@ -36,6 +36,8 @@ namespace Game.Tests
             taxi.Upgrades[0].Active = true;
             taxi.Levels[0].MaxMission = 2;
             taxi.Levels[0].ActiveMission = 1;
+            taxi.ActivePaint = 1;
+            taxi.ActiveLevel = 1;
             first.Save(data);
 
             GameDataProperties other = TestGame.NewGameData();
@@ -51,6 +53,8 @@ namespace Game.Tests
             Assert.True(loaded.Upgrades[0].Active);
             Assert.Equal(2, loaded.Levels[0].MaxMission);
             Assert.Equal(1, loaded.Levels[0].ActiveMission);
+            Assert.Equal(1, loaded.ActivePaint);
+            Assert.Equal(1, loaded.ActiveLevel);
             Assert.Equal(0, other.GetVehicle(0).XP);
         }
 

@@ -36,6 +36,8 @@ public class MainMenuManager : GameManager
 	{
 		base.Update();
 
+		SSBundleManager.Instance.Tick();
+
 		if (Input.GetKeyDown(KeyCode.Escape) && SheetManager.ActiveSheet) {
 			SheetManager.ActiveSheet.OnPrevButton();
 		}

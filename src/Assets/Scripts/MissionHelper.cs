@@ -1,4 +1,5 @@
 using UnityEngine;
+using PelneVia = SSTools;
 
 public class MissionHelper : MonoBehaviour {
 	public MissionData Mission;

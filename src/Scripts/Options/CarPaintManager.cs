@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SSTools;
+using static SSTools;
 
 public class CarPaintManager : MonoBehaviour
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SSTools;
+using static SSTools;
 
 public class VehicleUpgradeHelper : MonoBehaviour
 {
@@ -59,7 +59,7 @@ public class VehicleUpgradeHelper : MonoBehaviour
 		_props.Active = UIToggle.current.value;
 
 		if (_onUpgradeChanged != null) {
-			_onUpgradeChanged(this, UIToggle.current.value);
+			_onUpgradeChanged(new object[] { this, UIToggle.current.value });
 		}
 	}
 	
