@@ -16,6 +16,7 @@ namespace Example
             Application.persistentDataPath = Environment.GetEnvironmentVariable("PTS_DATA")
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "pts-example");
             Scenes.Register();
+            Scenes.Server = Scenes.NewServer();
             PlayerLoop.Load("Intro");
             string line;
             while (!Application.quitRequested && (line = Console.ReadLine()) != null)
@@ -55,6 +56,19 @@ namespace Example
                     if (q.Length > 2) Set(w[1], q[1], q[2].Trim().Length > 0 ? q[2].Trim() : null);
                     else Set(w[1], w[2], w.Length > 3 ? w[3] : null);
                     break;
+                case "restart":
+                    // a later start of the game; "fresh" starts on another device: a new, empty data folder
+                    if (w.Length > 1 && w[1] == "fresh") Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "pts-example-" + Guid.NewGuid().ToString("N"));
+                    Reset();
+                    PlayerLoop.Load("Intro");
+                    break;
+                case "scroll":
+                    // a drag: the panel's clip moves down the list by that much, as a finger would move it
+                    UIPanel panel = Find(w[1]).GetComponent<UIPanel>();
+                    panel.clipOffset = new Vector2(panel.clipOffset.x, panel.clipOffset.y - float.Parse(w[2], CultureInfo.InvariantCulture));
+                    if (panel.onClipMove != null) panel.onClipMove(panel);
+                    PlayerLoop.Frame();
+                    break;
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
                     PlayerLoop.Frame();
@@ -65,10 +79,21 @@ namespace Example
                     else Input.SetAxis(w[1], v);
                     break;
                 default:
-                    Console.WriteLine("unknown command: " + w[0] + " (wait, show, press, set, key, axis, quit)");
+                    Console.WriteLine("unknown command: " + w[0] + " (wait, show, press, set, scroll, key, axis, restart, quit)");
                     break;
             }
             return true;
+        }
+
+        /// <summary>What ends with the game's process: its objects, scenes and singletons. The server stays.</summary>
+        public static void Reset()
+        {
+            Application.quitRequested = false;
+            PlayerLoop.Clear();
+            Scenes.Register();
+            foreach (Type t in new[] { typeof(LocalPlayer), typeof(AchievementManager) })
+                t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(WelcomSheet).GetField("gbFirstTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
         }
 
         static void Show()

@@ -1,6 +1,7 @@
 // The scenes of the game as the Unity editor would hold them: the objects, components and links each
 // scene needs, with blank placeholder art.
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Example
@@ -20,6 +21,22 @@ namespace Example
 
     public static class Scenes
     {
+        /// <summary>The game's server, a stand-in on this machine that the menu's APIManager talks to.</summary>
+        public static GameServer.Server Server;
+
+        /// <summary>A new, empty server with its news and two leaderboards of drivers.</summary>
+        public static GameServer.Server NewServer()
+        {
+            GameServer.Server server = new GameServer.Server("YOUR_API_SALT");
+            server.News = "Welcome to Public Transport Simulator!\nNew buses every month.";
+            foreach (string board in new[] { "/leaderboard/distance", "/leaderboard/playtime" })
+            {
+                Dictionary<string, long> rows = server.Boards[board] = new Dictionary<string, long>();
+                for (int i = 1; i <= 60; i++) rows["Driver " + (char)('A' + i % 26) + i] = 100000 - i * 1500;
+            }
+            return server;
+        }
+
         public static void Register()
         {
             PlayerLoop.Scenes["Intro"] = Intro;
@@ -99,6 +116,8 @@ namespace Example
             menu.gameObject.AddComponent<AudioSource>();
             menu.GameDataPrefab = GameData();
             menu.API = Add<APIManager>("APIManager");
+            menu.API.Offset = Server.Offset;
+            menu.API.Server = menu.API.DuxServer = Server.Url;
 
             MenuSheetManager sheets = Add<MenuSheetManager>("UI Root");
             menu.SheetManager = sheets;

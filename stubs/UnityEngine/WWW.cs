@@ -17,7 +17,7 @@ namespace UnityEngine
 
         public string error { get; private set; }
         public string text { get; private set; }
-        public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
+        public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public bool isDone { get { return _task.IsCompleted; } }
         public override bool keepWaiting { get { return !_task.Wait(TimeSpan.FromSeconds(10)); } }
 

@@ -10,6 +10,7 @@ namespace Game.Tests
         public GarageTests()
         {
             TestGame.Fresh();
+            Example.Scenes.Server.Dispose();
             Open();
         }
 

@@ -8,6 +8,7 @@ namespace Game.Tests
         public MenuTests()
         {
             TestGame.Fresh();
+            Example.Scenes.Server.Dispose();
             Open();
         }
 

@@ -14,6 +14,8 @@ namespace Game.Tests
         public static void Fresh()
         {
             Application.persistentDataPath = NewFolder();
+            if (Example.Scenes.Server != null) Example.Scenes.Server.Dispose();
+            Example.Scenes.Server = Example.Scenes.NewServer();
             Restart();
         }
 
@@ -29,16 +31,7 @@ namespace Game.Tests
                 Directory.CreateDirectory(Application.persistentDataPath);
                 foreach (string f in Directory.GetFiles(saves)) File.Copy(f, Path.Combine(Application.persistentDataPath, Path.GetFileName(f)));
             }
-            Application.quitRequested = false;
-            PlayerLoop.Clear();
-            Example.Scenes.Register();
-            Reset(typeof(LocalPlayer));
-            Reset(typeof(AchievementManager));
-        }
-
-        static void Reset(Type singleton)
-        {
-            singleton.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Example.Program.Reset();
         }
 
         /// <summary>A second LocalPlayer, as a later start of the game would make.</summary>

@@ -85,11 +85,13 @@ public class APIManager : MonoBehaviour
             _ETag = w.responseHeaders["ETag"];
         }
         
-        if(result != null && result.Length > 0)
+        IDictionary dict = result != null && result.Length > 0 ? MiniJSONSS.Json.Deserialize(result) as IDictionary : null;
+        if(dict == null)
         {
-            APIResponse r = new APIResponse(MiniJSONSS.Json.Deserialize(result) as IDictionary, context, callback);
-            callback(r);
+            // an empty or unreadable reply is an error too: the caller must not wait for ever
+            dict = new Dictionary<string, string>() { { "status", "HTTP Error" }, { "error", "Bad reply" }, { "errorLong", "ERROR: URL=" + url } };
         }
+        callback(new APIResponse(dict, context, callback));
     }
 
     public void SendDuxRequest(string url, IDictionary request, _ResponseCallback callback, object context = null)
