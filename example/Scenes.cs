@@ -255,6 +255,15 @@ namespace Example
             cars.PrevSheet = welcome;
             cars.NextSheet = missions;
 
+            AdOfferSheet offer = Sheet<AdOfferSheet>("Offer", root, out c);
+            cars.Offer = offer;
+            offer.MainMenu = menu;
+            offer.VideoBtn = Add<UIButton>("Video", c);
+            offer.MoreBtn = Add<UIButton>("MoreOffers", c);
+            offer.XPValue = Label("XP", c);
+            offer.XP = Progress<VehicleProgress>("Reward", c, true);
+            offer.XP.Unlock = Unlocked(c);
+
             TeaserSheet teaser = Sheet<TeaserSheet>("Teaser", root, out c);
             teaser.Tex = Add<UITexture>("Teaser", c);
             teaser.TeasersTextures = new[] { new Texture2D(512, 256), new Texture2D(512, 256) };

@@ -1,5 +1,6 @@
 // Stand-in for the IronSource plug-in (rewarded video and offerwall ad service): nothing is ever
-// available and no event fires. Not the plug-in's code.
+// available, so showing a video or the offerwall fails at once with its show-failed event. Not the
+// plug-in's code.
 using System;
 using System.Collections.Generic;
 
@@ -29,6 +30,9 @@ public static class IronSourceEvents
     public static event Action<IronSourcePlacement> onRewardedVideoAdRewardedEvent;
     public static event Action<IronSourceError> onRewardedVideoAdShowFailedEvent, onOfferwallShowFailedEvent, onGetOfferwallCreditsFailedEvent;
     public static event Action<Dictionary<string, object>> onOfferwallAdCreditedEvent;
+
+    internal static void VideoShowFailed() { if (onRewardedVideoAdShowFailedEvent != null) onRewardedVideoAdShowFailedEvent(new IronSourceError()); }
+    internal static void OfferwallShowFailed() { if (onOfferwallShowFailedEvent != null) onOfferwallShowFailedEvent(new IronSourceError()); }
 }
 
 public class IronSource
@@ -39,8 +43,8 @@ public class IronSource
     public void shouldTrackNetworkState(bool track) { }
     public void init(string appKey, params string[] adUnits) { }
     public string getAdvertiserId() { return string.Empty; }
-    public void showRewardedVideo(string placement) { }
+    public void showRewardedVideo(string placement) { IronSourceEvents.VideoShowFailed(); }
     public void onApplicationPause(bool pause) { }
     public void getOfferwallCredits() { }
-    public void showOfferwall() { }
+    public void showOfferwall() { IronSourceEvents.OfferwallShowFailed(); }
 }

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SSTools;
+using static SSTools;
 
 public class AdOfferSheet : MenuSheet
 {
