@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestGame;
 
 namespace Game.Tests
 {
@@ -13,17 +14,6 @@ namespace Game.Tests
             Example.Scenes.Server.Dispose();
             Open();
         }
-
-        static void Open()
-        {
-            PlayerLoop.Load("Menu");
-            PlayerLoop.Run(1f);
-        }
-
-        static MenuSheet Active { get { return Object.FindObjectOfType<MenuSheetManager>().ActiveSheet; } }
-        static LocalPlayer Local { get { return LocalPlayer.Instance(); } }
-        static GameDataProperties Data { get { return Object.FindObjectOfType<GameDataProperties>(); } }
-        static string Notice { get { return Object.FindObjectOfType<SSNotification>()._label.text; } }
 
         /// <summary>What a player has earned: XP, and the city bus's XP and missions opened.</summary>
         static void Earn(int xp, int busXP, int maxMission)

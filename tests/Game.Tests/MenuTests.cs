@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestGame;
 
 namespace Game.Tests
 {
@@ -11,16 +12,6 @@ namespace Game.Tests
             Example.Scenes.Server.Dispose();
             Open();
         }
-
-        static void Open()
-        {
-            PlayerLoop.Load("Menu");
-            PlayerLoop.Run(1f);
-        }
-
-        static MenuSheet Active { get { return Object.FindObjectOfType<MenuSheetManager>().ActiveSheet; } }
-        static LocalPlayer Local { get { return LocalPlayer.Instance(); } }
-        static string Notice { get { return Object.FindObjectOfType<SSNotification>()._label.text; } }
 
         [Fact]
         public void OpensOnWelcomeAndEachButtonGoesToItsSheetAndBack()

@@ -2,26 +2,17 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestGame;
 
 namespace Game.Tests
 {
     public class ServerTests
     {
         static GameServer.Server Server { get { return Example.Scenes.Server; } }
-        static MenuSheet Active { get { return Object.FindObjectOfType<MenuSheetManager>().ActiveSheet; } }
-        static LocalPlayer Local { get { return LocalPlayer.Instance(); } }
-        static GameDataProperties Data { get { return Object.FindObjectOfType<GameDataProperties>(); } }
-        static string Notice { get { return Object.FindObjectOfType<SSNotification>()._label.text; } }
 
         public ServerTests()
         {
             TestGame.Fresh();
-        }
-
-        static void Open()
-        {
-            PlayerLoop.Load("Menu");
-            PlayerLoop.Run(1f);
         }
 
         static void Rename(string name, string password)

@@ -1,19 +1,17 @@
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestGame;
 
 namespace Game.Tests
 {
     public class StoreTests
     {
-        static LocalPlayer Local { get { return LocalPlayer.Instance(); } }
-        static string Notice { get { return Object.FindObjectOfType<SSNotification>()._label.text; } }
 
         public StoreTests()
         {
             TestGame.Fresh();
             Example.Scenes.Server.Dispose();
-            PlayerLoop.Load("Menu");
-            PlayerLoop.Run(1f);
+            Open();
         }
 
         [Fact]

@@ -34,6 +34,18 @@ namespace Game.Tests
             Example.Program.Reset();
         }
 
+        /// <summary>Loads the menu, as the LevelLoader would, and lets it open.</summary>
+        public static void Open()
+        {
+            PlayerLoop.Load("Menu");
+            PlayerLoop.Run(1f);
+        }
+
+        public static MenuSheet Active { get { return UnityEngine.Object.FindObjectOfType<MenuSheetManager>().ActiveSheet; } }
+        public static LocalPlayer Local { get { return LocalPlayer.Instance(); } }
+        public static GameDataProperties Data { get { return UnityEngine.Object.FindObjectOfType<GameDataProperties>(); } }
+        public static string Notice { get { return UnityEngine.Object.FindObjectOfType<SSNotification>()._label.text; } }
+
         /// <summary>A second LocalPlayer, as a later start of the game would make.</summary>
         public static LocalPlayer NewLocalPlayer()
         {
