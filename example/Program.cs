@@ -142,7 +142,7 @@ namespace Example
             string[] parts = target.Split('.', '[', ']');
             Component c = null;
             object w;
-            if (parts.Length == 1 || !target.Contains('.'))
+            if (!target.Contains('.'))
             {
                 GameObject go = Find(target);
                 w = (object)go.GetComponent<UIToggle>() ?? (object)go.GetComponent<UIProgressBar>() ?? go.GetComponent<UIInput>();

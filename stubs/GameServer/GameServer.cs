@@ -85,7 +85,7 @@ namespace GameServer
         }
 
         /// <summary>The answer to a request: its path and its query and form fields (data, serial).</summary>
-        public object Answer(string path, string fields)
+        object Answer(string path, string fields)
         {
             Dictionary<string, string> f = new Dictionary<string, string>();
             foreach (string kv in fields.Split('&', StringSplitOptions.RemoveEmptyEntries))

@@ -6,9 +6,7 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public int width, height;
-
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
 
         Texture2D() { }
     }
@@ -35,7 +33,7 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float width, height;
+        public float width;
     }
 
     public class RectTransform : Component
@@ -45,7 +43,7 @@ namespace UnityEngine
 
     public static class ImageConversion
     {
-        /// <summary>Nothing is decoded: the texture keeps its size; false for no data.</summary>
+        /// <summary>Nothing is decoded; false for no data.</summary>
         public static bool LoadImage(Texture2D tex, byte[] data) { return data != null && data.Length > 0; }
     }
 }
