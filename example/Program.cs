@@ -91,8 +91,9 @@ namespace Example
             Application.quitRequested = false;
             PlayerLoop.Clear();
             Scenes.Register();
-            foreach (Type t in new[] { typeof(LocalPlayer), typeof(AchievementManager) })
+            foreach (Type t in new[] { typeof(LocalPlayer), typeof(AchievementManager), typeof(IAPManager) })
                 t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            PTSGlobals.BillerReady = false;
             typeof(WelcomSheet).GetField("gbFirstTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
         }
 

@@ -258,6 +258,7 @@ namespace Example
             AdOfferSheet offer = Sheet<AdOfferSheet>("Offer", root, out c);
             cars.Offer = offer;
             offer.MainMenu = menu;
+            menu.Offer = offer;
             offer.VideoBtn = Add<UIButton>("Video", c);
             offer.MoreBtn = Add<UIButton>("MoreOffers", c);
             offer.XPValue = Label("XP", c);

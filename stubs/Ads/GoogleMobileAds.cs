@@ -1,4 +1,5 @@
-// Stand-in for the Google Mobile Ads plug-in (ad service): ads never load, so no ad event ever fires.
+// Stand-in for the Google Mobile Ads plug-in (ad service): ads never load, so no ad event ever fires;
+// asking for one is logged to stderr.
 // Not the plug-in's code.
 using System;
 
@@ -32,7 +33,7 @@ namespace GoogleMobileAds.Api
 
         public InterstitialAd(string adUnitId) { }
 
-        public void LoadAd(AdRequest request) { }
+        public void LoadAd(AdRequest request) { Console.Error.WriteLine("Ads: interstitial asked for, none fills"); }
         public bool IsLoaded() { return false; }
         public void Show() { }
         public void Destroy() { }
@@ -44,7 +45,7 @@ namespace GoogleMobileAds.Api
 
         public BannerView(string adUnitId, AdSize size, AdPosition position) { }
 
-        public void LoadAd(AdRequest request) { }
+        public void LoadAd(AdRequest request) { Console.Error.WriteLine("Ads: banner asked for, none fills"); }
         public void Show() { }
         public void Hide() { }
         public void Destroy() { }

@@ -1,5 +1,6 @@
 // Stand-in for Unity IAP (billing service): the store never initialises (OnInitializeFailed), so the
-// game stays unpaid; receipts never validate. The tangles hold no key. Not Unity's code.
+// game stays unpaid; no receipt validates but those a test's own store call issued (TestReceipts).
+// The tangles hold no key. Not Unity's code.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -150,7 +151,14 @@ namespace UnityEngine.Purchasing.Security
     {
         public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
 
-        public IPurchaseReceipt[] Validate(string receipt) { throw new IAPSecurityException("No store to validate against"); }
+        /// <summary>Receipts that a test's own store issued; nothing else adds to them.</summary>
+        public static readonly List<string> TestReceipts = new List<string>();
+
+        public IPurchaseReceipt[] Validate(string receipt)
+        {
+            if (!TestReceipts.Contains(receipt)) throw new IAPSecurityException("No store to validate against");
+            return new IPurchaseReceipt[0];
+        }
     }
 
     public static class GooglePlayTangle
