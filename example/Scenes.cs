@@ -349,7 +349,7 @@ namespace Example
             CarSelectionSheet cars = Sheet<CarSelectionSheet>("Cars", root, out c);
             cars.Shop = shop;
             cars.Layers = new[] { 8, 9, 10, 11 };
-            cars.RenderTexs = new[] { new RenderTexture(), new RenderTexture(), new RenderTexture(), new RenderTexture() };
+            cars.RenderTexs = new[] { new RenderTexture(256, 256, 16), new RenderTexture(256, 256, 16), new RenderTexture(256, 256, 16), new RenderTexture(256, 256, 16) };
             cars._defaultPaint = new Texture2D(256, 256);
             cars.MenuCarsRoot = new GameObject("MenuCars");
             foreach (VehicleProperties vp in gameData.GetComponentsInChildren<VehicleProperties>(true))

@@ -87,7 +87,7 @@ public class TurnSignals : MonoBehaviour
         DirRightMat.SetFloat("_Intensity", InitialIntensity);
 
 		if (_phaseCallback != null)
-			_phaseCallback(_left, _right, false);
+			_phaseCallback(new object[] { _left, _right, false });
     }
 
     void FixedUpdate()
@@ -111,7 +111,7 @@ public class TurnSignals : MonoBehaviour
 					_onphase = false;
 					_phaseTime = Time.time + 0.2f;
 					if (_phaseCallback != null)
-						_phaseCallback(_left, _right, true);
+						_phaseCallback(new object[] { _left, _right, true });
 					_phaseEventDone = false;
                     
 					NGUITools.PlaySound(BlinkAudio, 0.3f);
@@ -126,7 +126,7 @@ public class TurnSignals : MonoBehaviour
 				{
 					_phaseEventDone = true;
 					if (_phaseCallback != null)
-						_phaseCallback(_left, _right, false);
+						_phaseCallback(new object[] { _left, _right, false });
 				}
 
 				if (intensityValue > startValue)
@@ -166,7 +166,7 @@ public class TurnSignals : MonoBehaviour
                         DirRightMat.SetFloat("_Intensity", InitialIntensity);
 
 						if (_phaseCallback != null)
-							_phaseCallback(_left, _right, false);
+							_phaseCallback(new object[] { _left, _right, false });
 	                }
 	            }
 	        }

@@ -50,3 +50,35 @@ public static class GameVehicle
         BiArticulated = 42
     }
 }
+
+// The layers that NPC skeletons move between.
+public enum LayerTable
+{
+    FIGHTER = 10,
+    KILLED = 14
+}
+
+public enum TurnDirection
+{
+    None,
+    Left,
+    Right,
+    Hazards
+}
+
+// A streamed cell's sides, as bits: a set of them is a lane's entries or exits.
+[System.Flags]
+public enum IWDirection
+{
+    IWNorth = 1,
+    IWSouth = 2,
+    IWEast = 4,
+    IWWest = 8
+}
+
+// What a cell's destination serves: a bus stop or a taxi stand.
+public enum IWDestinationType
+{
+    IWDestination1,
+    IWDestination2
+}

@@ -11,6 +11,34 @@ public class UIButton : MonoBehaviour
 
     public bool isEnabled = true;
     public List<EventDelegate> onClick = new List<EventDelegate>();
+    public Color defaultColor = Color.white, hover = Color.white, pressed = Color.white;
+    public string normalSprite;
+
+    /// <summary>Tints the button's sprite with its default colour.</summary>
+    public void UpdateColor(bool instant)
+    {
+        UIWidget w = GetComponent<UIWidget>();
+        if (w != null) w.color = defaultColor;
+    }
+}
+
+/// <summary>Tells of presses and drags on its object; the host calls Press and Drag for a finger.</summary>
+public class UIEventListener : MonoBehaviour
+{
+    public delegate void BoolDelegate(GameObject go, bool state);
+    public delegate void VectorDelegate(GameObject go, Vector2 delta);
+
+    public BoolDelegate onPress;
+    public VectorDelegate onDrag;
+
+    public static UIEventListener Get(GameObject go)
+    {
+        UIEventListener l = go.GetComponent<UIEventListener>();
+        return l != null ? l : go.AddComponent<UIEventListener>();
+    }
+
+    public void Press(bool pressed) { if (onPress != null) onPress(gameObject, pressed); }
+    public void Drag(Vector2 delta) { if (onDrag != null) onDrag(gameObject, delta); }
 }
 
 public class UIToggle : MonoBehaviour

@@ -140,4 +140,24 @@ public static class NGUITools
     }
 
     public static void SetActive(GameObject go, bool state, bool compatibilityMode) { go.SetActive(state); }
+
+    public static void PlaySound(AudioClip clip, float volume) { }
+
+    public static T AddMissingComponent<T>(this GameObject go) where T : Component
+    {
+        T c = go.GetComponent<T>();
+        return c != null ? c : go.AddComponent<T>();
+    }
+}
+
+public static class NGUIMath
+{
+    /// <summary>The widgets' bounds under the transform, in world space.</summary>
+    public static Bounds CalculateAbsoluteWidgetBounds(Transform t)
+    {
+        Bounds b = new Bounds(t.position, Vector3.zero);
+        foreach (UIWidget w in t.GetComponentsInChildren<UIWidget>())
+            b.Encapsulate(new Bounds(w.transform.position, Vector3.Scale(w.transform.lossyScale, new Vector3(w.localSize.x, w.localSize.y, 0f))));
+        return b;
+    }
 }

@@ -72,7 +72,23 @@ public abstract class UITweener : MonoBehaviour
         onFinished.Add(del);
     }
 
+    public void SetOnFinished(EventDelegate.Callback call) { SetOnFinished(new EventDelegate(call)); }
+    public void AddOnFinished(EventDelegate.Callback call) { onFinished.Add(new EventDelegate(call)); }
+
     public void RemoveOnFinished(EventDelegate del) { onFinished.Remove(del); }
+}
+
+public class TweenTransform : UITweener
+{
+    public Transform from;
+    public Transform to;
+
+    protected override void OnUpdate(float factor)
+    {
+        if (from == null || to == null) return;
+        transform.position = Vector3.Lerp(from.position, to.position, factor);
+        transform.rotation = Quaternion.Slerp(from.rotation, to.rotation, factor);
+    }
 }
 
 public class TweenAlpha : UITweener

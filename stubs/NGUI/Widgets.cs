@@ -13,7 +13,14 @@ public class UIWidget : MonoBehaviour
     public AnchorPoint topAnchor = new AnchorPoint();
     public AnchorPoint bottomAnchor = new AnchorPoint();
 
+    public Vector2 localSize = new Vector2(100f, 40f);
+
     public void UpdateAnchors() { }
+
+    public Transform cachedTransform { get { return transform; } }
+
+    /// <summary>Drawn: enabled, in an active object, not faded out.</summary>
+    public bool isVisible { get { return enabled && gameObject.activeInHierarchy && alpha > 0.001f; } }
 }
 
 public class UILabel : UIWidget

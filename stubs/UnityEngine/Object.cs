@@ -13,6 +13,7 @@ namespace UnityEngine
         string _name;
 
         public virtual string name { get { return _name; } set { _name = value; } }
+        public HideFlags hideFlags;
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
@@ -36,6 +37,9 @@ namespace UnityEngine
         public static void Destroy(Object o, float t = 0f) { PlayerLoop.Destroy(o, t); }
 
         public static void DestroyImmediate(Object o) { PlayerLoop.DestroyNow(o); }
+
+        [Obsolete("Use Object.Destroy")]
+        public static void DestroyObject(Object o, float t = 0f) { Destroy(o, t); }
 
         public static void DontDestroyOnLoad(Object o)
         {
@@ -86,6 +90,12 @@ namespace UnityEngine
         readonly Transform _transform;
 
         public int layer;
+        public string tag = "Untagged";
+
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            return PlayerLoop.objects.FindAll(g => g.tag == tag && g.activeInHierarchy).ToArray();
+        }
 
         public GameObject() : this("New Game Object") { }
 
@@ -136,6 +146,13 @@ namespace UnityEngine
             return default(T);
         }
 
+        public T[] GetComponents<T>()
+        {
+            List<T> l = new List<T>();
+            foreach (Component c in components) if (c is T t) l.Add(t);
+            return l.ToArray();
+        }
+
         public Component GetComponent(Type type)
         {
             foreach (Component c in components) if (type.IsInstanceOfType(c)) return c;
@@ -172,6 +189,12 @@ namespace UnityEngine
             return default(T);
         }
 
+        /// <summary>Calls the method of that name on every live script of this object.</summary>
+        public void SendMessage(string method, object value)
+        {
+            foreach (MonoBehaviour b in GetComponents<MonoBehaviour>()) if (b.live) PlayerLoop.Send(b, method, value);
+        }
+
         public static GameObject Find(string name)
         {
             foreach (GameObject go in PlayerLoop.objects)
@@ -186,6 +209,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
+        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
@@ -223,8 +247,20 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
     }
 
+    [Flags]
+    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
+
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
+
+    public sealed class HideInInspector : Attribute { }
+    public sealed class ExecuteInEditMode : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public RequireComponent(Type type) { }
+    }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class CreateAssetMenuAttribute : Attribute { }

@@ -58,6 +58,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> doomed = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
         static readonly List<KeyValuePair<AsyncOperation, string>> loads = new List<KeyValuePair<AsyncOperation, string>>();
+        static readonly HashSet<AsyncOperation> additive = new HashSet<AsyncOperation>();
         static string _pendingScene;
         static int _building;
         static float _fixedTime;
@@ -251,7 +252,7 @@ namespace UnityEngine
                 if (l.Key.progress >= 0.9f)
                 {
                     loads.Remove(l);
-                    Load(l.Value);
+                    Load(l.Value, additive.Remove(l.Key));
                     l.Key.progress = 1f;
                     l.Key.isDone = true;
                 }
@@ -267,6 +268,7 @@ namespace UnityEngine
             for (_fixedTime += Time.deltaTime; _fixedTime >= Time.fixedDeltaTime; _fixedTime -= Time.fixedDeltaTime)
             {
                 Call("FixedUpdate");
+                Physics.Step();
             }
             Call("Update");
             RunCoroutines(false);
@@ -336,28 +338,34 @@ namespace UnityEngine
 
         internal static void LoadLater(string name) { _pendingScene = name; }
 
-        internal static AsyncOperation LoadAsync(string name)
+        internal static AsyncOperation LoadAsync(string name, LoadSceneMode mode)
         {
             AsyncOperation op = new AsyncOperation();
+            if (mode == LoadSceneMode.Additive) additive.Add(op);
             loads.Add(new KeyValuePair<AsyncOperation, string>(op, name));
             return op;
         }
 
-        /// <summary>Unloads the scene's objects (not those kept by DontDestroyOnLoad) and builds the named scene.</summary>
-        public static void Load(string name)
+        /// <summary>Unloads the scene's objects (not those kept by DontDestroyOnLoad) and builds the named scene;
+        /// an additive scene's objects join those there.</summary>
+        public static void Load(string name, bool add = false)
         {
             if (name == null || !Scenes.TryGetValue(name, out Action make))
             {
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
                 return;
             }
-            foreach (GameObject go in objects.ToArray())
+            if (!add)
             {
-                if (go.transform.parent == null && !go.dontDestroy) DestroyNow(go);
+                foreach (GameObject go in objects.ToArray())
+                {
+                    if (go.transform.parent == null && !go.dontDestroy) DestroyNow(go);
+                }
+                foreach (string key in Scenes.Keys) if (string.Equals(key, name, StringComparison.OrdinalIgnoreCase)) SceneManager.active = key;
+                Time.levelStart = Time.time;
             }
-            foreach (string key in Scenes.Keys) if (string.Equals(key, name, StringComparison.OrdinalIgnoreCase)) SceneManager.active = key;
-            Time.levelStart = Time.time;
             Build(make);
+            SceneManager.Loaded(name, add ? LoadSceneMode.Additive : LoadSceneMode.Single);
         }
     }
 }

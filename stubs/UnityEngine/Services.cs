@@ -13,6 +13,7 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float fixedDeltaTime = 0.02f;
+        public static float timeScale = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup { get { return time; } }
         public static float timeSinceLevelLoad { get { return time - levelStart; } }
@@ -23,7 +24,7 @@ namespace UnityEngine
 
         internal static void Advance()
         {
-            deltaTime = step;
+            deltaTime = step * timeScale;
             time += deltaTime;
             frameCount++;
         }
@@ -31,15 +32,38 @@ namespace UnityEngine
 
     public enum KeyCode { None = 0, Backspace = 8, Space = 32, Escape = 27 }
 
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public int fingerId;
+        public Vector2 position;
+        public TouchPhase phase;
+    }
+
     public static class Input
     {
         static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
+        static readonly HashSet<string> _buttonsDown = new HashSet<string>(), _buttonsUp = new HashSet<string>();
 
         public static Vector3 acceleration;
+        public static Touch[] touches = new Touch[0];
+        public static int touchCount { get { return touches.Length; } }
+
+        /// <summary>The names of the game controllers plugged in; the host sets them.</summary>
+        public static string[] joysticks = new string[0];
+
+        public static string[] GetJoystickNames() { return joysticks; }
 
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
         public static float GetAxis(string name) { return _axes.TryGetValue(name, out float v) ? v : 0f; }
+        public static float GetAxisRaw(string name) { return GetAxis(name); }
+        public static bool GetButtonDown(string name) { return _buttonsDown.Contains(name); }
+        public static bool GetButtonUp(string name) { return _buttonsUp.Contains(name); }
+
+        /// <summary>A controller button goes down (or up) for the next frame.</summary>
+        public static void PressButton(string name, bool down) { (down ? _buttonsDown : _buttonsUp).Add(name); }
 
         /// <summary>The key is down for the next frame.</summary>
         public static void PressKey(KeyCode key) { _down.Add(key); }
@@ -47,7 +71,12 @@ namespace UnityEngine
         /// <summary>The axis holds this value until it is set again.</summary>
         public static void SetAxis(string name, float value) { _axes[name] = value; }
 
-        internal static void EndFrame() { _down.Clear(); }
+        internal static void EndFrame()
+        {
+            _down.Clear();
+            _buttonsDown.Clear();
+            _buttonsUp.Clear();
+        }
     }
 
     public static class PlayerPrefs
@@ -88,6 +117,7 @@ namespace UnityEngine
         public static void Log(object message) { Console.Error.WriteLine(message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
         public static void LogException(Exception e) { Console.Error.WriteLine("Exception: " + e); }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
     }
 
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
@@ -96,6 +126,7 @@ namespace UnityEngine
     {
         public static int targetFrameRate = -1;
         public static bool runInBackground;
+        public static bool isPlaying = true;
         public static ThreadPriority backgroundLoadingPriority = ThreadPriority.BelowNormal;
         public static string identifier = "com.jallerel.pts";
 
@@ -171,6 +202,21 @@ namespace UnityEngine.SceneManagement
         /// <summary>Loads the scene at the start of the next frame.</summary>
         public static void LoadScene(string sceneName) { PlayerLoop.LoadLater(sceneName); }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return PlayerLoop.LoadAsync(sceneName); }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { return PlayerLoop.LoadAsync(sceneName, mode); }
+
+        /// <summary>Told of each scene once its objects are built.</summary>
+        public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        internal static void Loaded(string name, LoadSceneMode mode)
+        {
+            if (sceneLoaded != null) sceneLoaded(new Scene { name = name }, mode);
+        }
     }
+
+    public enum LoadSceneMode { Single, Additive }
+}
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 }

@@ -63,6 +63,18 @@ namespace UnityEngine
             return o;
         }
 
+        /// <summary>Where the game's own resource files (maps) are; the host sets it.</summary>
+        public static string Folder = "Resources";
+
+        /// <summary>A text resource: the file of that name (any extension) under Folder, or null.</summary>
+        public static Object Load(string path)
+        {
+            string dir = System.IO.Path.Combine(Folder, System.IO.Path.GetDirectoryName(path) ?? "");
+            string[] found = System.IO.Directory.Exists(dir) ? System.IO.Directory.GetFiles(dir, System.IO.Path.GetFileName(path) + ".*") : new string[0];
+            if (found.Length == 0) return null;
+            return new TextAsset { name = path, text = System.IO.File.ReadAllText(found[0]) };
+        }
+
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { progress = 1f, isDone = true }; }
     }
 }

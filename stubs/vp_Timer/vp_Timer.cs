@@ -6,6 +6,7 @@ using UnityEngine;
 public class vp_Timer : MonoBehaviour
 {
     public delegate void Callback();
+    public delegate void ArgCallback(object arg);
 
     Callback _callback;
     float _due;
@@ -20,6 +21,11 @@ public class vp_Timer : MonoBehaviour
         t._left = Mathf.Max(1, iterations);
         t._interval = interval;
         return t;
+    }
+
+    public static vp_Timer In(float delay, ArgCallback callback, object arg, int iterations = 1, float interval = 0f)
+    {
+        return In(delay, () => callback(arg), iterations, interval);
     }
 
     void Update()

@@ -40,11 +40,14 @@ public class VehicleProperties : MonoBehaviour
 
     public ExtraSection[] Sections;
     public StreamingMeshData[] MeshAssets;
+    public GameObject Prefab;
+    public float[] SeatPos = { 0.5f, 0.5f, 0.5f };
 
     public int DataIdx { get; set; }
     public int XP { get; set; }
     public int ActiveLevel { get; set; }
     public int ActivePaint { get; set; }
+    public int StationCam { get; set; }
 
     public LevelProperties GetActiveLevel()
     {
@@ -101,6 +104,8 @@ public class VehicleProperties : MonoBehaviour
             data.Add("xp", XP);
             data.Add("level", ActiveLevel);
             data.Add("paint", ActivePaint);
+            data.Add("seat", new List<float>(SeatPos));
+            data.Add("stationcam", StationCam);
             data.Add("upgrades", upgrades);
             data.Add("levels", levels);
             return data;
@@ -111,6 +116,12 @@ public class VehicleProperties : MonoBehaviour
             XP = SSTools.GetDictInt("xp", data);
             ActiveLevel = SSTools.GetDictInt("level", data);
             ActivePaint = SSTools.GetDictInt("paint", data);
+            StationCam = SSTools.GetDictInt("stationcam", data);
+            IList seat = data["seat"] as IList;
+            for (int i = 0; seat != null && i < seat.Count && i < SeatPos.Length; i++)
+            {
+                SeatPos[i] = System.Convert.ToSingle(seat[i]);
+            }
 
             IList upgrades = data["upgrades"] as IList;
             for (int i = 0; upgrades != null && i < upgrades.Count && i < Upgrades.Length; i++)

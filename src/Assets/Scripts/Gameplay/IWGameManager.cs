@@ -1,4 +1,3 @@
-using Reporting;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System;

@@ -1,4 +1,3 @@
-using Reporting;
 using UnityEngine;
 
 public class IWXmasTree : IWAsset

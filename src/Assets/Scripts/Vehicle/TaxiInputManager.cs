@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Eppy;
-using SSTools;
+using static SSTools;
 
 public class TaxiInputManager : BusInputManager {
 

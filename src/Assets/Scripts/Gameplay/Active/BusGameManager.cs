@@ -106,7 +106,7 @@ public class BusGameManager : CarGameManager
         {
             if (_stats == null)
             {
-                _stats = LocalPlayer.Instance().ActiveProfile.AddStats();
+                _stats = global::LocalPlayer.Instance().ActiveProfile.AddStats();
             }
             return _stats;
         }

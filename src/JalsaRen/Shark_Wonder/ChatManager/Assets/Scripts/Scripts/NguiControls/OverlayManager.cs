@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using SSTools;
+using static SSTools;
 using UnityEngine;
 
 public class OverlayManager : MonoBehaviour

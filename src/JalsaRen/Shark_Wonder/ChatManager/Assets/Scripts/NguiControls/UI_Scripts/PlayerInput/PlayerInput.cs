@@ -1,5 +1,5 @@
 using System.Collections;
-using SSTools;
+using static SSTools;
 using UnityEngine;
 
 public abstract class PlayerInput : MonoBehaviour
@@ -310,7 +310,7 @@ public abstract class PlayerInput : MonoBehaviour
 	{
 		if (_GearboxAction != null)
 		{
-			_GearboxAction(false, 1);
+			_GearboxAction(new object[] { false, 1 });
 		}
 	}
 
@@ -318,7 +318,7 @@ public abstract class PlayerInput : MonoBehaviour
 	{
 		if (_GearboxAction != null)
 		{
-			_GearboxAction(false, -1);
+			_GearboxAction(new object[] { false, -1 });
 		}
 	}
 
@@ -329,11 +329,11 @@ public abstract class PlayerInput : MonoBehaviour
 		{
 			if (component.IntValue < 0)
 			{
-				_GearboxAction(true, _drivetrain.firstReverse);
+				_GearboxAction(new object[] { true, _drivetrain.firstReverse });
 			}
 			else
 			{
-				_GearboxAction(true, component.IntValue + _drivetrain.first);
+				_GearboxAction(new object[] { true, component.IntValue + _drivetrain.first });
 			}
 		}
 	}
