@@ -73,13 +73,37 @@ namespace Example
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
                     PlayerLoop.Frame();
                     break;
+                case "click":
+                    // a tap on a HUD button: its onClick runs with NGUI's current button set
+                    UIButton.current = Find(w[1]).GetComponent<UIButton>();
+                    EventDelegate.Execute(UIButton.current.onClick);
+                    UIButton.current = null;
+                    PlayerLoop.Frame();
+                    break;
+                case "hold":
+                case "release":
+                    // a finger down on (or up from) a pedal, steering or horn button
+                    UIEventListener.Get(Find(w[1])).Press(w[0] == "hold");
+                    PlayerLoop.Frame();
+                    break;
+                case "gamepad":
+                    // a game controller plugged in (its name), or "none"
+                    Input.joysticks = w[1] == "none" ? new string[0] : new[] { w[1] };
+                    break;
+                case "button":
+                    // a controller button pressed for a frame, then let go
+                    Input.PressButton(w[1], true);
+                    PlayerLoop.Frame();
+                    Input.PressButton(w[1], false);
+                    PlayerLoop.Frame();
+                    break;
                 case "axis":
                     float v = float.Parse(w[2], CultureInfo.InvariantCulture);
                     if (w[1] == "tilt") Input.acceleration = new Vector3(v, 0f, 0f);
                     else Input.SetAxis(w[1], v);
                     break;
                 default:
-                    Console.WriteLine("unknown command: " + w[0] + " (wait, show, press, set, scroll, key, axis, restart, quit)");
+                    Console.WriteLine("unknown command: " + w[0] + " (wait, show, press, set, click, hold, release, scroll, key, axis, gamepad, button, restart, quit)");
                     break;
             }
             return true;
@@ -91,7 +115,8 @@ namespace Example
             Application.quitRequested = false;
             PlayerLoop.Clear();
             Scenes.Register();
-            foreach (Type t in new[] { typeof(LocalPlayer), typeof(AchievementManager), typeof(IAPManager) })
+            Time.timeScale = 1f;
+            foreach (Type t in new[] { typeof(LocalPlayer), typeof(AchievementManager), typeof(IAPManager), typeof(UIHelper) })
                 t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             PTSGlobals.BillerReady = false;
             typeof(WelcomSheet).GetField("gbFirstTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
@@ -124,10 +149,38 @@ namespace Example
                     if (!named.Contains(c) && !(c is UIButton)) Widget(c.name, c, named);
                 }
             }
+            CarGameManager level = UnityEngine.Object.FindObjectOfType<CarGameManager>();
+            Drivetrain dt = level != null && level.LocalVehicle != null ? level.LocalVehicle.GetComponent<Drivetrain>() : null;
+            if (dt != null)
+            {
+                string gear = dt.gear == dt.firstReverse ? "R" : dt.gear == dt.neutral ? "N" : (dt.gear - dt.first + 1).ToString();
+                Vector3 p = dt.transform.position;
+                TurnSignals ts = dt.GetComponent<TurnSignals>();
+                string signals = ts == null ? "none" : ts.Hazards ? "hazards" : ts.Left ? "left" : ts.Right ? "right" : "off";
+                BusInputManager bim = dt.GetComponent<BusInputManager>();
+                string doors = bim != null && bim.DoorsAnimator != null && bim.DoorsAnimator.GetBool("OpenDoors") ? "open" : "closed";
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "vehicle: {0} speed {1:0} km/h, gear {2}, engine {3}, signals {4}, doors {5}, at ({6:0.0}, {7:0.0}, {8:0.0}) heading {9:0}",
+                    level.GameData.GetVehicle(level.Local.VehicleID).Name, dt.FakeVeloKmh, gear, dt.rpm >= dt.minRPM ? "on" : "off", signals, doors, p.x, p.y, p.z, dt.transform.eulerAngles.y));
+            }
+            foreach (UIButton b in UnityEngine.Object.FindObjectsOfType<UIButton>())
+            {
+                // a lit HUD button: a signal, the hazards, an open door, the handbrake or headlights
+                UIWidget w = b.GetComponent<UIWidget>();
+                UILabel l = b.GetComponentInChildren<UILabel>();
+                Color c = w != null && !Same(w.color, Color.white) ? w.color : !Same(b.defaultColor, Color.white) ? b.defaultColor : l != null && !Same(l.color, Color.white) && l.text != "" && !char.IsDigit(l.text[0]) ? l.color : Color.white;
+                if (!Same(c, Color.white)) Console.WriteLine("hud: " + b.name + " " + ColorName(c));
+            }
             foreach (SSNotification n in UnityEngine.Object.FindObjectsOfType<SSNotification>())
             {
                 if (n._label.text.Length > 0) Console.WriteLine("notice: " + n._label.text);
             }
+        }
+
+        static bool Same(Color a, Color b) { return Math.Abs(a.r - b.r) + Math.Abs(a.g - b.g) + Math.Abs(a.b - b.b) < 0.01f; }
+
+        static string ColorName(Color c)
+        {
+            return Same(c, Color.red) ? "red" : Same(c, Color.green) ? "green" : Same(c, Color.blue) ? "blue" : Same(c, new Color(1f, 0.6f, 0f)) ? "orange" : "lit";
         }
 
         static void Widget(string name, object w, System.Collections.Generic.HashSet<object> named)

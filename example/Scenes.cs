@@ -19,7 +19,7 @@ namespace Example
         }
     }
 
-    public static class Scenes
+    public static partial class Scenes
     {
         /// <summary>The game's server, a stand-in on this machine that the menu's APIManager talks to.</summary>
         public static GameServer.Server Server;
@@ -42,8 +42,8 @@ namespace Example
             PlayerLoop.Scenes["Intro"] = Intro;
             PlayerLoop.Scenes["LevelLoader"] = LevelLoader;
             PlayerLoop.Scenes["Menu"] = Menu;
-            // The levels' scenes, empty until the driving scene is joined.
-            PlayerLoop.Scenes["TrainingTrack"] = delegate { };
+            PlayerLoop.Scenes["TrainingTrack"] = Training;
+            // The city's scene, empty until the streamed city is joined.
             PlayerLoop.Scenes["IW_World"] = delegate { };
         }
 
@@ -375,6 +375,15 @@ namespace Example
             cars.XPValue = Label("XP", c);
             cars.PaintContainer = Add<UIWidget>("Paints", c);
             cars.UpgradeContainer = Add<UIWidget>("Upgrades", c);
+            for (int i = 0; i < 4; i++)
+            {
+                VehicleUpgradeHelper vuh = Add<VehicleUpgradeHelper>("Upgrade" + (i + 1), cars.UpgradeContainer.transform);
+                vuh.Face = Add<UISprite>("Face", vuh.transform);
+                vuh.Locked = new GameObject("Padlock");
+                vuh.Locked.transform.SetParent(vuh.transform);
+                vuh.gameObject.AddComponent<UIButton>();
+                vuh.gameObject.AddComponent<UIToggle>().onChange.Add(new EventDelegate(vuh.OnUpgradeChanged));
+            }
             for (int i = 0; i < 2; i++)
             {
                 PaintHelper ph = Add<PaintHelper>("Paint" + (i + 1), cars.PaintContainer.transform);
@@ -384,13 +393,6 @@ namespace Example
                 UIToggle t = ph.gameObject.AddComponent<UIToggle>();
                 t.group = 7;
                 t.onChange.Add(new EventDelegate(ph.OnPaintSelected));
-
-                VehicleUpgradeHelper vuh = Add<VehicleUpgradeHelper>("Upgrade" + (i + 1), cars.UpgradeContainer.transform);
-                vuh.Face = Add<UISprite>("Face", vuh.transform);
-                vuh.Locked = new GameObject("Padlock");
-                vuh.Locked.transform.SetParent(vuh.transform);
-                vuh.gameObject.AddComponent<UIButton>();
-                vuh.gameObject.AddComponent<UIToggle>().onChange.Add(new EventDelegate(vuh.OnUpgradeChanged));
             }
             cars.EditDisplayBtn = Add<UIButton>("EditDisplay", c);
             cars.LCDInput = new GameObject("DisplayTexts");
@@ -406,7 +408,7 @@ namespace Example
         {
             GameObject car = new GameObject(name + " model");
             car.SetActive(false);
-            Add<Renderer>("Body", car.transform).sharedMaterials = new[] { new Material(null) };
+            Add<Renderer>("Body", car.transform).sharedMaterials = new[] { new Material(null), new Material(null), new Material(null), new Material(null), new Material(null) };
             LCDHelper lcd = Add<LCDHelper>("Displays", car.transform);
             lcd.Long = new[] { Add<LCDText>("RouteName", lcd.transform) };
             lcd.Short = new[] { Add<LCDText>("RouteNumber", lcd.transform) };
@@ -457,7 +459,8 @@ namespace Example
         }
 
         /// <summary>The GameData prefab: two buses (the second locked until 1500 XP) and a taxi, each with
-        /// two paints, two upgrades and two levels of four missions, the second opened by the first.</summary>
+        /// two paints, four upgrades and two levels of four missions: Training (a free drive, two routes and a
+        /// race on "TrainingTrack"), then the City ("IW_World"), opened by three Training missions.</summary>
         public static GameObject GameData()
         {
             GameObject data = new GameObject("GameData");
@@ -476,17 +479,18 @@ namespace Example
             vp.Name = name;
             vp.SpriteName = name.Replace(" ", "");
             vp.UnlockCost = cost;
-            LevelProperties training = Level(vp, "Training", 2, mode);
-            LevelProperties city = Level(vp, "City", 0, mode);
-            city.MaxMission = 0;
-            city.UnlockMission = 3;
-            city.UnlockLevel = training;
-            vp.Levels = new[] { city, training };
+            LevelProperties city = Level(vp, "City", 0, mode, mode, mode, GameMode.eFreedrive);
+            LevelProperties training = Level(vp, "Training", 2, GameMode.eFreedrive, mode, mode, GameMode.eRace);
+            training.MaxMission = 0;
+            training.UnlockMission = 3;
+            training.UnlockLevel = city;
+            vp.Levels = new[] { training, city };
             vp.Paints = new[] { Paint(vp, "White", 0), Paint(vp, "Red", 200) };
-            vp.Upgrades = new[] { Upgrade(vp, "Air conditioning", 300), Upgrade(vp, "Seatbelt", 100) };
+            vp.Upgrades = new[] { Upgrade(vp, "Air conditioning", 300), Upgrade(vp, "Seatbelt", 100), Upgrade(vp, "Brakes", 600), Upgrade(vp, "Engine", 900) };
+            vp.Prefab = VehiclePrefab(vp);
         }
 
-        static LevelProperties Level(VehicleProperties vp, string name, int id, GameMode mode)
+        static LevelProperties Level(VehicleProperties vp, string name, int id, params GameMode[] modes)
         {
             LevelData ld = ScriptableObject.CreateInstance<LevelData>();
             ld.Name = name;
@@ -495,7 +499,7 @@ namespace Example
             ld.Missions = new MissionData[4];
             for (int i = 0; i < ld.Missions.Length; i++)
             {
-                ld.Missions[i] = new MissionData { Mode = i == 3 ? GameMode.eFreedrive : mode, MaxStops = i + 1 };
+                ld.Missions[i] = new MissionData { Mode = modes[i], MaxStops = i + 1 };
             }
             LevelProperties level = Add<LevelProperties>(name, vp.transform);
             level.LevelData = ld;

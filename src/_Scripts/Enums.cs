@@ -31,7 +31,8 @@ public enum GameMode
     eBus,
     eTaxi,
     eRace,
-    eRoute,
+    // The bus route missions: the menu and the missions' data name them eBus, the levels eRoute.
+    eRoute = eBus,
     eStory,
     ePPK
 }

@@ -143,10 +143,15 @@ namespace UnityEngine
 
         static bool Live(Collider c) { return c != null && c.enabled && c.gameObject.activeInHierarchy; }
 
+        /// <summary>To each collider's object and, when another, to the object of its Rigidbody.</summary>
         static void Send(KeyValuePair<Collider, Collider> p, string message)
         {
-            p.Key.gameObject.SendMessage(message, p.Value);
-            p.Value.gameObject.SendMessage(message, p.Key);
+            foreach (var c in new[] { p, new KeyValuePair<Collider, Collider>(p.Value, p.Key) })
+            {
+                c.Key.gameObject.SendMessage(message, c.Value);
+                Rigidbody body = c.Key.GetComponentInParent<Rigidbody>();
+                if (body != null && body.gameObject != c.Key.gameObject) body.gameObject.SendMessage(message, c.Value);
+            }
         }
     }
 }

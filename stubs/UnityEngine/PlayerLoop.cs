@@ -265,11 +265,15 @@ namespace UnityEngine
                     Send(b, "Start");
                 }
             }
-            for (_fixedTime += Time.deltaTime; _fixedTime >= Time.fixedDeltaTime; _fixedTime -= Time.fixedDeltaTime)
+            float frame = Time.deltaTime;
+            for (_fixedTime += frame; _fixedTime >= Time.fixedDeltaTime; _fixedTime -= Time.fixedDeltaTime)
             {
+                // as in Unity, deltaTime in a physics step is the step's time
+                Time.deltaTime = Time.fixedDeltaTime;
                 Call("FixedUpdate");
                 Physics.Step();
             }
+            Time.deltaTime = frame;
             Call("Update");
             RunCoroutines(false);
             Call("LateUpdate");
@@ -285,11 +289,10 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        /// <summary>Runs frames until that much game time has passed.</summary>
+        /// <summary>Runs frames for that much real time (game time stands while timeScale is 0).</summary>
         public static void Run(float seconds)
         {
-            float end = Time.time + seconds;
-            while (Time.time < end - 0.0001f && !Application.quitRequested) Frame();
+            for (int i = (int)Math.Round(seconds / Time.step); i > 0 && !Application.quitRequested; i--) Frame();
         }
 
         internal static void Destroy(Object o, float t)

@@ -73,7 +73,7 @@ namespace Game.Tests
             Earn(100, 0, 2);
             Local.Gearbox = GearboxType.eManual;
             TestGame.Do("press WelcomSheet.OnNextButton", "wait 1", "press CarSelectionSheet.OnNextButton", "wait 1");
-            Assert.Equal("City", ((MissionsSheet)Active).LevelName.text);
+            Assert.Equal("Training", ((MissionsSheet)Active).LevelName.text);
             TestGame.Do("set Mission3 true");
             Assert.Same(Data.GetVehicle(0).Levels[0].LevelData.Missions[2], Local.ActiveMission);
             Assert.Equal("3 bus stops!", Notice);
@@ -86,7 +86,7 @@ namespace Game.Tests
             TestGame.Do("press UICenterOnChild.CenterOn Level(Clone)[1]", "press MissionsSheet.OnNextButton", "wait 1");
             Assert.IsType<MissionsSheet>(Active);
             TestGame.Do("press UICenterOnChild.CenterOn Level(Clone)[0]", "press MissionsSheet.OnNextButton", "wait 2");
-            Assert.Equal("IW_World", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("TrainingTrack", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
 
         [Fact]
@@ -99,7 +99,7 @@ namespace Game.Tests
             TestGame.Do("set SelectInputSheet.PlayerInput[1] true OnPlayerInputChanged", "press SelectInputSheet.OnNextButton", "wait 1");
             Assert.IsType<GearboxSheet>(Active);
             TestGame.Do("set GearboxSheet.Gearbox[2] true OnGearboxChanged", "press GearboxSheet.OnNextButton", "wait 2");
-            Assert.Equal("IW_World", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("TrainingTrack", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 
             LocalPlayer second = TestGame.NewLocalPlayer();
             Assert.True(second.Load(TestGame.NewGameData()));
@@ -162,19 +162,19 @@ namespace Game.Tests
         {
             GameDataProperties data = TestGame.NewGameData();
             VehicleProperties bus = data.GetVehicle(0);
-            LevelProperties city = bus.Levels[0], training = bus.Levels[1];
+            LevelProperties first = bus.Levels[0], next = bus.Levels[1];
             bus.AdvanceMission();
-            Assert.Equal(1, city.ActiveMission);
-            Assert.Equal(1, city.MaxMission);
-            Assert.Equal(-1, training.MaxMission);
+            Assert.Equal(1, first.ActiveMission);
+            Assert.Equal(1, first.MaxMission);
+            Assert.Equal(-1, next.MaxMission);
             bus.AdvanceMission();
             bus.AdvanceMission();
-            Assert.Equal(0, training.MaxMission);
+            Assert.Equal(0, next.MaxMission);
             Assert.Equal(1, bus.ActiveLevel);
             bus.ActiveLevel = 0;
             bus.AdvanceMission();
-            Assert.Equal(3, city.ActiveMission);
-            Assert.Equal(3, city.MaxMission);
+            Assert.Equal(3, first.ActiveMission);
+            Assert.Equal(3, first.MaxMission);
             Assert.Equal(0, bus.ActiveLevel);
         }
 

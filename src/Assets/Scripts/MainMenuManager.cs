@@ -17,6 +17,8 @@ public class MainMenuManager : GameManager
 	protected override void Start()
 	{
 		base.Start();
+		// A level entered from the menu plays the chosen mission (a level scene started alone tries its own Mode).
+		_local.RealGameplay = true;
 
 		foreach (MenuSheet sheet in SheetManager.GetComponentsInChildren<MenuSheet>(true)) {
 			sheet.Initialize(SheetManager, API, _local, GameData);
