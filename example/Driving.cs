@@ -32,16 +32,15 @@ namespace Example
             BoxCollider floor = ground.AddComponent<BoxCollider>();
             floor.center = new Vector3(0f, -0.5f, 0f);
             floor.size = new Vector3(2000f, 1f, 2000f);
-            GameObject spawn = new GameObject("SpawnPoint");
-            spawn.transform.position = new Vector3(0f, 2f, 0f);
 
             BusGameManager bgm = Add<BusGameManager>("_GameManager_");
             bgm.GameDataPrefab = GameData();
-            bgm.LocalSpawnPoints = new[] { spawn };
             bgm.AdditiveLevels = new string[0];
             bgm.Races = new CheckpointRace[0];
-            bgm.Passengers = new GameObject[0];
+            bgm.Passengers = new[] { Passenger() };
             bgm.DirectionalLight = Add<Light>("Sun");
+            bgm.gameObject.AddComponent<BusProRoute>();
+            TrainingRoads(bgm);
 
             Camera cam = Add<Camera>("MainCamera");
             cam.tag = "MainCamera";
@@ -51,6 +50,7 @@ namespace Example
             cam.gameObject.AddComponent<TweenTransform>().enabled = false;
             bgm.MainCamera = cam;
             bgm.PhotoCamera = Add<Camera>("PhotoCamera");
+            Climate(bgm.DirectionalLight, cam);
 
             // The HUD sits away from the ground so that its colliders touch nothing.
             Transform hud = new GameObject("HUD").transform;
@@ -74,6 +74,7 @@ namespace Example
             fade.enabled = false;
             bgm.Notification._label = Label("Notice", bgm.Notification.transform);
             bgm.ScoreLabel = Label("Score", hud, "0");
+            bgm.ScoreLabel.gameObject.AddComponent<TweenScale>().enabled = false;
             bgm.SpeedLabel = Label("Speed", hud, "0");
             bgm.TimeLabel = Label("Time", hud);
             bgm.DebugLabel = Label("Debug", hud);
@@ -81,6 +82,8 @@ namespace Example
             bgm.Replay = Panel("Replay", hud);
             bgm.ReplaySlider = Add<UISlider>("ReplaySlider", bgm.Replay.transform);
             bgm.ReplayCameras = new[] { Add<UIToggle>("ReplayCamera1", bgm.Replay.transform), Add<UIToggle>("ReplayCamera2", bgm.Replay.transform) };
+            bgm.ReplayCameras[0].gameObject.AddComponent<Tag>().IntValue = 0;
+            bgm.ReplayCameras[1].gameObject.AddComponent<Tag>().IntValue = 1;
             bgm.ReplayContinue = Button("ReplayContinue", bgm.Replay.transform, null, "Continue");
             bgm.Replay.SetActive(false);
 
@@ -135,6 +138,137 @@ namespace Example
                 Controls<ButtonPlayerInput>("ButtonInput", hud),
                 Controls<AxisPlayerInput>("AxisInput", hud)
             };
+        }
+
+        /// <summary>The track's roads: a loop of lanes (north from the spawn point at the origin, east at
+        /// z 240, south at x 100, west at z 0) with a road across at z 110, whose crossing has traffic lights.
+        /// Three bus stops with waiting passengers stand by the lanes; the level's manual route runs from
+        /// the spawn point (z -4) through the first two stops to z 210.</summary>
+        static void TrainingRoads(BusGameManager bgm)
+        {
+            TrafficWaypoint[] a = Lane("RoadA", 0f, new[] { "Start", "A0", "A35", "BusStop1", "Crossing", "BusStop2", "A185", "A210", "A240" }, z => new Vector3(0f, 0f, z), -4f, 0f, 35f, 70f, 110f, 150f, 185f, 210f, 240f);
+            TrafficWaypoint[] b = Lane("RoadB", 90f, new[] { "B35", "B70" }, x => new Vector3(x, 0f, 240f), 35f, 70f);
+            TrafficWaypoint[] c = Lane("RoadC", 180f, new[] { "C240", "C200", "BusStop3", "C110", "C70", "C35", "C0" }, z => new Vector3(100f, 0f, z), 240f, 200f, 160f, 110f, 70f, 35f, 0f);
+            TrafficWaypoint[] d = Lane("RoadD", 270f, new[] { "D70", "D35" }, x => new Vector3(x, 0f, 0f), 70f, 35f);
+            TrafficWaypoint[] x = Lane("RoadX", 90f, new[] { "Right110", "X70" }, v => new Vector3(v, 0f, 110f), 35f, 70f);
+            Join(a[8], b[0]);
+            Join(b[1], c[0]);
+            Join(c[6], d[0]);
+            Join(d[1], a[0]);
+            Join(x[1], c[3]);
+            a[4].Destinations = new[] { a[5], x[0] };
+            bgm.LocalSpawnPoints = new[] { a[0].gameObject };
+
+            TrafficManager lights = Add<TrafficManager>("CrossingLights");
+            lights.Sets = new[] { new TrafficSet { Lights = new[] { Light3("LightNorth", lights.transform) }, Waypoints = new[] { a[4] } },
+                                  new TrafficSet { Lights = new[] { Light3("LightSouth", lights.transform) }, Waypoints = new[] { c[3] } } };
+
+            BusStopTriggerArea stop1 = Stop("Stop1", new Vector3(5f, 0f, 62f), 0f), stop2 = Stop("Stop2", new Vector3(5f, 0f, 142f), 0f);
+            Stop("Stop3", new Vector3(95f, 0f, 168f), 180f);
+            ManualRoutes routes = bgm.gameObject.AddComponent<ManualRoutes>();
+            routes.Routes = new[] { new ManualBusRoute { Start = a[0], End = a[7], Stops = new[] { new ManualBusStop { Stop = stop1, Waypoint = a[3] }, new ManualBusStop { Stop = stop2, Waypoint = a[5] } } } };
+        }
+
+        /// <summary>A road with its lane of waypoints, each leading to the next, and the place for its turn arrows.</summary>
+        static TrafficWaypoint[] Lane(string road, float heading, string[] names, System.Func<float, Vector3> at, params float[] along)
+        {
+            Transform r = new GameObject(road).transform;
+            Transform lane = new GameObject("Lane").transform;
+            lane.SetParent(r);
+            Transform arrows = new GameObject("DirectionsPos").transform;
+            arrows.SetParent(r);
+            arrows.position = at(along[0]) + Vector3.up * 5f;
+            TrafficWaypoint[] wps = new TrafficWaypoint[names.Length];
+            for (int i = 0; i < names.Length; i++)
+            {
+                wps[i] = Add<TrafficWaypoint>(names[i], lane);
+                wps[i].transform.position = at(along[i]);
+                wps[i].transform.rotation = Quaternion.Euler(0f, heading, 0f);
+                BoxCollider box = wps[i].gameObject.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.center = new Vector3(0f, 1.5f, 0f);
+                box.size = heading % 180f == 0f ? new Vector3(8f, 4f, 2f) : new Vector3(2f, 4f, 8f);
+                wps[i].Destinations = new TrafficWaypoint[0];
+                wps[i].AdditionalPriorities = new TrafficWaypoint[0];
+                if (i > 0) Join(wps[i - 1], wps[i]);
+            }
+            return wps;
+        }
+
+        static void Join(TrafficWaypoint from, TrafficWaypoint to) { from.Destinations = new[] { to }; }
+
+        static TrafficLight Light3(string name, Transform parent)
+        {
+            TrafficLight light = Add<TrafficLight>(name, parent);
+            light.GreenLight = Panel("Green", light.transform);
+            light.YellowLight = Panel("Yellow", light.transform);
+            light.RedLight = Panel("Red", light.transform);
+            return light;
+        }
+
+        /// <summary>A bus stop by the lane: its area reaches over the lane, with three waiting spots on the kerb.</summary>
+        static BusStopTriggerArea Stop(string name, Vector3 position, float heading)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.position = position;
+            go.transform.rotation = Quaternion.Euler(0f, heading, 0f);
+            BoxCollider area = go.AddComponent<BoxCollider>();
+            area.isTrigger = true;
+            area.center = new Vector3(heading == 0f ? -4f : 4f, 1.5f, 0f);
+            area.size = new Vector3(6f, 3f, 16f);
+            BusStopTriggerArea stop = go.AddComponent<BusStopTriggerArea>();
+            stop.StopEffect = Panel("StopEffect", go.transform);
+            stop.WaitingSpots = new NPCMovementTarget[3];
+            for (int i = 0; i < 3; i++)
+            {
+                stop.WaitingSpots[i] = Add<NPCMovementTarget>("Spot" + (i + 1), go.transform);
+                stop.WaitingSpots[i].transform.localPosition = new Vector3(0f, 0f, i * 3f - 3f);
+                stop.WaitingSpots[i].NextTargets = new NPCMovementTarget[0];
+            }
+            stop.Avatars = new NPCMovement[0];
+            return stop;
+        }
+
+        /// <summary>A waiting passenger: it walks by its animator's speed, can fall as a ragdoll and be replayed.</summary>
+        static GameObject Passenger()
+        {
+            GameObject go = new GameObject("Passenger");
+            go.SetActive(false);
+            go.AddComponent<CharacterController>();
+            go.AddComponent<Animator>();
+            go.AddComponent<Tag>();
+            NPCMovement npc = go.AddComponent<NPCMovement>();
+            BoxCollider hit = Add<BoxCollider>("Hit", go.transform);
+            hit.isTrigger = true;
+            hit.center = new Vector3(0f, 1f, 0f);
+            hit.size = new Vector3(0.5f, 1.8f, 0.5f);
+            npc.HitTrigger = hit;
+            RagdollHelper ragdoll = go.AddComponent<RagdollHelper>();
+            ragdoll.SkeletonRoot = Panel("Skeleton", go.transform);
+            Add<Rigidbody>("Hips", ragdoll.SkeletonRoot.transform).isKinematic = true;
+            Add<SkinnedMeshRenderer>("Body", go.transform).sharedMaterials = new[] { new Material(null), new Material(null) };
+            go.AddComponent<SceneRecorder>().Objects = new[] { go.transform };
+            return go;
+        }
+
+        /// <summary>Day and night and the weather's effects, with the sun and camera they drive.</summary>
+        static IWClimate Climate(Light sun, Camera cam)
+        {
+            IWEffectManager effects = Add<IWEffectManager>("Effects");
+            effects.Effects = new[] { Add<ParticleSystem>("Snow", effects.transform).gameObject, Add<ParticleSystem>("Rain", effects.transform).gameObject };
+            IWClimate climate = Add<IWClimate>("Climate");
+            climate.SunLight = sun;
+            climate.MainCam = cam;
+            climate.CanRain = false;
+            climate.DayClimate = new[] { Sky("Night", 0f, 0.1f), Sky("Morning", 0.25f, 0.8f), Sky("Noon", 0.5f, 1f), Sky("Evening", 0.75f, 0.6f) };
+            climate.RainData = Sky("Rain", 0.5f, 0.5f);
+            climate.SnowData = Sky("Snow", 0.5f, 0.7f);
+            return climate;
+        }
+
+        static IWClimateData Sky(string name, float time, float sun)
+        {
+            return new IWClimateData { name = name, time = time, SunIntensity = sun, SunColor = Color.white, FogColor = Color.white, FogStart = 50f, FogEnd = 260f, AmbientColor = Color.white, SkyColor = Color.white, CameraFarClip = 260f };
         }
 
         /// <summary>An input panel: pedals (and steering buttons or sliders), doors, signals, horn, engine and the three gearboxes.</summary>
@@ -223,14 +357,41 @@ namespace Example
             pim.InteriorObjects = new[] { Panel("Cab", go.transform) };
             pim.ExteriorObjects = new[] { Panel("Mirrors", go.transform) };
             pim.ShadowCasters = new[] { body };
-            pim.HitCameras = new Camera[0];
             BusInputManager bim = (BusInputManager)pim;
             bim.StopCameras = new[] { Mount("StopCamera1", go, new Vector3(3f, 3f, 6f), "Untagged"), Mount("StopCamera2", go, new Vector3(-3f, 3f, -6f), "Untagged") };
-            bim.DirectionPrefabs = new GameObject[0];
-            bim.BusDoorAreas = new NPCMovementTarget[0];
-            bim.FinalTargets = new NPCMovementTarget[0];
-            bim.LeaveTargets = new Transform[0];
+            bim.FromCameraPos = Mount("FromCamera", go, Vector3.zero, "Untagged");
+            bim.ToCameraPos = Mount("ToCamera", go, Vector3.zero, "Untagged");
+            bim.DirectionPrefabs = new[] { Marker("ArrowLeft"), Marker("ArrowRight"), Marker("ArrowStraight") };
+            bim.FinishPrefab = Marker("Finish");
+            pim.HitCameras = new[] { Add<Camera>("HitCamera", go.transform) };
+            pim.HitCameras[0].gameObject.AddComponent<CameraSmoothFollow>().enabled = false;
+            // four seats behind the front door; leavers step out of it onto the kerb
+            BusFinalTarget[] seats = new BusFinalTarget[4];
+            for (int i = 0; i < seats.Length; i++)
+            {
+                seats[i] = Add<BusFinalTarget>("Seat" + (i + 1), go.transform);
+                seats[i].transform.localPosition = new Vector3(i % 2 == 0 ? -0.7f : 0.7f, 0.5f, 1f - (i / 2) * 2f);
+                seats[i].Bus = bim;
+                seats[i].Sit = true;
+                seats[i].SnapFinalTarget = true;
+                seats[i].NextTargets = new NPCMovementTarget[0];
+            }
+            BusDoorTarget door = Add<BusDoorTarget>("FrontDoor", go.transform);
+            door.transform.localPosition = new Vector3(1.3f, 0.5f, 4f);
+            door.Bus = bim;
+            door.ChangeParent = true;
+            door.Parent = go.transform;
+            door.NextTargets = seats;
+            bim.BusDoorAreas = new NPCMovementTarget[] { door };
+            bim.FinalTargets = seats;
+            Transform exit = Mount("FrontExit", go, new Vector3(1.3f, 0f, 4f), "Untagged");
+            BusDoorExitTarget step = Add<BusDoorExitTarget>("Kerb", exit);
+            step.transform.localPosition = new Vector3(2.5f, 0f, 0f);
+            step.Bus = bim;
+            step.NextTargets = new NPCMovementTarget[0];
+            bim.LeaveTargets = new[] { exit };
             bim.ExtraLeaveTargets = new Transform[0];
+            go.AddComponent<SceneRecorder>().Objects = new[] { go.transform };
             bim.ReplayCameras = new[] { Add<Camera>("ReplayCamera1", go.transform), Add<Camera>("ReplayCamera2", go.transform) };
             bim.DoorsAnimator = Add<Animator>("Doors", go.transform);
             bim.AdditionalDoors = new Animator[0];
@@ -243,6 +404,14 @@ namespace Example
             trigger.center = new Vector3(0f, 1.5f, 4f);
             trigger.size = new Vector3(2.5f, 3f, 4f);
             trigger.gameObject.AddComponent<BusTrigger>().Bus = bim;
+            return go;
+        }
+
+        /// <summary>A blank marker prefab (a turn arrow, the finish flag).</summary>
+        static GameObject Marker(string name)
+        {
+            GameObject go = new GameObject(name);
+            PlayerLoop.Asset(go);
             return go;
         }
 

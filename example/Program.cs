@@ -161,6 +161,17 @@ namespace Example
                 string doors = bim != null && bim.DoorsAnimator != null && bim.DoorsAnimator.GetBool("OpenDoors") ? "open" : "closed";
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "vehicle: {0} speed {1:0} km/h, gear {2}, engine {3}, signals {4}, doors {5}, at ({6:0.0}, {7:0.0}, {8:0.0}) heading {9:0}",
                     level.GameData.GetVehicle(level.Local.VehicleID).Name, dt.FakeVeloKmh, gear, dt.rpm >= dt.minRPM ? "on" : "off", signals, doors, p.x, p.y, p.z, dt.transform.eulerAngles.y));
+                if (bim != null)
+                {
+                    foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+                    {
+                        BusStopTriggerArea stop = t.GetComponent<BusStopTriggerArea>();
+                        if (stop != null && stop.StopEffect.activeSelf || t.name == "Finish(Clone)")
+                            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "route: next {0}, {1:0} m", stop != null ? "stop " + stop.name : "finish", (t.position - p).magnitude));
+                        if (t.name.StartsWith("Arrow") && t.name.EndsWith("(Clone)")) Console.WriteLine("route: turn " + t.name.Substring(5, t.name.Length - 12).ToLowerInvariant());
+                    }
+                    Console.WriteLine("passengers: " + bim.GetComponentsInChildren<NPCMovement>().Length + " aboard, score " + bim.Score);
+                }
             }
             foreach (UIButton b in UnityEngine.Object.FindObjectsOfType<UIButton>())
             {

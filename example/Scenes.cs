@@ -501,6 +501,12 @@ namespace Example
             {
                 ld.Missions[i] = new MissionData { Mode = modes[i], MaxStops = i + 1 };
             }
+            if (id == 2)
+            {
+                // the Training level's second mission drives its manual route
+                ld.Missions[1].SpawnPoint = 0;
+                ld.Missions[1].MaxStops = -1;
+            }
             LevelProperties level = Add<LevelProperties>(name, vp.transform);
             level.LevelData = ld;
             return level;

@@ -2,7 +2,7 @@
 // package's code. Each physics step a car takes its controller's input and moves its body by a simple
 // model: the engine turns only with ignition, the gear's ratio sets the pull and the top speed, brakes
 // and rolling friction slow it, the front axle's angle turns it. An automatic box shifts by rpm and,
-// with autoReverse, brake at a standstill drives backwards.
+// with autoReverse, brake held for a second at a standstill drives backwards.
 using UnityEngine;
 
 public abstract class CarController : MonoBehaviour
@@ -40,7 +40,11 @@ public abstract class CarController : MonoBehaviour
         float brakeDecel = _axles != null ? (_axles.frontAxle.brakeFrictionTorque + _axles.rearAxle.brakeFrictionTorque) / 500f : 6f;
         drivetrain.Step(throttleInput, brakeInput, handbrakeInput, brakeDecel, dt);
 
-        if (_body != null && _body.isKinematic) return;
+        if (_body != null && _body.isKinematic)
+        {
+            drivetrain.Stop();
+            return;
+        }
         float speed = drivetrain.Speed;
         transform.Rotate(0f, speed * dt * Mathf.Tan(steering * maxAngle * Mathf.Deg2Rad) / 6f * Mathf.Rad2Deg, 0f);
         transform.position += transform.forward * speed * dt;
@@ -61,12 +65,19 @@ public class Drivetrain : MonoBehaviour
     public bool ignition = true, shifter, autoReverse = true, automatic = true;
     public bool grindGears, burnClutch;
 
-    float _speed, _shifting;
+    float _speed, _shifting, _braked;
 
     public float FakeVeloKmh { get { return velo * 3.6f; } }
 
     /// <summary>Signed speed along the body's forward, m/s.</summary>
     public float Speed { get { return _speed; } }
+
+    /// <summary>A held (kinematic) body doesn't roll.</summary>
+    internal void Stop()
+    {
+        _speed = 0f;
+        velo = 0f;
+    }
 
     public void StartEngine()
     {
@@ -85,9 +96,10 @@ public class Drivetrain : MonoBehaviour
     {
         throttle = throttleIn;
         bool running = ignition && rpm >= minRPM;
+        _braked = velo < 0.5f && brake > 0f && throttle == 0f ? _braked + dt : 0f;
         if (!shifter && autoReverse && velo < 0.5f)
         {
-            if (brake > 0f && throttle == 0f && gear != firstReverse) Shift(firstReverse);
+            if (_braked > 1f && gear != firstReverse) Shift(firstReverse);
             else if (throttle > 0f && gear == firstReverse) Shift(first);
         }
         if (autoReverse && !shifter && gear == firstReverse)

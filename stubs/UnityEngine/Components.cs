@@ -86,14 +86,16 @@ namespace UnityEngine
         public bool IsName(string name) { return transition == name; }
     }
 
-    /// <summary>Holds its parameters and the state last crossfaded to; no clip plays, so nothing moves the root.</summary>
+    /// <summary>Holds its parameters and the state last crossfaded to. No clip plays: the root moves forward
+    /// at the "Speed" parameter (a walk's root motion), and the scripts on the object get OnAnimatorMove
+    /// each frame to apply it.</summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> _params = new Dictionary<string, object>();
         string _state = "Idle";
 
         public float speed = 1f;
-        public Vector3 deltaPosition { get { return Vector3.zero; } }
+        public Vector3 deltaPosition { get { return transform.forward * GetFloat("Speed") * speed * Time.deltaTime; } }
         public Quaternion rootRotation { get { return transform.rotation; } }
 
         public void SetBool(string name, bool value) { _params[name] = value; }

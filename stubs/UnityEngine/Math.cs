@@ -274,6 +274,8 @@ namespace UnityEngine
     {
         static System.Random _r = new System.Random();
 
+        public static void InitState(int seed) { _r = new System.Random(seed); }
+
         public static float value { get { return (float)_r.NextDouble(); } }
         public static int Range(int min, int max) { return max <= min ? min : _r.Next(min, max); }
         public static float Range(float min, float max) { return min + (max - min) * value; }

@@ -195,6 +195,11 @@ namespace UnityEngine
             foreach (MonoBehaviour b in GetComponents<MonoBehaviour>()) if (b.live) PlayerLoop.Send(b, method, value);
         }
 
+        public void SendMessage(string method)
+        {
+            foreach (MonoBehaviour b in GetComponents<MonoBehaviour>()) if (b.live) PlayerLoop.Send(b, method);
+        }
+
         public static GameObject Find(string name)
         {
             foreach (GameObject go in PlayerLoop.objects)

@@ -66,6 +66,14 @@ namespace UnityEngine
         /// <summary>The code that builds each scene's objects, by scene name (any case).</summary>
         public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase);
 
+        /// <summary>Makes an object a prefab asset: outside every scene, never found, updated or unloaded;
+        /// Instantiate copies it into the scene. (Its scripts must not have woken: build it inactive.)</summary>
+        public static void Asset(GameObject go)
+        {
+            objects.Remove(go);
+            foreach (Transform t in go.transform.children) Asset(t.gameObject);
+        }
+
         /// <summary>Runs code that makes objects; their Awake and OnEnable wait until it returns, as in a scene load.</summary>
         public static void Build(Action make)
         {
@@ -275,6 +283,7 @@ namespace UnityEngine
             }
             Time.deltaTime = frame;
             Call("Update");
+            foreach (Animator a in Object.FindObjectsOfType<Animator>()) if (a.enabled) a.gameObject.SendMessage("OnAnimatorMove");
             RunCoroutines(false);
             Call("LateUpdate");
             RunCoroutines(true);

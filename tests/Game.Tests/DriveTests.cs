@@ -44,7 +44,7 @@ namespace Game.Tests
             BusInputManager bus = Drive(GearboxType.eAutomatic, InputMode.eAxis);
             Assert.Equal("TrainingTrack", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal("City Bus prefab(Clone)", bus.name);
-            Assert.Equal(0f, bus.transform.position.z, 1);
+            Assert.Equal(-4f, bus.transform.position.z, 1);
             Assert.True(GameObject.Find("AxisInput"));
             Assert.False(GameObject.Find("ButtonInput"));
 
@@ -68,7 +68,7 @@ namespace Game.Tests
             Assert.True(Car.rpm < Car.minRPM);
             Assert.Equal("START", GameObject.Find("EngineStartStop").GetComponentInChildren<UILabel>().text);
             TestGame.Do("hold Accelerator", "wait 2", "release Accelerator");
-            Assert.Equal(0f, bus.transform.position.z, 1);
+            Assert.Equal(-4f, bus.transform.position.z, 1);
             TestGame.Do("hold EngineStartStop", "wait 0.2", "release EngineStartStop");
             Assert.False(Car.rpm < Car.minRPM);
 

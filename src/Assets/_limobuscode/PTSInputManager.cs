@@ -519,8 +519,7 @@ public class PTSInputManager : CarController {
             HitCameras[cam].gameObject.SetActive(cam==0);
             if (_bgm.ReplayCameras.Length <= cam)
             {
-                _bgm.ReplayCameras[cam].gameObject.SetActive(false);                
-                _bgm.ReplayCameras[cam].value = false;
+                continue;
             }
 
             _bgm.ReplayCameras[cam].gameObject.SetActive(true);

@@ -128,6 +128,9 @@ public class BusInputManager : PTSInputManager
 			if (value == null && _rbody.isKinematic) {
 				return;
 			}
+			if (value == null) {
+				_busstop = null;
+			}
 			if (value != null && _busRouteData != null && _busRouteData.BusStopTrigger == value) {
 				if (_prevBusStop == value) {
 					return;
@@ -1236,7 +1239,7 @@ public class BusInputManager : PTSInputManager
 		for (i = 0; i < ReplayCameras.Length; i++) {
 			ReplayCameras[i].gameObject.SetActive(i == 0);
 			if (_bgm.ReplayCameras.Length <= i) {
-				_bgm.ReplayCameras[i].gameObject.SetActive(false);
+				continue;
 			}
 			_bgm.ReplayCameras[i].gameObject.SetActive(true);
 			UIToggle tgl = _bgm.ReplayCameras[i];
