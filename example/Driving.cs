@@ -24,23 +24,30 @@ namespace Example
             return go;
         }
 
-        /// <summary>The training ground: a flat ground on layer 12, a spawn point, the HUD and the cameras.</summary>
+        /// <summary>The training ground: the level's parts, and the roads with their bus stops and route.</summary>
         static void Training()
+        {
+            BusGameManager bgm = Level<BusGameManager>();
+            bgm.gameObject.AddComponent<BusProRoute>();
+            TrainingRoads(bgm);
+        }
+
+        /// <summary>What every level holds: a flat ground on layer 12, the manager, the cameras, the sun and the
+        /// climate, the HUD and the input panels.</summary>
+        static T Level<T>() where T : BusGameManager
         {
             GameObject ground = new GameObject("Ground");
             ground.layer = 12;
             BoxCollider floor = ground.AddComponent<BoxCollider>();
             floor.center = new Vector3(0f, -0.5f, 0f);
-            floor.size = new Vector3(2000f, 1f, 2000f);
+            floor.size = new Vector3(4000f, 1f, 4000f);
 
-            BusGameManager bgm = Add<BusGameManager>("_GameManager_");
+            T bgm = Add<T>("_GameManager_");
             bgm.GameDataPrefab = GameData();
             bgm.AdditiveLevels = new string[0];
             bgm.Races = new CheckpointRace[0];
-            bgm.Passengers = new[] { Passenger() };
+            bgm.Passengers = new[] { Passenger<NPCMovement>() };
             bgm.DirectionalLight = Add<Light>("Sun");
-            bgm.gameObject.AddComponent<BusProRoute>();
-            TrainingRoads(bgm);
 
             Camera cam = Add<Camera>("MainCamera");
             cam.tag = "MainCamera";
@@ -64,6 +71,7 @@ namespace Example
             overlay.Overlay.to = 0f;
             overlay.Overlay.enabled = false;
             overlay.Overlay.gameObject.AddComponent<UISprite>();
+            Label("Loading", overlay.Overlay.transform);
             overlay.Overlay.gameObject.SetActive(false);
 
             bgm.Notification = Add<SSNotification>("Notification", hud);
@@ -138,6 +146,7 @@ namespace Example
                 Controls<ButtonPlayerInput>("ButtonInput", hud),
                 Controls<AxisPlayerInput>("AxisInput", hud)
             };
+            return bgm;
         }
 
         /// <summary>The track's roads: a loop of lanes (north from the spawn point at the origin, east at
@@ -187,7 +196,7 @@ namespace Example
                 BoxCollider box = wps[i].gameObject.AddComponent<BoxCollider>();
                 box.isTrigger = true;
                 box.center = new Vector3(0f, 1.5f, 0f);
-                box.size = heading % 180f == 0f ? new Vector3(8f, 4f, 2f) : new Vector3(2f, 4f, 8f);
+                box.size = new Vector3(8f, 4f, 2f);
                 wps[i].Destinations = new TrafficWaypoint[0];
                 wps[i].AdditionalPriorities = new TrafficWaypoint[0];
                 if (i > 0) Join(wps[i - 1], wps[i]);
@@ -206,7 +215,8 @@ namespace Example
             return light;
         }
 
-        /// <summary>A bus stop by the lane: its area reaches over the lane, with three waiting spots on the kerb.</summary>
+        /// <summary>A bus stop by the lane: its area reaches over the lane, from 8 m before the stop to 16 m after
+        /// (the lane's stop waypoint is 8 m after it), with three waiting spots on the kerb.</summary>
         static BusStopTriggerArea Stop(string name, Vector3 position, float heading)
         {
             GameObject go = new GameObject(name);
@@ -214,8 +224,8 @@ namespace Example
             go.transform.rotation = Quaternion.Euler(0f, heading, 0f);
             BoxCollider area = go.AddComponent<BoxCollider>();
             area.isTrigger = true;
-            area.center = new Vector3(heading == 0f ? -4f : 4f, 1.5f, 0f);
-            area.size = new Vector3(6f, 3f, 16f);
+            area.center = new Vector3(-4f, 1.5f, 4f);
+            area.size = new Vector3(6f, 3f, 24f);
             BusStopTriggerArea stop = go.AddComponent<BusStopTriggerArea>();
             stop.StopEffect = Panel("StopEffect", go.transform);
             stop.WaitingSpots = new NPCMovementTarget[3];
@@ -229,15 +239,15 @@ namespace Example
             return stop;
         }
 
-        /// <summary>A waiting passenger: it walks by its animator's speed, can fall as a ragdoll and be replayed.</summary>
-        static GameObject Passenger()
+        /// <summary>A waiting passenger or a walker: it walks by its animator's speed, can fall as a ragdoll and be replayed.</summary>
+        static GameObject Passenger<T>() where T : NPCMovement
         {
-            GameObject go = new GameObject("Passenger");
+            GameObject go = new GameObject(typeof(T) == typeof(NPCMovement) ? "Passenger" : "Walker");
             go.SetActive(false);
             go.AddComponent<CharacterController>();
             go.AddComponent<Animator>();
             go.AddComponent<Tag>();
-            NPCMovement npc = go.AddComponent<NPCMovement>();
+            NPCMovement npc = go.AddComponent<T>();
             BoxCollider hit = Add<BoxCollider>("Hit", go.transform);
             hit.isTrigger = true;
             hit.center = new Vector3(0f, 1f, 0f);
@@ -260,15 +270,16 @@ namespace Example
             climate.SunLight = sun;
             climate.MainCam = cam;
             climate.CanRain = false;
-            climate.DayClimate = new[] { Sky("Night", 0f, 0.1f), Sky("Morning", 0.25f, 0.8f), Sky("Noon", 0.5f, 1f), Sky("Evening", 0.75f, 0.6f) };
+            climate.DayClimate = new[] { Sky("Night", 0f, 0f), Sky("Morning", 0.25f, 0.8f), Sky("Noon", 0.5f, 1f), Sky("Evening", 0.75f, 0.6f) };
             climate.RainData = Sky("Rain", 0.5f, 0.5f);
             climate.SnowData = Sky("Snow", 0.5f, 0.7f);
             return climate;
         }
 
+        /// <summary>A time of day's light: the sun's strength; the fog closes in as the sun goes.</summary>
         static IWClimateData Sky(string name, float time, float sun)
         {
-            return new IWClimateData { name = name, time = time, SunIntensity = sun, SunColor = Color.white, FogColor = Color.white, FogStart = 50f, FogEnd = 260f, AmbientColor = Color.white, SkyColor = Color.white, CameraFarClip = 260f };
+            return new IWClimateData { name = name, time = time, SunIntensity = sun, SunColor = Color.white, FogColor = Color.white * sun, FogStart = 50f, FogEnd = 120f + 140f * sun, AmbientColor = Color.white * sun, SkyColor = Color.white * sun, CameraFarClip = 260f };
         }
 
         /// <summary>An input panel: pedals (and steering buttons or sliders), doors, signals, horn, engine and the three gearboxes.</summary>
@@ -309,6 +320,11 @@ namespace Example
             {
                 axis.Steering = Add<UISlider>("Steering", t);
                 axis.Accelerator = Add<UISlider>("Pedal", t);
+                foreach (UISlider slider in new[] { axis.Steering, axis.Accelerator })
+                {
+                    slider.gameObject.AddComponent<UISprite>();
+                    slider.gameObject.AddComponent<BoxCollider>();
+                }
                 axis.SteerObject = axis.Steering.gameObject;
                 axis.AccelObject = axis.Accelerator.gameObject;
             }
@@ -348,6 +364,8 @@ namespace Example
             Rain rain = Add<Rain>("Windshield", go.transform);
             rain.InsideDrops = Panel("InsideDrops", rain.transform);
             rain.OutsideDrops = Panel("OutsideDrops", rain.transform);
+            rain.InsideDrops.SetActive(false);
+            rain.OutsideDrops.SetActive(false);
 
             bool taxi = vp.ID == (int)GameVehicle.Type.Taxi_City;
             PTSInputManager pim = taxi ? (PTSInputManager)go.AddComponent<TaxiInputManager>() : go.AddComponent<BusInputManager>();
@@ -393,7 +411,7 @@ namespace Example
             bim.ExtraLeaveTargets = new Transform[0];
             go.AddComponent<SceneRecorder>().Objects = new[] { go.transform };
             bim.ReplayCameras = new[] { Add<Camera>("ReplayCamera1", go.transform), Add<Camera>("ReplayCamera2", go.transform) };
-            bim.DoorsAnimator = Add<Animator>("Doors", go.transform);
+            bim.DoorsAnimator = Add<Animator>("DoorLeaves", go.transform);
             bim.AdditionalDoors = new Animator[0];
             bim.BodyParts = new string[0];
             bim.InteriorLights = new Light[0];

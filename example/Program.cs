@@ -173,6 +173,18 @@ namespace Example
                     Console.WriteLine("passengers: " + bim.GetComponentsInChildren<NPCMovement>().Length + " aboard, score " + bim.Score);
                 }
             }
+            if (IWManager.Instance != null)
+            {
+                var keys = IWCell.Visible.Select(c => c.GetKey()).OrderBy(k => k);
+                Console.WriteLine("city: cells " + string.Join(", ", keys) + "; player in " + (IWPlayer.Instance != null && IWPlayer.Instance.Cell != null ? IWPlayer.Instance.Cell.GetKey() : "none")
+                    + "; walkers " + UnityEngine.Object.FindObjectsOfType<IWNPCMovement>().Length);
+            }
+            if (IWClimate.Instance != null)
+            {
+                IWClimate sky = IWClimate.Instance;
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "climate: time {0:0.00} ({1}), sun {2:0.00}, weather {3}", sky.TimeOfDay, sky.Night ? "night" : "day",
+                    sky.SunLight.enabled ? sky.SunLight.intensity : 0f, sky.Snow ? "snow" : GameObject.Find("InsideDrops") != null || GameObject.Find("OutsideDrops") != null ? "rain" : "clear"));
+            }
             foreach (UIButton b in UnityEngine.Object.FindObjectsOfType<UIButton>())
             {
                 // a lit HUD button: a signal, the hazards, an open door, the handbrake or headlights

@@ -43,8 +43,7 @@ namespace Example
             PlayerLoop.Scenes["LevelLoader"] = LevelLoader;
             PlayerLoop.Scenes["Menu"] = Menu;
             PlayerLoop.Scenes["TrainingTrack"] = Training;
-            // The city's scene, empty until the streamed city is joined.
-            PlayerLoop.Scenes["IW_World"] = delegate { };
+            PlayerLoop.Scenes["IW_World"] = City;
         }
 
         static T Add<T>(string name, Transform parent = null) where T : Component
@@ -459,8 +458,9 @@ namespace Example
         }
 
         /// <summary>The GameData prefab: two buses (the second locked until 1500 XP) and a taxi, each with
-        /// two paints, four upgrades and two levels of four missions: Training (a free drive, two routes and a
-        /// race on "TrainingTrack"), then the City ("IW_World"), opened by three Training missions.</summary>
+        /// two paints, four upgrades and three levels of four missions: Training (a free drive, two routes and a
+        /// race on "TrainingTrack"), then the City ("IW_World", three bus routes and a free drive), opened by
+        /// three Training missions, then the Winter (the city in snow), opened by three City missions.</summary>
         public static GameObject GameData()
         {
             GameObject data = new GameObject("GameData");
@@ -479,12 +479,15 @@ namespace Example
             vp.Name = name;
             vp.SpriteName = name.Replace(" ", "");
             vp.UnlockCost = cost;
+            LevelProperties winter = Level(vp, "Winter", 4, mode, mode, mode, GameMode.eFreedrive);
             LevelProperties city = Level(vp, "City", 0, mode, mode, mode, GameMode.eFreedrive);
             LevelProperties training = Level(vp, "Training", 2, GameMode.eFreedrive, mode, mode, GameMode.eRace);
             training.MaxMission = 0;
             training.UnlockMission = 3;
             training.UnlockLevel = city;
-            vp.Levels = new[] { training, city };
+            city.UnlockMission = 3;
+            city.UnlockLevel = winter;
+            vp.Levels = new[] { training, city, winter };
             vp.Paints = new[] { Paint(vp, "White", 0), Paint(vp, "Red", 200) };
             vp.Upgrades = new[] { Upgrade(vp, "Air conditioning", 300), Upgrade(vp, "Seatbelt", 100), Upgrade(vp, "Brakes", 600), Upgrade(vp, "Engine", 900) };
             vp.Prefab = VehiclePrefab(vp);
@@ -495,7 +498,8 @@ namespace Example
             LevelData ld = ScriptableObject.CreateInstance<LevelData>();
             ld.Name = name;
             ld.LevelID = id;
-            ld.Map = name.ToLowerInvariant();
+            // the city's map (src/Resources/city.json) serves the winter too
+            ld.Map = id == 2 ? "training.json" : "city.json";
             ld.Missions = new MissionData[4];
             for (int i = 0; i < ld.Missions.Length; i++)
             {
@@ -506,6 +510,11 @@ namespace Example
                 // the Training level's second mission drives its manual route
                 ld.Missions[1].SpawnPoint = 0;
                 ld.Missions[1].MaxStops = -1;
+            }
+            else
+            {
+                // the city's missions start in its cell 0_0 (IWCell.SpawnId(0, 0))
+                foreach (MissionData m in ld.Missions) m.SpawnPoint = 0;
             }
             LevelProperties level = Add<LevelProperties>(name, vp.transform);
             level.LevelData = ld;

@@ -94,7 +94,7 @@ public class Drivetrain : MonoBehaviour
 
     internal void Step(float throttleIn, float brake, float handbrake, float brakeDecel, float dt)
     {
-        throttle = throttleIn;
+        throttle = Mathf.Clamp01(throttleIn);
         bool running = ignition && rpm >= minRPM;
         _braked = velo < 0.5f && brake > 0f && throttle == 0f ? _braked + dt : 0f;
         if (!shifter && autoReverse && velo < 0.5f)

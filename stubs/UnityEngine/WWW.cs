@@ -63,8 +63,8 @@ namespace UnityEngine
             return o;
         }
 
-        /// <summary>Where the game's own resource files (maps) are; the host sets it.</summary>
-        public static string Folder = "Resources";
+        /// <summary>Where the game's own resource files (maps) are: beside the program.</summary>
+        public static string Folder = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
 
         /// <summary>A text resource: the file of that name (any extension) under Folder, or null.</summary>
         public static Object Load(string path)

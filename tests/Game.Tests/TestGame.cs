@@ -69,6 +69,34 @@ namespace Game.Tests
             return log.ToString();
         }
 
+        /// <summary>Steers the player's bus to that point on the ground, at up to that speed, with the sliders
+        /// (the profile's input must be eAxis): the wheel turns with the heading still to make.</summary>
+        public static void DriveTo(float x, float z, float kmh)
+        {
+            Do("hold Steering", "hold Pedal");
+            for (int i = 0; i < 900; i++)
+            {
+                PTSInputManager bus = UnityEngine.Object.FindObjectOfType<PTSInputManager>();
+                if (bus == null || GameObject.Find("Steering") == null) return;
+                Vector3 to = new Vector3(x, 0f, z) - bus.transform.position;
+                to.y = 0f;
+                if (to.magnitude < 3f) break;
+                float d = ((Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg - bus.transform.eulerAngles.y) % 360f + 540f) % 360f - 180f;
+                float v = bus.drivetrain.FakeVeloKmh;
+                Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "set Steering {0:0.00}", 0.5f + Mathf.Clamp(d / 40f, -0.5f, 0.5f)),
+                    string.Format(System.Globalization.CultureInfo.InvariantCulture, "set Pedal {0:0.00}", v < kmh ? 0.85f : v > kmh + 5f ? 0.35f : 0.5f), "wait 0.1");
+            }
+            Do("set Steering 0.5", "set Pedal 0.5");
+        }
+
+        /// <summary>Brakes gently until the bus stands.</summary>
+        public static void Halt()
+        {
+            Do("hold Pedal", "set Steering 0.5");
+            while (UnityEngine.Object.FindObjectOfType<PTSInputManager>().drivetrain.velo > 0.05f) Do("set Pedal 0.2", "wait 0.1");
+            Do("set Pedal 0.5", "release Pedal", "release Steering");
+        }
+
         public static GameDataProperties NewGameData()
         {
             return UnityEngine.Object.Instantiate(Example.Scenes.GameData()).GetComponent<GameDataProperties>();

@@ -217,6 +217,24 @@ public class IWCell : MonoBehaviour
 		_assets.Clear();
 	}
 
+	/// <summary>Sends a walker, while the city has one to spare, to each sidewalk spot the map gave this cell.</summary>
+	void Update()
+	{
+		IWManager iw = IWManager.Instance;
+		foreach (IWNPCTargetPos tp in NPCTPs)
+		{
+			if (tp.NPC != null || iw == null)
+				continue;
+			IWNPCMovement npc = iw.GetNPC();
+			if (npc == null)
+				return;
+			tp.NPC = npc;
+			npc.Transf.parent = Transf;
+			npc.Transf.localPosition = tp.Pos;
+			npc.SetTarget(tp.Target);
+		}
+	}
+
 	void OnEnable()
 	{
 		Visible.Add(this);

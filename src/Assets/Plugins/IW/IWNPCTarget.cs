@@ -10,12 +10,6 @@ public class IWNPCTarget : NPCMovementTarget
 
 	public Transform Transf { get { return _transf != null ? _transf : (_transf = transform); } }
 
-	void Awake()
-	{
-		if (NextTargets == null)
-			NextTargets = new NPCMovementTarget[0];
-	}
-
 	public override NPCMovementTarget GetNextTarget(NPCMovement npc)
 	{
 		IWNPCMovement walker = npc as IWNPCMovement;
