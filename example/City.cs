@@ -38,7 +38,17 @@ namespace Example
             IWStreetLight light = lamp.AddComponent<IWStreetLight>();
             light.PrefabId = 101;
             Add<Light>("Lamp", lamp.transform);
-            iw.Assets = new[] { stop, lamp };
+            GameObject gate = new GameObject("Checkpoint");
+            gate.SetActive(false);
+            BoxCollider box = gate.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.center = new Vector3(0f, 1.5f, 0f);
+            box.size = new Vector3(10f, 4f, 2f);
+            IWCheckpoint checkpoint = gate.AddComponent<IWCheckpoint>();
+            checkpoint.Type = IWAssetType.Marker;
+            checkpoint.PrefabId = 102;
+            checkpoint.FinishEffect = Panel("FinishFlag", gate.transform);
+            iw.Assets = new[] { stop, lamp, gate };
             iw.DirectionPrefabs = new[] { Marker("ArrowLeft"), Marker("ArrowRight"), Marker("ArrowStraight") };
             iw.NPCWaypoint = new GameObject("NPCWaypoint");
             iw.NPCWaypoint.SetActive(false);

@@ -172,6 +172,12 @@ namespace Example
             lights.Sets = new[] { new TrafficSet { Lights = new[] { Light3("LightNorth", lights.transform) }, Waypoints = new[] { a[4] } },
                                   new TrafficSet { Lights = new[] { Light3("LightSouth", lights.transform) }, Waypoints = new[] { c[3] } } };
 
+            // the race: from the spawn point through checkpoints at z 60 (its start line), 130 and 200
+            CheckpointRace race = Add<CheckpointRace>("Race");
+            race.Spawn = a[0].transform;
+            race.Checkpoints = new[] { Checkpoint("Checkpoint1", 60f, 0f), Checkpoint("Checkpoint2", 130f, 12f), Checkpoint("Checkpoint3", 200f, 12f) };
+            bgm.Races = new[] { race };
+
             BusStopTriggerArea stop1 = Stop("Stop1", new Vector3(5f, 0f, 62f), 0f), stop2 = Stop("Stop2", new Vector3(5f, 0f, 142f), 0f);
             Stop("Stop3", new Vector3(95f, 0f, 168f), 180f);
             ManualRoutes routes = bgm.gameObject.AddComponent<ManualRoutes>();
@@ -205,6 +211,19 @@ namespace Example
         }
 
         static void Join(TrafficWaypoint from, TrafficWaypoint to) { from.Destinations = new[] { to }; }
+
+        /// <summary>A gate across lane A: its time is added when the one before it is passed.</summary>
+        static Checkpoint Checkpoint(string name, float z, float timeLimit)
+        {
+            Checkpoint cp = Add<Checkpoint>(name);
+            cp.transform.position = new Vector3(0f, 0f, z);
+            BoxCollider gate = cp.gameObject.AddComponent<BoxCollider>();
+            gate.isTrigger = true;
+            gate.center = new Vector3(0f, 1.5f, 0f);
+            gate.size = new Vector3(10f, 4f, 2f);
+            cp.TimeLimit = timeLimit;
+            return cp;
+        }
 
         static TrafficLight Light3(string name, Transform parent)
         {
@@ -355,6 +374,7 @@ namespace Example
             signals.DirLeftMat = new Material(null);
             signals.DirRightMat = new Material(null);
             go.AddComponent<BrakeLights>();
+            go.AddComponent<Dragrace>().TargetSpeed = 50f;
             go.AddComponent<ReverseLights>();
 
             Renderer body = Add<MeshRenderer>("Body", go.transform);

@@ -149,7 +149,7 @@ namespace Example
                     if (!named.Contains(c) && !(c is UIButton)) Widget(c.name, c, named);
                 }
             }
-            CarGameManager level = UnityEngine.Object.FindObjectOfType<CarGameManager>();
+            BusGameManager level = UnityEngine.Object.FindObjectOfType<BusGameManager>();
             Drivetrain dt = level != null && level.LocalVehicle != null ? level.LocalVehicle.GetComponent<Drivetrain>() : null;
             if (dt != null)
             {
@@ -171,6 +171,16 @@ namespace Example
                         if (t.name.StartsWith("Arrow") && t.name.EndsWith("(Clone)")) Console.WriteLine("route: turn " + t.name.Substring(5, t.name.Length - 12).ToLowerInvariant());
                     }
                     Console.WriteLine("passengers: " + bim.GetComponentsInChildren<NPCMovement>().Length + " aboard, score " + bim.Score);
+                    foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+                    {
+                        // the race's next gate: the one active on the track, or the city's checkpoints of this race
+                        IWCheckpoint iwc = t.GetComponent<IWCheckpoint>();
+                        if (t.GetComponent<Checkpoint>() != null || iwc != null && iwc.RaceNumber == level.RaceNumber && level.GetGameMode() == GameMode.eRace)
+                            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "race: checkpoint {0}{1}, {2:0} m", iwc != null ? iwc.Order.ToString() : t.name, iwc != null && iwc.Finish ? " (finish)" : "", (t.position - p).magnitude));
+                    }
+                    Dragrace drag = bim.GetComponent<Dragrace>();
+                    if (drag != null && drag.AccelerationTime > 0f)
+                        Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "drag: 0-{0:0} km/h in {1:0.0} s", drag.TargetSpeed, drag.AccelerationTime));
                 }
             }
             if (IWManager.Instance != null)

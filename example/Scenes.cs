@@ -459,8 +459,8 @@ namespace Example
 
         /// <summary>The GameData prefab: two buses (the second locked until 1500 XP) and a taxi, each with
         /// two paints, four upgrades and three levels of four missions: Training (a free drive, two routes and a
-        /// race on "TrainingTrack"), then the City ("IW_World", three bus routes and a free drive), opened by
-        /// three Training missions, then the Winter (the city in snow), opened by three City missions.</summary>
+        /// race on "TrainingTrack"), then the City ("IW_World": two bus routes, a race and a free drive), opened
+        /// by three Training missions, then the Winter (the city in snow), opened by three City missions.</summary>
         public static GameObject GameData()
         {
             GameObject data = new GameObject("GameData");
@@ -479,8 +479,8 @@ namespace Example
             vp.Name = name;
             vp.SpriteName = name.Replace(" ", "");
             vp.UnlockCost = cost;
-            LevelProperties winter = Level(vp, "Winter", 4, mode, mode, mode, GameMode.eFreedrive);
-            LevelProperties city = Level(vp, "City", 0, mode, mode, mode, GameMode.eFreedrive);
+            LevelProperties winter = Level(vp, "Winter", 4, mode, mode, GameMode.eRace, GameMode.eFreedrive);
+            LevelProperties city = Level(vp, "City", 0, mode, mode, GameMode.eRace, GameMode.eFreedrive);
             LevelProperties training = Level(vp, "Training", 2, GameMode.eFreedrive, mode, mode, GameMode.eRace);
             training.MaxMission = 0;
             training.UnlockMission = 3;

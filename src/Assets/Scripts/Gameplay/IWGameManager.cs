@@ -552,6 +552,7 @@ public class IWGameManager : BusGameManager
             OnMissionCompleted(success);
 
             _raceEndTime = 0;
+            _raceOrder = cp.Order + 1;
 
             Debug.Log("Finish! [" + (Time.time - _raceStartTime) + "]");
         }
