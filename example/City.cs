@@ -48,7 +48,22 @@ namespace Example
             checkpoint.Type = IWAssetType.Marker;
             checkpoint.PrefabId = 102;
             checkpoint.FinishEffect = Panel("FinishFlag", gate.transform);
-            iw.Assets = new[] { stop, lamp, gate };
+            GameObject stand = new GameObject("TaxiStand");
+            stand.SetActive(false);
+            IWAsset standAsset = stand.AddComponent<IWAsset>();
+            standAsset.Type = IWAssetType.Stop;
+            standAsset.PrefabId = 103;
+            BoxCollider standArea = stand.AddComponent<BoxCollider>();
+            standArea.isTrigger = true;
+            standArea.center = new Vector3(-4f, 1.5f, 0f);
+            standArea.size = new Vector3(6f, 3f, 14f);
+            TaxiStopArea taxiStop = stand.AddComponent<TaxiStopArea>();
+            taxiStop.Passengers = new[] { Passenger<NPCTaxiMovement>() };
+            taxiStop.SpawnPoint = Add<NPCMovementTarget>("Kerb", stand.transform).transform;
+            taxiStop.SpawnPoint.GetComponent<NPCMovementTarget>().NextTargets = new NPCMovementTarget[0];
+            taxiStop.Effect = Panel("StandSign", stand.transform);
+            taxiStop.Ground = 1 << 12;
+            iw.Assets = new[] { stop, lamp, gate, stand };
             iw.DirectionPrefabs = new[] { Marker("ArrowLeft"), Marker("ArrowRight"), Marker("ArrowStraight") };
             iw.NPCWaypoint = new GameObject("NPCWaypoint");
             iw.NPCWaypoint.SetActive(false);
@@ -122,11 +137,15 @@ namespace Example
                     TrafficWaypoint stopWp = CellWaypoint("BusStop" + lane.From.ToString().Substring(2), go.transform, a + dir * 30f, from.transform.eulerAngles.y);
                     Link(last, stopWp);
                     last = stopWp;
-                    IWDestination d = Add<IWDestination>("Destination" + lane.From.ToString().Substring(2), go.transform);
-                    d.Type = IWDestinationType.IWDestination1;
-                    d.Waypoint = stopWp;
-                    d.AccessFrom = lane.From;
-                    destinations.Add(d);
+                    // a bus stop and, past it, a taxi stand
+                    foreach (IWDestinationType type in new[] { IWDestinationType.IWDestination1, IWDestinationType.IWDestination2 })
+                    {
+                        IWDestination d = Add<IWDestination>(type + lane.From.ToString().Substring(2), go.transform);
+                        d.Type = type;
+                        d.Waypoint = stopWp;
+                        d.AccessFrom = lane.From;
+                        destinations.Add(d);
+                    }
                 }
                 TrafficWaypoint t = CellWaypoint("Turn" + lane.From.ToString().Substring(2) + lane.To.ToString().Substring(2), go.transform, turn, Heading(turn, b));
                 Link(last, t);

@@ -4,6 +4,29 @@ using UnityEngine;
 
 namespace Example
 {
+    /// <summary>The taxi client's sit-down and stand-up clips: their end events come a second after the
+    /// Animator's "SitCar" changes, as the clips' events would.</summary>
+    public class SitAnimation : MonoBehaviour
+    {
+        bool _sitting;
+        float _at = -1f;
+
+        void Update()
+        {
+            bool sit = GetComponent<Animator>().GetBool("SitCar");
+            if (sit != _sitting)
+            {
+                _sitting = sit;
+                _at = Time.time + 1f;
+            }
+            if (_at >= 0f && Time.time >= _at)
+            {
+                _at = -1f;
+                gameObject.SendMessage(_sitting ? "OnCarSitCompleted" : "OnCarStandCompleted");
+            }
+        }
+    }
+
     public static partial class Scenes
     {
         /// <summary>A HUD button: a sprite with a collider and a label, its click calling the method.</summary>
@@ -277,6 +300,11 @@ namespace Example
             Add<Rigidbody>("Hips", ragdoll.SkeletonRoot.transform).isKinematic = true;
             Add<SkinnedMeshRenderer>("Body", go.transform).sharedMaterials = new[] { new Material(null), new Material(null) };
             go.AddComponent<SceneRecorder>().Objects = new[] { go.transform };
+            if (npc is NPCTaxiMovement)
+            {
+                go.AddComponent<NPCCharacterLookAt>();
+                go.AddComponent<SitAnimation>();
+            }
             return go;
         }
 
@@ -403,32 +431,8 @@ namespace Example
             bim.FinishPrefab = Marker("Finish");
             pim.HitCameras = new[] { Add<Camera>("HitCamera", go.transform) };
             pim.HitCameras[0].gameObject.AddComponent<CameraSmoothFollow>().enabled = false;
-            // four seats behind the front door; leavers step out of it onto the kerb
-            BusFinalTarget[] seats = new BusFinalTarget[4];
-            for (int i = 0; i < seats.Length; i++)
-            {
-                seats[i] = Add<BusFinalTarget>("Seat" + (i + 1), go.transform);
-                seats[i].transform.localPosition = new Vector3(i % 2 == 0 ? -0.7f : 0.7f, 0.5f, 1f - (i / 2) * 2f);
-                seats[i].Bus = bim;
-                seats[i].Sit = true;
-                seats[i].SnapFinalTarget = true;
-                seats[i].NextTargets = new NPCMovementTarget[0];
-            }
-            BusDoorTarget door = Add<BusDoorTarget>("FrontDoor", go.transform);
-            door.transform.localPosition = new Vector3(1.3f, 0.5f, 4f);
-            door.Bus = bim;
-            door.ChangeParent = true;
-            door.Parent = go.transform;
-            door.NextTargets = seats;
-            bim.BusDoorAreas = new NPCMovementTarget[] { door };
-            bim.FinalTargets = seats;
-            Transform exit = Mount("FrontExit", go, new Vector3(1.3f, 0f, 4f), "Untagged");
-            BusDoorExitTarget step = Add<BusDoorExitTarget>("Kerb", exit);
-            step.transform.localPosition = new Vector3(2.5f, 0f, 0f);
-            step.Bus = bim;
-            step.NextTargets = new NPCMovementTarget[0];
-            bim.LeaveTargets = new[] { exit };
-            bim.ExtraLeaveTargets = new Transform[0];
+            if (taxi) TaxiSeats((TaxiInputManager)pim);
+            else BusSeats(bim);
             go.AddComponent<SceneRecorder>().Objects = new[] { go.transform };
             bim.ReplayCameras = new[] { Add<Camera>("ReplayCamera1", go.transform), Add<Camera>("ReplayCamera2", go.transform) };
             bim.DoorsAnimator = Add<Animator>("DoorLeaves", go.transform);
@@ -443,6 +447,66 @@ namespace Example
             trigger.size = new Vector3(2.5f, 3f, 4f);
             trigger.gameObject.AddComponent<BusTrigger>().Bus = bim;
             return go;
+        }
+
+        /// <summary>Four seats behind the bus's front door; leavers step out of it onto the kerb.</summary>
+        static void BusSeats(BusInputManager bim)
+        {
+            BusFinalTarget[] seats = new BusFinalTarget[4];
+            for (int i = 0; i < seats.Length; i++)
+            {
+                seats[i] = Add<BusFinalTarget>("Seat" + (i + 1), bim.transform);
+                seats[i].transform.localPosition = new Vector3(i % 2 == 0 ? -0.7f : 0.7f, 0.5f, 1f - (i / 2) * 2f);
+                seats[i].Bus = bim;
+                seats[i].Sit = true;
+                seats[i].SnapFinalTarget = true;
+                seats[i].NextTargets = new NPCMovementTarget[0];
+            }
+            BusDoorTarget door = Add<BusDoorTarget>("FrontDoor", bim.transform);
+            door.transform.localPosition = new Vector3(1.3f, 0.5f, 4f);
+            door.Bus = bim;
+            door.ChangeParent = true;
+            door.Parent = bim.transform;
+            door.NextTargets = seats;
+            bim.BusDoorAreas = new NPCMovementTarget[] { door };
+            bim.FinalTargets = seats;
+            Transform exit = Mount("FrontExit", bim.gameObject, new Vector3(1.3f, 0f, 4f), "Untagged");
+            BusDoorExitTarget step = Add<BusDoorExitTarget>("Kerb", exit);
+            step.transform.localPosition = new Vector3(2.5f, 0f, 0f);
+            step.Bus = bim;
+            step.NextTargets = new NPCMovementTarget[0];
+            bim.LeaveTargets = new[] { exit };
+            bim.ExtraLeaveTargets = new Transform[0];
+        }
+
+        /// <summary>The taxi's back seat: a client walks to the kerb side, steps in and sits; to leave, stands at
+        /// the door, steps out to the kerb and walks to the stand.</summary>
+        static void TaxiSeats(TaxiInputManager taxi)
+        {
+            Transform car = taxi.transform;
+            TaxiDoorTarget seat = Add<TaxiDoorTarget>("BackSeat", car);
+            seat.transform.localPosition = new Vector3(0.5f, 0.5f, -0.5f);
+            seat.Bus = taxi;
+            seat.ChangeParent = true;
+            seat.Parent = car;
+            seat.NextTargets = new NPCMovementTarget[0];
+            TaxiPathTarget kerbSide = Add<TaxiPathTarget>("KerbSide", car);
+            kerbSide.transform.localPosition = new Vector3(2f, 0f, -0.5f);
+            kerbSide.NextTargets = new NPCMovementTarget[] { seat };
+            taxi.FinalTargets = new NPCMovementTarget[] { kerbSide };
+            Transform exits = Mount("Exits", car.gameObject, Vector3.zero, "Untagged");
+            TaxiLeaveTarget step = Add<TaxiLeaveTarget>("ExitStep", exits);
+            step.transform.localPosition = new Vector3(2.2f, 0f, -0.5f);
+            step.Taxi = taxi;
+            step.NextTargets = new NPCMovementTarget[0];
+            TaxiLeaveTarget door = Add<TaxiLeaveTarget>("DoorInside", car);
+            door.transform.localPosition = new Vector3(1f, 0f, -0.5f);
+            door.Taxi = taxi;
+            door.NextTargets = new NPCMovementTarget[] { step };
+            taxi.TaxiExitTarget = door;
+            taxi.LeaveTargets = new[] { exits };
+            taxi.BusDoorAreas = new NPCMovementTarget[0];
+            taxi.ExtraLeaveTargets = new Transform[0];
         }
 
         /// <summary>A blank marker prefab (a turn arrow, the finish flag).</summary>

@@ -165,6 +165,10 @@ namespace Example
                 {
                     foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
                     {
+                        TaxiStopArea stand = t.GetComponent<TaxiStopArea>();
+                        TaxiInputManager taxi = bim as TaxiInputManager;
+                        if (stand != null && taxi != null && (Transform)typeof(TaxiInputManager).GetField("_taxiDestination", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(taxi) == stand.SpawnPoint)
+                            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "route: next taxi {0}, {1:0} m", bim.GetComponentsInChildren<NPCMovement>().Length == 0 ? "client" : "drop-off", (stand.SpawnPoint.position - p).magnitude));
                         BusStopTriggerArea stop = t.GetComponent<BusStopTriggerArea>();
                         if (stop != null && stop.StopEffect.activeSelf || t.name == "Finish(Clone)")
                             Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "route: next {0}, {1:0} m", stop != null ? "stop " + stop.name : "finish", (t.position - p).magnitude));
