@@ -182,7 +182,7 @@ namespace Example
             BoxCollider box = wp.gameObject.AddComponent<BoxCollider>();
             box.isTrigger = true;
             box.center = new Vector3(0f, 1.5f, 0f);
-            box.size = new Vector3(8f, 4f, 2f);
+            box.size = new Vector3(8f, 4f, 0.5f);
             wp.Destinations = new TrafficWaypoint[0];
             wp.AdditionalPriorities = new TrafficWaypoint[0];
             return wp;

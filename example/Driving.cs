@@ -70,6 +70,7 @@ namespace Example
             bgm.AdditiveLevels = new string[0];
             bgm.Races = new CheckpointRace[0];
             bgm.Passengers = new[] { Passenger<NPCMovement>() };
+            bgm.TrafficSubLevel = "TrafficSubLevel";
             bgm.DirectionalLight = Add<Light>("Sun");
 
             Camera cam = Add<Camera>("MainCamera");
@@ -225,7 +226,7 @@ namespace Example
                 BoxCollider box = wps[i].gameObject.AddComponent<BoxCollider>();
                 box.isTrigger = true;
                 box.center = new Vector3(0f, 1.5f, 0f);
-                box.size = new Vector3(8f, 4f, 2f);
+                box.size = new Vector3(8f, 4f, 0.5f);
                 wps[i].Destinations = new TrafficWaypoint[0];
                 wps[i].AdditionalPriorities = new TrafficWaypoint[0];
                 if (i > 0) Join(wps[i - 1], wps[i]);
@@ -394,7 +395,7 @@ namespace Example
             BoxCollider box = go.AddComponent<BoxCollider>();
             box.center = new Vector3(0f, 1.5f, 0f);
             box.size = new Vector3(2.5f, 3f, 12f);
-            go.AddComponent<Drivetrain>();
+            go.AddComponent<Drivetrain>().autoReverse = true;
             go.AddComponent<Axles>();
             go.AddComponent<CarDynamics>();
             go.AddComponent<SoundController>();
@@ -477,6 +478,50 @@ namespace Example
             step.NextTargets = new NPCMovementTarget[0];
             bim.LeaveTargets = new[] { exit };
             bim.ExtraLeaveTargets = new Transform[0];
+        }
+
+        /// <summary>The traffic, loaded into a level when the Traffic option is on: three cars that TrafficSystem
+        /// places on the lanes ahead of the player.</summary>
+        static void TrafficSubLevel()
+        {
+            TrafficSystem traffic = Add<TrafficSystem>("TrafficSystem");
+            traffic.AutoStart = true;
+            traffic.VehicleLimit = 3;
+            traffic.Ground = 1 << 12;
+            traffic.BodyColors = new[] { new Material(null), new Material(null) };
+            traffic.Vehicles = new GameObject[3];
+            for (int i = 0; i < traffic.Vehicles.Length; i++)
+            {
+                GameObject car = new GameObject("TrafficCar" + (i + 1));
+                car.SetActive(false);
+                car.transform.SetParent(traffic.transform);
+                car.layer = 13;
+                car.AddComponent<Rigidbody>();
+                BoxCollider box = car.AddComponent<BoxCollider>();
+                box.center = new Vector3(0f, 0.8f, 0f);
+                box.size = new Vector3(1.8f, 1.5f, 4.2f);
+                car.AddComponent<Drivetrain>();
+                car.AddComponent<Axles>();
+                car.AddComponent<CarDynamics>();
+                car.AddComponent<SoundController>();
+                TrafficLogic logic = car.AddComponent<TrafficLogic>();
+                logic.Body = Add<MeshRenderer>("Body", car.transform);
+                logic.Body.sharedMaterials = new[] { new Material(null), new Material(null) };
+                logic.BrakeLight = Lamp("BrakeLight", car.transform);
+                logic.TurnLeftLight = Lamp("TurnLeft", car.transform);
+                logic.TurnRightLight = Lamp("TurnRight", car.transform);
+                logic.Traffic = (1 << 13) | 1;
+                logic.RaycastOrigin = Mount("Front", car, new Vector3(0f, 0.8f, 2.3f), "Untagged");
+                logic.Suspendables = new GameObject[0];
+                traffic.Vehicles[i] = car;
+            }
+        }
+
+        static Renderer Lamp(string name, Transform parent)
+        {
+            Renderer r = Add<MeshRenderer>(name, parent);
+            r.sharedMaterial = new Material(null);
+            return r;
         }
 
         /// <summary>The taxi's back seat: a client walks to the kerb side, steps in and sits; to leave, stands at

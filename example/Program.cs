@@ -187,6 +187,11 @@ namespace Example
                         Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "drag: 0-{0:0} km/h in {1:0.0} s", drag.TargetSpeed, drag.AccelerationTime));
                 }
             }
+            if (TrafficSystem.Instance() != null)
+                Console.WriteLine("traffic: " + UnityEngine.Object.FindObjectsOfType<TrafficLogic>().Length + " cars");
+            TrafficLight[] lights = UnityEngine.Object.FindObjectsOfType<TrafficLight>();
+            if (lights.Length > 0)
+                Console.WriteLine("lights: " + string.Join(", ", lights.Select(l => l.name + " " + (l.RedLight.activeSelf ? "red" : l.YellowLight.activeSelf ? "yellow" : l.GreenLight.activeSelf ? "green" : "off"))));
             if (IWManager.Instance != null)
             {
                 var keys = IWCell.Visible.Select(c => c.GetKey()).OrderBy(k => k);

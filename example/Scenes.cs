@@ -44,6 +44,9 @@ namespace Example
             PlayerLoop.Scenes["Menu"] = Menu;
             PlayerLoop.Scenes["TrainingTrack"] = Training;
             PlayerLoop.Scenes["IW_World"] = City;
+            PlayerLoop.Scenes["TrafficSubLevel"] = TrafficSubLevel;
+            // MapSelection's level: the training ground's roads, their "busstop" waypoints and the crossing
+            PlayerLoop.Scenes["BusPro"] = Training;
         }
 
         static T Add<T>(string name, Transform parent = null) where T : Component

@@ -82,7 +82,7 @@ public class TrafficSystem : MonoBehaviour
 		for (int i = 0; i < _running.Count; ++i)
 		{
 			var tl = _running[i].GetComponent<TrafficLogic>();
-			Vector3 v = player.Transf.position - tl.transform.position;
+			Vector3 v = PlayerVehicle.position - tl.transform.position;
 			tl.DoRaycast = v.sqrMagnitude < 30 * 30;
 		}
 		// any two cars run more or less nearby should both do raycast

@@ -1,8 +1,8 @@
 // Stand-in for UnityCar (asset-store vehicle physics), written from the game's calls only; not the
 // package's code. Each physics step a car takes its controller's input and moves its body by a simple
 // model: the engine turns only with ignition, the gear's ratio sets the pull and the top speed, brakes
-// and rolling friction slow it, the front axle's angle turns it. An automatic box shifts by rpm and,
-// with autoReverse, brake held for a second at a standstill drives backwards.
+// and rolling friction slow it, the front axle's angle turns it. The engine idles from the start. An
+// automatic box shifts by rpm and, with autoReverse, brake held for a second at a standstill drives backwards.
 using UnityEngine;
 
 public abstract class CarController : MonoBehaviour
@@ -62,7 +62,7 @@ public class Drivetrain : MonoBehaviour
     public float minRPM = 800f, maxRPM = 2400f, rpm;
     public float throttle, velo;
     public float engineFrictionFactor = 0.25f, shiftTime = 0.5f, powerMultiplier = 1f;
-    public bool ignition = true, shifter, autoReverse = true, automatic = true;
+    public bool ignition = true, shifter, autoReverse, automatic = true;
     public bool grindGears, burnClutch;
 
     float _speed, _shifting, _braked;
@@ -71,6 +71,12 @@ public class Drivetrain : MonoBehaviour
 
     /// <summary>Signed speed along the body's forward, m/s.</summary>
     public float Speed { get { return _speed; } }
+
+    /// <summary>The engine idles from the start.</summary>
+    void Awake()
+    {
+        StartEngine();
+    }
 
     /// <summary>A held (kinematic) body doesn't roll.</summary>
     internal void Stop()

@@ -99,9 +99,10 @@ namespace UnityEngine
             return hit.collider != null;
         }
 
+        /// <summary>Where the ray enters the box; a ray that starts inside it (not on its face) misses it, as in Unity.</summary>
         internal static bool Enter(Bounds b, Vector3 o, Vector3 d, out float t)
         {
-            float near = 0f, far = float.MaxValue;
+            float near = float.MinValue, far = float.MaxValue;
             for (int i = 0; i < 3; i++)
             {
                 float lo = b.min[i], hi = b.max[i];
@@ -115,7 +116,7 @@ namespace UnityEngine
                 far = Math.Min(far, Math.Max(a, z));
             }
             t = near;
-            return near <= far;
+            return near >= 0f && near <= far;
         }
 
         /// <summary>One physics step of trigger messages.</summary>
