@@ -72,6 +72,8 @@ namespace Example
             iw.NPCPrefabs = new[] { Passenger<IWNPCMovement>() };
 
             IWMinimap map = Add<IWMinimap>("Minimap");
+            // away from the streets, so that the map's marks touch nothing
+            map.transform.position = new Vector3(0f, -2000f, 0f);
             map.MinimapPanel = Add<UIPanel>("MinimapPanel", map.transform);
             map.MinimapParent = map.MinimapPanel.transform;
             map.MinimapPanel.gameObject.SetActive(false);

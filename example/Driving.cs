@@ -65,23 +65,26 @@ namespace Example
             floor.center = new Vector3(0f, -0.5f, 0f);
             floor.size = new Vector3(4000f, 1f, 4000f);
 
-            T bgm = Add<T>("_GameManager_");
-            bgm.GameDataPrefab = GameData();
-            bgm.AdditiveLevels = new string[0];
-            bgm.Races = new CheckpointRace[0];
-            bgm.Passengers = new[] { Passenger<NPCMovement>() };
-            bgm.TrafficSubLevel = "TrafficSubLevel";
-            bgm.DirectionalLight = Add<Light>("Sun");
-
+            Light sun = Add<Light>("Sun");
             Camera cam = Add<Camera>("MainCamera");
             cam.tag = "MainCamera";
             cam.gameObject.AddComponent<CameraSmoothFollow>();
             cam.gameObject.AddComponent<CameraFreeView>().enabled = false;
             cam.gameObject.AddComponent<CameraTopFollow>().enabled = false;
             cam.gameObject.AddComponent<TweenTransform>().enabled = false;
+            cam.gameObject.AddComponent<AudioListener>();
+            // the climate starts before the level's manager, which sets its weather (the city's may rain)
+            Climate(sun, cam, typeof(T) == typeof(IWGameManager));
+
+            T bgm = Add<T>("_GameManager_");
+            bgm.GameDataPrefab = GameData();
+            bgm.AdditiveLevels = new string[0];
+            bgm.Races = new CheckpointRace[0];
+            bgm.Passengers = new[] { Passenger<NPCMovement>() };
+            bgm.TrafficSubLevel = "TrafficSubLevel";
+            bgm.DirectionalLight = sun;
             bgm.MainCamera = cam;
             bgm.PhotoCamera = Add<Camera>("PhotoCamera");
-            Climate(bgm.DirectionalLight, cam);
 
             // The HUD sits away from the ground so that its colliders touch nothing.
             Transform hud = new GameObject("HUD").transform;
@@ -161,8 +164,7 @@ namespace Example
             Button("SeatReset", gmh.AdjustSeat.transform, gmh.AdjustSeat.OnReset, "Reset");
             gmh.AdjustSeat.gameObject.SetActive(false);
 
-            gmh.RouteMaker = Add<RouteMaker>("RouteMaker", g);
-            gmh.RouteMaker.gameObject.SetActive(false);
+            gmh.RouteMaker = RouteMakerPanel(g);
 
             bgm.PlayerInput = new PlayerInput[]
             {
@@ -310,14 +312,14 @@ namespace Example
         }
 
         /// <summary>Day and night and the weather's effects, with the sun and camera they drive.</summary>
-        static IWClimate Climate(Light sun, Camera cam)
+        static IWClimate Climate(Light sun, Camera cam, bool canRain)
         {
             IWEffectManager effects = Add<IWEffectManager>("Effects");
             effects.Effects = new[] { Add<ParticleSystem>("Snow", effects.transform).gameObject, Add<ParticleSystem>("Rain", effects.transform).gameObject };
             IWClimate climate = Add<IWClimate>("Climate");
             climate.SunLight = sun;
             climate.MainCam = cam;
-            climate.CanRain = false;
+            climate.CanRain = canRain;
             climate.DayClimate = new[] { Sky("Night", 0f, 0f), Sky("Morning", 0.25f, 0.8f), Sky("Noon", 0.5f, 1f), Sky("Evening", 0.75f, 0.6f) };
             climate.RainData = Sky("Rain", 0.5f, 0.5f);
             climate.SnowData = Sky("Snow", 0.5f, 0.7f);
@@ -328,6 +330,43 @@ namespace Example
         static IWClimateData Sky(string name, float time, float sun)
         {
             return new IWClimateData { name = name, time = time, SunIntensity = sun, SunColor = Color.white, FogColor = Color.white * sun, FogStart = 50f, FogEnd = 120f + 140f * sun, AmbientColor = Color.white * sun, SkyColor = Color.white * sun, CameraFarClip = 260f };
+        }
+
+        /// <summary>The route maker over the minimap: its hint, stop count and distance, its buttons and the
+        /// marks it puts on the map's cells (a cell to pick, the route's start, a cell on it, its finish, a stop).</summary>
+        static RouteMaker RouteMakerPanel(Transform hud)
+        {
+            RouteMaker rm = Add<RouteMaker>("RouteMaker", hud);
+            rm.HintText = Label("Hint", rm.transform, "Choose where your route starts!");
+            rm.DistanceLabel = Label("RouteLength", rm.transform);
+            rm.BusStopsLabel = Label("RouteStops", rm.transform);
+            rm.NewRouteBtn = Button("NewRoute", rm.transform, rm.OnNewRoute, "New");
+            rm.FinishRouteBtn = Button("FinishRoute", rm.transform, rm.OnFinishRoute, "Finish");
+            rm.PlayBtn = Button("PlayRoute", rm.transform, rm.OnPlay, "Play");
+            rm.ExitBtn = Button("ExitRouteMaker", rm.transform, null, "Exit");
+            rm.Minimap = Add<UIPanel>("RouteMap", rm.transform);
+            rm.MinimapParent = rm.Minimap.transform;
+            rm.MinimapContainer = rm.Minimap.gameObject;
+            rm.CellHighlightPrefab = MapMark("CellHighlight");
+            rm.CellRouteStartPrefab = MapMark("RouteStart");
+            rm.CellRouteFinishPrefab = MapMark("RouteFinish");
+            rm.CellRoutePrefab = MapMark("RouteCell");
+            rm.BusStopIconPrefab = MapMark("BusStopIcon");
+            rm.gameObject.SetActive(false);
+            return rm;
+        }
+
+        /// <summary>A mark for a cell of the map: a button with its sprite and a direction arrow, and the cell in its tag.</summary>
+        static GameObject MapMark(string name)
+        {
+            GameObject go = new GameObject(name);
+            go.AddComponent<UISprite>();
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<UIButton>();
+            go.AddComponent<Tag>();
+            Add<UISprite>("Arrow", go.transform).gameObject.SetActive(false);
+            PlayerLoop.Asset(go);
+            return go;
         }
 
         /// <summary>An input panel: pedals (and steering buttons or sliders), doors, signals, horn, engine and the three gearboxes.</summary>

@@ -187,6 +187,12 @@ namespace Example
                         Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "drag: 0-{0:0} km/h in {1:0.0} s", drag.TargetSpeed, drag.AccelerationTime));
                 }
             }
+            foreach (Tag mark in UnityEngine.Object.FindObjectsOfType<Tag>())
+            {
+                // the route maker's marks on the map: the cells offered, and the route's cells
+                if (mark.ObjectValue is CellRouteData cell && mark.GetComponent<UIButton>() != null)
+                    Console.WriteLine("routemaker: " + mark.name.Replace("(Clone)", "") + " " + cell.X + "_" + cell.Y + (cell.Stop ? " (stop)" : ""));
+            }
             if (TrafficSystem.Instance() != null)
                 Console.WriteLine("traffic: " + UnityEngine.Object.FindObjectsOfType<TrafficLogic>().Length + " cars");
             TrafficLight[] lights = UnityEngine.Object.FindObjectsOfType<TrafficLight>();

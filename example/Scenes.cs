@@ -519,6 +519,8 @@ namespace Example
                 // the city's missions start in its cell 0_0 (IWCell.SpawnId(0, 0))
                 foreach (MissionData m in ld.Missions) m.SpawnPoint = 0;
             }
+            // the winter's second mission is the player's own route (the route maker)
+            if (id == 4) ld.Missions[1].Custom = true;
             LevelProperties level = Add<LevelProperties>(name, vp.transform);
             level.LevelData = ld;
             return level;

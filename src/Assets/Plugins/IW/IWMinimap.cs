@@ -20,7 +20,7 @@ public class IWMinimap : MonoBehaviour
 	Transform _content;
 	Vector3 _shift;
 	int _progress;
-	bool _ready;
+	bool _ready, _visible;
 
 	public int Progress { get { return _progress; } }
 
@@ -79,12 +79,13 @@ public class IWMinimap : MonoBehaviour
 
 	public void Show(bool show)
 	{
+		_visible = show;
 		MinimapPanel.gameObject.SetActive(show);
 	}
 
 	public bool IsVisible()
 	{
-		return MinimapPanel.gameObject.activeInHierarchy;
+		return _visible;
 	}
 
 	public void ShowArrow(bool show)
