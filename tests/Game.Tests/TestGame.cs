@@ -83,8 +83,9 @@ namespace Game.Tests
                 if (to.magnitude < 3f) break;
                 float d = ((Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg - bus.transform.eulerAngles.y) % 360f + 540f) % 360f - 180f;
                 float v = bus.drivetrain.FakeVeloKmh;
-                Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "set Steering {0:0.00}", 0.5f + Mathf.Clamp(d / 40f, -0.5f, 0.5f)),
-                    string.Format(System.Globalization.CultureInfo.InvariantCulture, "set Pedal {0:0.00}", v < kmh ? 0.85f : v > kmh + 5f ? 0.35f : 0.5f), "wait 0.1");
+                Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "set Steering {0:0.00}", 0.5f + Mathf.Clamp(d / 40f, -0.5f, 0.5f)));
+                if (GameObject.Find("Pedal") == null) return;
+                Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "set Pedal {0:0.00}", v < kmh ? 0.85f : v > kmh + 5f ? 0.35f : 0.5f), "wait 0.1");
             }
             Do("set Steering 0.5", "set Pedal 0.5");
         }
