@@ -17,19 +17,8 @@ namespace Game.Tests
         /// <summary>From the menu into a mission of Training (level 0) or the City (level 1), with the sliders.</summary>
         static void Play(int level, int mission)
         {
-            Local.XP = 10;
-            Local.Gearbox = GearboxType.eAutomatic;
-            Local.InputMode = InputMode.eAxis;
-            foreach (LevelProperties l in Data.GetVehicle(0).Levels)
-            {
-                l.MaxMission = 3;
-                l.DayTime = 1;
-            }
-            Local.Save(Data);
-            TestGame.Restart();
-            Open();
-            TestGame.Do("press WelcomSheet.OnNextButton", "wait 1", "press CarSelectionSheet.OnNextButton", "wait 1",
-                "press UICenterOnChild.CenterOn Level(Clone)[" + level + "]", "set Mission" + (mission + 1) + "[" + level + "] true", "press MissionsSheet.OnNextButton", "wait 3");
+            Ready();
+            Go(level, mission);
         }
 
         static PTSInputManager Bus { get { return Object.FindObjectOfType<PTSInputManager>(); } }

@@ -18,20 +18,9 @@ namespace Game.Tests
         /// <summary>From the menu into the Winter's own-route mission, with the sliders and no traffic.</summary>
         static void MakeRoute()
         {
-            Local.XP = 10;
-            Local.Gearbox = GearboxType.eAutomatic;
-            Local.InputMode = InputMode.eAxis;
             Local.Traffic = false;
-            foreach (LevelProperties l in Data.GetVehicle(0).Levels)
-            {
-                l.MaxMission = 3;
-                l.DayTime = 1;
-            }
-            Local.Save(Data);
-            TestGame.Restart();
-            Open();
-            TestGame.Do("press WelcomSheet.OnNextButton", "wait 1", "press CarSelectionSheet.OnNextButton", "wait 1",
-                "press UICenterOnChild.CenterOn Level(Clone)[2]", "set Mission2[2] true", "press MissionsSheet.OnNextButton", "wait 3");
+            Ready();
+            Go(2, 1);
         }
 
         /// <summary>Picks the offered cell with that key.</summary>

@@ -18,15 +18,8 @@ namespace Game.Tests
         /// <summary>From the menu into this mission of the Training level, with the buttons and the automatic gearbox.</summary>
         static void Play(int mission)
         {
-            Local.XP = 10;
-            Local.Gearbox = GearboxType.eAutomatic;
-            Local.InputMode = InputMode.eButtons;
-            Data.GetVehicle(0).Levels[0].MaxMission = 3;
-            Local.Save(Data);
-            TestGame.Restart();
-            Open();
-            TestGame.Do("press WelcomSheet.OnNextButton", "wait 1", "press CarSelectionSheet.OnNextButton", "wait 1",
-                "set Mission" + (mission + 1) + " true", "press MissionsSheet.OnNextButton", "wait 3");
+            Ready(InputMode.eButtons);
+            Go(0, mission);
         }
 
         static BusInputManager Bus { get { return Object.FindObjectOfType<BusInputManager>(); } }

@@ -17,18 +17,8 @@ namespace Game.Tests
         /// <summary>From the menu into the taxi's first City mission (one client), with the sliders.</summary>
         static TaxiInputManager Shift()
         {
-            Local.XP = 10;
-            Local.Gearbox = GearboxType.eAutomatic;
-            Local.InputMode = InputMode.eAxis;
             Local.VehicleID = (int)GameVehicle.Type.Taxi_City;
-            foreach (LevelProperties l in Data.GetVehicle(Local.VehicleID).Levels)
-            {
-                l.MaxMission = 3;
-                l.DayTime = 1;
-            }
-            Local.Save(Data);
-            TestGame.Restart();
-            Open();
+            Ready();
             TestGame.Do("press WelcomSheet.OnNextButton", "wait 1", "press UICenterOnChild.CenterOn CarItem(Clone)[1]", "press CarSelectionSheet.OnNextButton", "wait 1",
                 "press UICenterOnChild.CenterOn Level(Clone)[1]", "set Mission1[1] true", "press MissionsSheet.OnNextButton", "wait 3");
             return Object.FindObjectOfType<TaxiInputManager>();

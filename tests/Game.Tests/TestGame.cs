@@ -69,6 +69,30 @@ namespace Game.Tests
             return log.ToString();
         }
 
+        /// <summary>Saves the profile for a drive (10 XP, the automatic gearbox, that input; every mission of the
+        /// chosen vehicle's levels open, at that time of day) and starts the game again on the menu.</summary>
+        public static void Ready(InputMode input = InputMode.eAxis, int dayTime = 1)
+        {
+            Local.XP = 10;
+            Local.Gearbox = GearboxType.eAutomatic;
+            Local.InputMode = input;
+            foreach (LevelProperties l in Data.GetVehicle(Local.VehicleID).Levels)
+            {
+                l.MaxMission = 3;
+                l.DayTime = dayTime;
+            }
+            Local.Save(Data);
+            Restart();
+            Open();
+        }
+
+        /// <summary>From the menu's start into that mission of the K-th level (from 0) of the vehicle on the Cars sheet.</summary>
+        public static void Go(int level, int mission, string wait = "wait 3")
+        {
+            Do("press WelcomSheet.OnNextButton", "wait 1", "press CarSelectionSheet.OnNextButton", "wait 1",
+                "press UICenterOnChild.CenterOn Level(Clone)[" + level + "]", "set Mission" + (mission + 1) + "[" + level + "] true", "press MissionsSheet.OnNextButton", wait);
+        }
+
         /// <summary>Steers the player's bus to that point on the ground, at up to that speed, with the sliders
         /// (the profile's input must be eAxis): the wheel turns with the heading still to make.</summary>
         public static void DriveTo(float x, float z, float kmh)

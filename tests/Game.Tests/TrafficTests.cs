@@ -19,16 +19,9 @@ namespace Game.Tests
         /// <summary>From the menu into a Training mission, with traffic on or off.</summary>
         static void Play(int mission, bool traffic)
         {
-            Local.XP = 10;
-            Local.Gearbox = GearboxType.eAutomatic;
-            Local.InputMode = InputMode.eAxis;
             Local.Traffic = traffic;
-            Data.GetVehicle(0).Levels[0].MaxMission = 3;
-            Local.Save(Data);
-            TestGame.Restart();
-            Open();
-            TestGame.Do("press WelcomSheet.OnNextButton", "wait 1", "press CarSelectionSheet.OnNextButton", "wait 1",
-                "set Mission" + (mission + 1) + " true", "press MissionsSheet.OnNextButton", "wait 3");
+            Ready();
+            Go(0, mission);
         }
 
         static TrafficLogic[] Cars { get { return Object.FindObjectsOfType<TrafficLogic>(); } }

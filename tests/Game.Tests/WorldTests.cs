@@ -18,22 +18,11 @@ namespace Game.Tests
         /// <summary>From the menu into a mission of the city (level 1) or the winter (level 2), by day or night.</summary>
         static void Play(int level, int mission, int dayTime = 1, bool weather = false, PTSQuality quality = PTSQuality.eHigh, int spawnCell = 0)
         {
-            Local.XP = 10;
-            Local.Gearbox = GearboxType.eAutomatic;
-            Local.InputMode = InputMode.eAxis;
             Local.Weather = weather;
             Local.GameQuality = quality;
-            foreach (LevelProperties l in Data.GetVehicle(0).Levels)
-            {
-                l.MaxMission = 3;
-                l.DayTime = dayTime;
-            }
-            Local.Save(Data);
-            TestGame.Restart();
-            Open();
+            Ready(InputMode.eAxis, dayTime);
             foreach (MissionData m in Data.GetVehicle(0).Levels[level].LevelData.Missions) m.SpawnPoint = spawnCell;
-            TestGame.Do("press WelcomSheet.OnNextButton", "wait 1", "press CarSelectionSheet.OnNextButton", "wait 1",
-                "press UICenterOnChild.CenterOn Level(Clone)[" + level + "]", "set Mission" + (mission + 1) + "[" + level + "] true", "press MissionsSheet.OnNextButton", "wait 1");
+            Go(level, mission, "wait 1");
         }
 
         static string[] Loaded { get { return IWCell.Visible.Select(c => c.GetKey()).OrderBy(k => k).ToArray(); } }
