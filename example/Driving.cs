@@ -101,13 +101,7 @@ namespace Example
             Label("Loading", overlay.Overlay.transform);
             overlay.Overlay.gameObject.SetActive(false);
 
-            bgm.Notification = Add<SSNotification>("Notification", hud);
-            bgm.Notification.gameObject.AddComponent<UISprite>();
-            TweenAlpha fade = bgm.Notification.gameObject.AddComponent<TweenAlpha>();
-            fade.duration = 0.25f;
-            fade.from = 0f;
-            fade.enabled = false;
-            bgm.Notification._label = Label("Notice", bgm.Notification.transform);
+            bgm.Notification = Notification(hud);
             bgm.ScoreLabel = Label("Score", hud, "0");
             bgm.ScoreLabel.gameObject.AddComponent<TweenScale>().enabled = false;
             bgm.SpeedLabel = Label("Speed", hud, "0");

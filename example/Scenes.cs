@@ -56,6 +56,19 @@ namespace Example
             return go.AddComponent<T>();
         }
 
+        /// <summary>The notice box: a sprite that fades in with its label.</summary>
+        static SSNotification Notification(Transform parent)
+        {
+            SSNotification n = Add<SSNotification>("Notification", parent);
+            n.gameObject.AddComponent<UISprite>();
+            TweenAlpha fade = n.gameObject.AddComponent<TweenAlpha>();
+            fade.duration = 0.25f;
+            fade.from = 0f;
+            fade.enabled = false;
+            n._label = Label("Notice", n.transform);
+            return n;
+        }
+
         static UILabel Label(string name, Transform parent, string text = "")
         {
             UILabel l = Add<UILabel>(name, parent);
@@ -128,13 +141,7 @@ namespace Example
             sheets.Overlay.to = 0f;
             sheets.Overlay.enabled = false;
             sheets.Overlay.gameObject.SetActive(false);
-            sheets.Notification = Add<SSNotification>("Notification", sheets.transform);
-            sheets.Notification.gameObject.AddComponent<UISprite>();
-            TweenAlpha fade = sheets.Notification.gameObject.AddComponent<TweenAlpha>();
-            fade.duration = 0.25f;
-            fade.from = 0f;
-            fade.enabled = false;
-            sheets.Notification._label = Label("Notice", sheets.Notification.transform);
+            sheets.Notification = Notification(sheets.transform);
             Transform root = sheets.transform, c;
 
             WelcomSheet welcome = Sheet<WelcomSheet>("Welcome", root, out c);
