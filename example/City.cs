@@ -57,6 +57,8 @@ namespace Example
             standArea.isTrigger = true;
             standArea.center = new Vector3(-4f, 1.5f, 0f);
             standArea.size = new Vector3(6f, 3f, 14f);
+            // TaxiStopArea turns it on in Initialize and off in Reset
+            standArea.enabled = false;
             TaxiStopArea taxiStop = stand.AddComponent<TaxiStopArea>();
             taxiStop.Passengers = new[] { Passenger<NPCTaxiMovement>() };
             taxiStop.SpawnPoint = Add<NPCMovementTarget>("Kerb", stand.transform).transform;

@@ -466,7 +466,11 @@ namespace Example
             pim.HitCameras = new[] { Add<Camera>("HitCamera", go.transform) };
             pim.HitCameras[0].gameObject.AddComponent<CameraSmoothFollow>().enabled = false;
             if (taxi) TaxiSeats((TaxiInputManager)pim);
-            else BusSeats(bim);
+            else
+            {
+                BusSeats(bim);
+                Displays(go.AddComponent<LCDHelper>());
+            }
             go.AddComponent<SceneRecorder>().Objects = new[] { go.transform };
             bim.ReplayCameras = new[] { Add<Camera>("ReplayCamera1", go.transform), Add<Camera>("ReplayCamera2", go.transform) };
             bim.DoorsAnimator = Add<Animator>("DoorLeaves", go.transform);

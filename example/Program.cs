@@ -175,6 +175,7 @@ namespace Example
                         if (t.name.StartsWith("Arrow") && t.name.EndsWith("(Clone)")) Console.WriteLine("route: turn " + t.name.Substring(5, t.name.Length - 12).ToLowerInvariant());
                     }
                     Console.WriteLine("passengers: " + bim.GetComponentsInChildren<NPCMovement>().Length + " aboard, score " + bim.Score);
+                    foreach (LCDText lcd in bim.GetComponentsInChildren<LCDText>()) Console.WriteLine("lcd: " + lcd.name + " " + lcd._text);
                     foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
                     {
                         // the race's next gate: the one active on the track, or the city's checkpoints of this race
@@ -215,7 +216,7 @@ namespace Example
                 // a lit HUD button: a signal, the hazards, an open door, the handbrake or headlights
                 UIWidget w = b.GetComponent<UIWidget>();
                 UILabel l = b.GetComponentInChildren<UILabel>();
-                Color c = w != null && !Same(w.color, Color.white) ? w.color : !Same(b.defaultColor, Color.white) ? b.defaultColor : l != null && !Same(l.color, Color.white) && l.text != "" && !char.IsDigit(l.text[0]) ? l.color : Color.white;
+                Color c = w != null && !Same(w.color, Color.white) ? w.color : !Same(b.defaultColor, Color.white) ? b.defaultColor : l != null && !Same(l.color, Color.white) && l.text != "" ? l.color : Color.white;
                 if (!Same(c, Color.white)) Console.WriteLine("hud: " + b.name + " " + ColorName(c));
             }
             foreach (SSNotification n in UnityEngine.Object.FindObjectsOfType<SSNotification>())

@@ -418,7 +418,13 @@ namespace Example
             GameObject car = new GameObject(name + " model");
             car.SetActive(false);
             Add<Renderer>("Body", car.transform).sharedMaterials = new[] { new Material(null), new Material(null), new Material(null), new Material(null), new Material(null) };
-            LCDHelper lcd = Add<LCDHelper>("Displays", car.transform);
+            Displays(Add<LCDHelper>("Displays", car.transform));
+            return car;
+        }
+
+        /// <summary>A bus's route name and number displays.</summary>
+        static void Displays(LCDHelper lcd)
+        {
             lcd.Long = new[] { Add<LCDText>("RouteName", lcd.transform) };
             lcd.Short = new[] { Add<LCDText>("RouteNumber", lcd.transform) };
             foreach (LCDText t in lcd.GetComponentsInChildren<LCDText>(true))
@@ -426,7 +432,6 @@ namespace Example
                 t.gameObject.AddComponent<TMPro.TMP_Text>();
                 t.gameObject.AddComponent<RectTransform>().rect.width = 12f;
             }
-            return car;
         }
 
         static T Progress<T>(string name, Transform parent, bool bar) where T : ProgressScroller
@@ -468,9 +473,10 @@ namespace Example
         }
 
         /// <summary>The GameData prefab: two buses (the second locked until 1500 XP) and a taxi, each with
-        /// two paints, four upgrades and three levels of four missions: Training (a free drive, two routes and a
-        /// race on "TrainingTrack"), then the City ("IW_World": two bus routes, a race and a free drive), opened
-        /// by three Training missions, then the Winter (the city in snow), opened by three City missions.</summary>
+        /// two paints, four upgrades and levels of four missions: for the buses Training (a route, a free drive,
+        /// another route and a race on "TrainingTrack"), then the City ("IW_World": two routes, or for the taxi two
+        /// shifts, a race and a free drive), opened by three Training missions and the taxi's first level, then the
+        /// Winter (the city in snow), opened by three City missions.</summary>
         public static GameObject GameData()
         {
             GameObject data = new GameObject("GameData");
@@ -491,13 +497,18 @@ namespace Example
             vp.UnlockCost = cost;
             LevelProperties winter = Level(vp, "Winter", 4, mode, mode, GameMode.eRace, GameMode.eFreedrive);
             LevelProperties city = Level(vp, "City", 0, mode, mode, GameMode.eRace, GameMode.eFreedrive);
-            LevelProperties training = Level(vp, "Training", 2, GameMode.eFreedrive, mode, mode, GameMode.eRace);
-            training.MaxMission = 0;
-            training.UnlockMission = 3;
-            training.UnlockLevel = city;
             city.UnlockMission = 3;
             city.UnlockLevel = winter;
-            vp.Levels = new[] { training, city, winter };
+            vp.Levels = new[] { city, winter };
+            if (mode == GameMode.eBus)
+            {
+                // the buses start on the training ground; the taxi, whose clients only the streamed city has, in the City
+                LevelProperties training = Level(vp, "Training", 2, mode, GameMode.eFreedrive, mode, GameMode.eRace);
+                training.UnlockMission = 3;
+                training.UnlockLevel = city;
+                vp.Levels = new[] { training, city, winter };
+            }
+            vp.Levels[0].MaxMission = 0;
             vp.Paints = new[] { Paint(vp, "White", 0), Paint(vp, "Red", 200) };
             vp.Upgrades = new[] { Upgrade(vp, "Air conditioning", 300), Upgrade(vp, "Seatbelt", 100), Upgrade(vp, "Brakes", 600), Upgrade(vp, "Engine", 900) };
             vp.Prefab = VehiclePrefab(vp);
@@ -517,9 +528,9 @@ namespace Example
             }
             if (id == 2)
             {
-                // the Training level's second mission drives its manual route
-                ld.Missions[1].SpawnPoint = 0;
-                ld.Missions[1].MaxStops = -1;
+                // the Training level's first mission drives its manual route
+                ld.Missions[0].SpawnPoint = 0;
+                ld.Missions[0].MaxStops = -1;
             }
             else
             {

@@ -14,7 +14,7 @@ namespace Game.Tests
             Open();
         }
 
-        /// <summary>From the menu into the Training level's free drive, with this gearbox and input.</summary>
+        /// <summary>From the menu into the Training level's first mission, its route, with this gearbox and input.</summary>
         static BusInputManager Drive(GearboxType gearbox, InputMode input = InputMode.eButtons)
         {
             Local.XP = 10;
@@ -51,13 +51,22 @@ namespace Game.Tests
             Input.joysticks = new[] { "Gamepad" };
             try
             {
-                Drive(GearboxType.eManual);
+                Local.LCDLong = "LINE 5";
+                BusInputManager pad = Drive(GearboxType.eManual);
                 Assert.True(Object.FindObjectOfType<BusGameManager>().IsGamepad());
                 Assert.False(GameObject.Find("AxisInput"));
+                Assert.Equal("LINE 5", pad.GetComponentInChildren<LCDText>()._text);
                 TestGame.Do("button Doors");
-                Assert.True(Object.FindObjectOfType<BusInputManager>().DoorsAnimator.GetBool("OpenDoors"));
+                Assert.True(pad.DoorsAnimator.GetBool("OpenDoors"));
+                TestGame.Do("button Doors", "button DirLeft", "axis ThrottleAxis 1", "wait 2");
+                Assert.True(pad.GetComponent<TurnSignals>().Left);
+                Assert.True(Car.FakeVeloKmh > 5f);
             }
-            finally { Input.joysticks = new string[0]; }
+            finally
+            {
+                Input.joysticks = new string[0];
+                Input.SetAxis("ThrottleAxis", 0f);
+            }
         }
 
         [Fact]
@@ -179,8 +188,7 @@ namespace Game.Tests
             Assert.Equal("Photo saved!", Notice);
 
             TestGame.Do("click QuitYes", "wait 3");
-            Assert.IsType<CompletedSheet>(Active);
-            Assert.True(Local.ActiveMission.Success);
+            Assert.IsType<WelcomSheet>(Active);
             TestGame.Restart();
             Open();
             TestGame.Do("press WelcomSheet.OnPhotosButton", "wait 1");

@@ -35,7 +35,9 @@ namespace Game.Tests
             Assert.Equal("disabled", Widget("NextButton"));
             TestGame.Do("press UICenterOnChild.CenterOn CarItem(Clone)[1]");
             Assert.Equal((int)GameVehicle.Type.Taxi_City, Local.VehicleID);
+            Assert.Equal("disabled", Widget("EditDisplayBtn"));
             TestGame.Do("press UICenterOnChild.CenterOn CarItem(Clone)[0]", "set Paint2 true", "set Upgrade2 true");
+            Assert.Equal("enabled", Widget("EditDisplayBtn"));
             Assert.Equal("Seatbelt", Notice);
             TestGame.Do("press VehicleUpgradeHelper.OnLockClicked Upgrade1");
             Assert.Equal("50 XP short", Notice);

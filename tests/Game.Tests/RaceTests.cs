@@ -81,7 +81,7 @@ namespace Game.Tests
         [Fact]
         public void TheDragRaceTimesTheRunFromStandstillToItsSpeed()
         {
-            Play(0, 0);
+            Play(0, 1);
             Dragrace drag = Bus.GetComponent<Dragrace>();
             Assert.Equal(0f, drag.AccelerationTime);
             TestGame.Do("hold Pedal", "set Pedal 1", "wait 12");

@@ -44,7 +44,7 @@ namespace Game.Tests
         [Fact]
         public void AStopBoardsTheWaitingPassengersScoresAndShowsTheNextStop()
         {
-            Play(1);
+            Play(0);
             Assert.True(StopArea("Stop1").StopEffect.activeSelf);
             int waiting = StopArea("Stop1").Passengers.Count;
             StopAt(62f);
@@ -61,7 +61,7 @@ namespace Game.Tests
         [Fact]
         public void TheStopScoresByDistanceAndRefusesABusTooFarOrMoving()
         {
-            Play(1);
+            Play(0);
             StopAt(49.5f);
             TestGame.Do("click Doors", "wait 1");
             Assert.InRange(Z, 48f, 52f);
@@ -78,7 +78,7 @@ namespace Game.Tests
         [Fact]
         public void ARedLightAndHarshBrakingWithPassengersCostScoreAndTheAccidentReplays()
         {
-            Play(1);
+            Play(0);
             StopAt(62f);
             Serve();
             int score = Bus.Score;
@@ -101,7 +101,7 @@ namespace Game.Tests
         [Fact]
         public void TheRouteEndCompletesTheMissionAndQuittingEarlyDoesNot()
         {
-            Play(1);
+            Play(0);
             StopAt(62f);
             Serve();
             int aboard = Aboard;
@@ -118,7 +118,7 @@ namespace Game.Tests
             Assert.InRange(stats.Distance, 200, 240);
 
             int count = Local.ActiveProfile.Stats.Count;
-            Play(1);
+            Play(0);
             TestGame.Do("key Escape", "click QuitYes", "wait 4");
             Assert.IsType<WelcomSheet>(Active);
             Assert.False(Local.ActiveMission.Success);
@@ -128,7 +128,7 @@ namespace Game.Tests
         [Fact]
         public void AFreeDriveHasNoRouteAndEndsOnlyWhenThePlayerQuits()
         {
-            Play(0);
+            Play(1);
             Assert.Empty(Bus.Route);
             foreach (BusStopTriggerArea stop in Object.FindObjectsOfType<BusStopTriggerArea>()) Assert.False(stop.StopEffect.activeSelf);
             while (Z < 230f) TestGame.Do(Bus.drivetrain.velo < 8f ? "hold Accelerator" : "release Accelerator", "wait 0.1");
@@ -142,7 +142,7 @@ namespace Game.Tests
         [Fact]
         public void AStopBoardsNoMoreThanTheRoomLeft()
         {
-            Play(1);
+            Play(0);
             BusStopTriggerArea stop = StopArea("Stop1");
             Assert.True(stop.Passengers.Count > 1);
             Assert.Single(stop.Enter(new List<NPCMovement>(), 1));
@@ -150,9 +150,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AStopPassedAgainRightAfterItselfIsOneRouteStop()
+        {
+            TrafficWaypoint begin = new GameObject("Begin").AddComponent<TrafficWaypoint>(), stop = new GameObject("BusStop9").AddComponent<TrafficWaypoint>(), loop = new GameObject("Loop").AddComponent<TrafficWaypoint>();
+            begin.Destinations = new[] { stop };
+            stop.Destinations = new[] { loop };
+            loop.Destinations = new[] { stop };
+            BusProRoute pro = new GameObject("Route").AddComponent<BusProRoute>();
+            pro.Begin = begin;
+            pro.MaxDistance = 0f;
+            List<RouteData> route = pro.BuildRoute(out TrafficWaypoint start, out TrafficWaypoint finish);
+            Assert.Equal(3, route.FindAll(r => r.wp == stop).Count);
+            Assert.Single(route, r => r.Stop);
+            Assert.Equal(1, pro.StopCount);
+        }
+
+        [Fact]
         public void ThePathFinderFollowsTheLanesToTheStop()
         {
-            Play(0);
+            Play(1);
             TrafficWaypoint from = GameObject.Find("BusStop1").GetComponent<TrafficWaypoint>(), to = GameObject.Find("BusStop3").GetComponent<TrafficWaypoint>();
             List<TrafficWaypoint> path = TrafficWaypoint.FindPath(from, to);
             Assert.Same(from, path[0]);
@@ -165,7 +181,7 @@ namespace Game.Tests
         [Fact]
         public void TheScoreDoublesGainsWithDoubleXpAndNeverGoesBelowZero()
         {
-            Play(0);
+            Play(1);
             Bus.UpdateScore(3);
             Assert.Equal(3, Bus.Score);
             Bus.UpdateScore(-10);

@@ -14,13 +14,13 @@ namespace Game.Tests
             UnityEngine.Random.InitState(3);
         }
 
-        /// <summary>From the menu into the taxi's first City mission (one client), with the sliders.</summary>
+        /// <summary>From the menu into the taxi's first City mission (one client), as a new player, with the sliders.</summary>
         static TaxiInputManager Shift()
         {
             Local.VehicleID = (int)GameVehicle.Type.Taxi_City;
-            Ready();
+            Ready(open: false);
             TestGame.Do("press WelcomSheet.OnNextButton", "wait 1", "press UICenterOnChild.CenterOn CarItem(Clone)[1]", "press CarSelectionSheet.OnNextButton", "wait 1",
-                "press UICenterOnChild.CenterOn Level(Clone)[1]", "set Mission1[1] true", "press MissionsSheet.OnNextButton", "wait 3");
+                "set Mission1 true", "press MissionsSheet.OnNextButton", "wait 3");
             return Object.FindObjectOfType<TaxiInputManager>();
         }
 
@@ -70,6 +70,7 @@ namespace Game.Tests
             TestGame.Do("click Doors", "wait 4");
             Assert.IsType<CompletedSheet>(Active);
             Assert.True(Local.ActiveMission.Success);
+            Assert.Equal(1, Data.GetVehicle(Local.VehicleID).Levels[0].MaxMission);
         }
 
         [Fact]

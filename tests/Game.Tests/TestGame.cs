@@ -70,15 +70,16 @@ namespace Game.Tests
         }
 
         /// <summary>Saves the profile for a drive (10 XP, the automatic gearbox, that input; every mission of the
-        /// chosen vehicle's levels open, at that time of day) and starts the game again on the menu.</summary>
-        public static void Ready(InputMode input = InputMode.eAxis, int dayTime = 1)
+        /// chosen vehicle's levels open, or only what a new player has, at that time of day) and starts the game
+        /// again on the menu.</summary>
+        public static void Ready(InputMode input = InputMode.eAxis, int dayTime = 1, bool open = true)
         {
             Local.XP = 10;
             Local.Gearbox = GearboxType.eAutomatic;
             Local.InputMode = input;
             foreach (LevelProperties l in Data.GetVehicle(Local.VehicleID).Levels)
             {
-                l.MaxMission = 3;
+                if (open) l.MaxMission = 3;
                 l.DayTime = dayTime;
             }
             Local.Save(Data);

@@ -30,7 +30,7 @@ namespace Game.Tests
         [Fact]
         public void CarsComeOnTheLanesAheadStopAtARedLightAndGoWhenFar()
         {
-            Play(0, true);
+            Play(1, true);
             Object.FindObjectOfType<TrafficManager>().gameObject.SetActive(false);
             TrafficWaypoint crossing = GameObject.Find("Crossing").GetComponent<TrafficWaypoint>();
             crossing.Stop = true;
@@ -59,9 +59,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACityCarDrivesOnFromItsCellIntoTheNext()
+        {
+            Local.Traffic = true;
+            Ready();
+            Go(1, 0);
+            DriveTo(-40f, 2f, 20f);
+            Halt();
+            TrafficSystem.Instance().Suspend();
+            TrafficSystem.Instance().Clear();
+            // on 0_-1's lane from the west, that turns north into 0_0
+            IWCell from = IWManager.Instance.Cells["0_-1"].cell;
+            TrafficWaypoint entry = from.TrafficWestEntries[0];
+            GameObject car = TrafficSystem.Instance().Vehicles[0];
+            car.transform.position = entry.transform.position;
+            car.transform.rotation = entry.transform.rotation;
+            TrafficLogic logic = car.GetComponent<TrafficLogic>();
+            logic.Next = entry;
+            logic.Resume();
+            car.SetActive(true);
+            for (int i = 0; i < 300 && car.activeSelf && logic.Next.GetComponentInParent<IWCell>() == from; i++) TestGame.Do("wait 0.1");
+            Assert.True(car.activeSelf);
+            IWCell next = IWManager.Instance.Cells["0_0"].cell;
+            Assert.Same(next, logic.Next.GetComponentInParent<IWCell>());
+
+            // released, the cell's lanes part from its neighbour's
+            IWManager.Instance.ReleaseCell(from);
+            Assert.DoesNotContain(from.TrafficNorthEntries[0], next.TrafficSouthExits[0].Destinations);
+            Assert.Empty(from.TrafficNorthExits[0].Destinations);
+        }
+
+        [Fact]
         public void NoTrafficWhenItIsOffOrInARace()
         {
-            Play(0, false);
+            Play(1, false);
             TestGame.Do("wait 2");
             Assert.Null(TrafficSystem.Instance());
             Play(3, true);
@@ -72,7 +103,7 @@ namespace Game.Tests
         [Fact]
         public void TheLightsCycleGreenYellowRed()
         {
-            Play(0, false);
+            Play(1, false);
             TrafficLight north = GameObject.Find("LightNorth").GetComponent<TrafficLight>();
             TrafficWaypoint crossing = GameObject.Find("Crossing").GetComponent<TrafficWaypoint>();
             var seen = new List<string>();

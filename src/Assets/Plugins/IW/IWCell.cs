@@ -159,7 +159,52 @@ public class IWCell : MonoBehaviour
 		Vector3 d = GridPosition(x, y) - pos;
 		d.y = 0f;
 		if (d.sqrMagnitude < IWManager.CellSpawnDistanceSq)
-			iw.GetCell(x, y, _altitude, SSTools.GetArrayLength(lanes), entry, this);
+			iw.GetCell(x, y, _altitude, SSTools.GetArrayLength(lanes), entry, this).JoinLanes(iw, true);
+	}
+
+	/// <summary>Joins each exit lane to the nearest entry lane of the placed neighbour on that side, both ways; or parts them.</summary>
+	void JoinLanes(IWManager iw, bool join)
+	{
+		IWDirection[] sides = { IWDirection.IWNorth, IWDirection.IWSouth, IWDirection.IWWest, IWDirection.IWEast };
+		int[] dx = { 0, 0, 1, -1 }, dy = { 1, -1, 0, 0 };
+		for (int i = 0; i < sides.Length; i++)
+		{
+			IWCellData cd;
+			if (!iw.Cells.TryGetValue((_x + dx[i]) + "_" + (_y + dy[i]), out cd) || cd.cell == null)
+				continue;
+			IWDirection back = IWManager.GetOppositeDirection(sides[i]);
+			Link(Lanes(sides[i], true), cd.cell.Lanes(back, false), join);
+			Link(cd.cell.Lanes(back, true), Lanes(sides[i], false), join);
+		}
+	}
+
+	TrafficWaypoint[] Lanes(IWDirection side, bool exits)
+	{
+		switch (side)
+		{
+			case IWDirection.IWNorth: return exits ? TrafficNorthExits : TrafficNorthEntries;
+			case IWDirection.IWSouth: return exits ? TrafficSouthExits : TrafficSouthEntries;
+			case IWDirection.IWWest: return exits ? TrafficWestExits : TrafficWestEntries;
+			default: return exits ? TrafficEastExits : TrafficEastEntries;
+		}
+	}
+
+	static void Link(TrafficWaypoint[] exits, TrafficWaypoint[] entries, bool join)
+	{
+		foreach (TrafficWaypoint exit in exits)
+		{
+			List<TrafficWaypoint> to = new List<TrafficWaypoint>(exit.Destinations);
+			TrafficWaypoint nearest = null;
+			foreach (TrafficWaypoint entry in entries)
+			{
+				to.Remove(entry);
+				if (nearest == null || (entry.Transf.position - exit.Transf.position).sqrMagnitude < (nearest.Transf.position - exit.Transf.position).sqrMagnitude)
+					nearest = entry;
+			}
+			if (join && nearest != null)
+				to.Add(nearest);
+			exit.Destinations = to.ToArray();
+		}
 	}
 
 	/// <summary>Distance, squared and flat, from the cell's grid point.</summary>
@@ -213,6 +258,7 @@ public class IWCell : MonoBehaviour
 
 	public void Reset()
 	{
+		JoinLanes(IWManager.Instance, false);
 		HideDirectionArrow();
 		_assets.Clear();
 	}

@@ -77,6 +77,9 @@ public class BusProRoute : MonoBehaviour {
 					visitcount= 0;
 					laststop= wp;
 				}
+				else {	// passed again right after itself: no route stop this time
+					_route[_route.Count - 1]= new RouteData(wp, null, found.visitcount);
+				}
 			}
 			else {
 				visitcount++;

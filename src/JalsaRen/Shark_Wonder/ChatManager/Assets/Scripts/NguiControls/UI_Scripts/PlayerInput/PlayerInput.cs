@@ -377,7 +377,7 @@ public abstract class PlayerInput : MonoBehaviour
 		{
 			return;
 		}
-		if (Gearboxes == null)
+		if (Gearboxes == null || Gearboxes.Length == 0)
 		{
 			return;
 		}
