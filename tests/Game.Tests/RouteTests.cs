@@ -101,7 +101,9 @@ namespace Game.Tests
         [Fact]
         public void TheRouteEndCompletesTheMissionAndQuittingEarlyDoesNot()
         {
-            Play(0);
+            // a new player's first mission
+            Ready(InputMode.eButtons, open: false);
+            Go(0, 0);
             StopAt(62f);
             Serve();
             int aboard = Aboard;
@@ -116,6 +118,7 @@ namespace Game.Tests
             Assert.True(stats.BusPassengers >= aboard);
             Assert.Equal(score, stats.XP);
             Assert.InRange(stats.Distance, 200, 240);
+            Assert.Equal(1, Data.GetVehicle(0).Levels[0].MaxMission);
 
             int count = Local.ActiveProfile.Stats.Count;
             Play(0);
