@@ -58,17 +58,26 @@ namespace UnityEngine
             return go.transform;
         }
 
-        static void CopyFields(object from, object to, Dictionary<object, object> map)
+        /// <summary>The fields Unity serializes: public or [SerializeField], neither readonly nor [NonSerialized].</summary>
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
-            for (Type t = from.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+            for (Type t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsNotSerialized) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                    object v = Copy(f.GetValue(from), map);
-                    if (v != Skip) f.SetValue(to, v);
+                    yield return f;
                 }
+            }
+        }
+
+        static void CopyFields(object from, object to, Dictionary<object, object> map)
+        {
+            foreach (FieldInfo f in SerializedFields(from.GetType()))
+            {
+                object v = Copy(f.GetValue(from), map);
+                if (v != Skip) f.SetValue(to, v);
             }
         }
 
