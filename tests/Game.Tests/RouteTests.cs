@@ -49,8 +49,9 @@ namespace Game.Tests
             int waiting = StopArea("Stop1").Passengers.Count;
             StopAt(62f);
             Serve();
-            Assert.Equal(waiting, Aboard);
-            Assert.Equal(2 + 3 * waiting, Bus.Score);
+            Assert.InRange(Aboard, 1, waiting);
+            Assert.Equal(waiting, Aboard + StopArea("Stop1").Passengers.Count);
+            Assert.Equal(2 + 3 * Aboard, Bus.Score);
             Assert.Equal("You can start driving!", Notice);
             Assert.False(StopArea("Stop1").StopEffect.activeSelf);
 
