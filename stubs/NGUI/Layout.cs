@@ -1,6 +1,8 @@
 // Stand-in for the NGUI plug-in's layout and scrolling parts (UIPanel, UIScrollView, UIGrid,
 // UICenterOnChild, UIWrapContent, UICamera, NGUITools): a panel is a clip rectangle around its transform;
-// a grid lays its children out in a row; centring on a child moves the clip onto it at once; nothing is drawn or touched. Written from the game's calls; not NGUI's code.
+// a grid lays its children out in a row; centring on a child (and, once enabled, on the nearest one)
+// moves the clip onto it at once; nothing is drawn or touched. Written from the game's calls; not NGUI's code.
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -80,8 +82,34 @@ public class UICenterOnChild : MonoBehaviour
 
     public GameObject centeredObject { get; private set; }
 
+    bool _recenter;
+
+    /// <summary>On being enabled it centres on the active child nearest the panel's centre a frame
+    /// later, when its move would end, unless CenterOn came first.</summary>
+    void OnEnable()
+    {
+        _recenter = true;
+        StartCoroutine(Recenter());
+    }
+
+    IEnumerator Recenter()
+    {
+        yield return null;
+        if (!_recenter) yield break;
+        UIPanel panel = NGUITools.FindInParents<UIPanel>(gameObject);
+        Vector3 centre = panel != null ? panel.transform.TransformPoint(new Vector3(panel.clipOffset.x, panel.clipOffset.y, 0f)) : transform.position;
+        Transform nearest = null;
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            Transform t = transform.GetChild(i);
+            if (t.gameObject.activeSelf && (nearest == null || (t.position - centre).sqrMagnitude < (nearest.position - centre).sqrMagnitude)) nearest = t;
+        }
+        if (nearest != null) CenterOn(nearest);
+    }
+
     public void CenterOn(Transform target)
     {
+        _recenter = false;
         centeredObject = target.gameObject;
         UIPanel panel = NGUITools.FindInParents<UIPanel>(gameObject);
         if (panel != null)

@@ -36,6 +36,13 @@ namespace Game.Tests
             TestGame.Do("press UICenterOnChild.CenterOn CarItem(Clone)[1]");
             Assert.Equal((int)GameVehicle.Type.Taxi_City, Local.VehicleID);
             Assert.Equal("disabled", Widget("EditDisplayBtn"));
+            TestGame.Do("key Escape", "wait 1");
+
+            TestGame.Restart();
+            Open();
+            TestGame.Do("press WelcomSheet.OnNextButton", "wait 1");
+            Assert.Equal((int)GameVehicle.Type.Taxi_City, Local.VehicleID);
+            Assert.Equal("disabled", Widget("EditDisplayBtn"));
             TestGame.Do("press UICenterOnChild.CenterOn CarItem(Clone)[0]", "set Paint2 true", "set Upgrade2 true");
             Assert.Equal("enabled", Widget("EditDisplayBtn"));
             Assert.Equal("Seatbelt", Notice);
@@ -150,11 +157,14 @@ namespace Game.Tests
             TestGame.Restart();
             Open();
             TestGame.Do("press WelcomSheet.OnPhotosButton", "wait 1");
-            Assert.Equal("1 / 3", GameObject.Find("Photo1").GetComponentsInChildren<UILabel>()[1].text);
-            TestGame.Do("press PhotosSheet.OnDeletePhoto Delete1");
+            WidgetHelper photo = GameObject.Find("Photo1").GetComponent<WidgetHelper>();
+            Assert.Equal("1 / 3", ((UILabel)photo.Widgets[0]).text);
+            Assert.False(photo.Objects[0].activeSelf);
+            Assert.NotNull(photo.GetComponent<UITexture>().mainTexture);
+            Assert.DoesNotContain("Exception", TestGame.Log("press PhotosSheet.OnDeletePhoto Delete1", "wait 1"));
             Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "PTS_12.jpg")));
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "PTS_7.jpg")));
-            Assert.Equal("1 / 2", GameObject.Find("Photo1").GetComponentsInChildren<UILabel>()[1].text);
+            Assert.Equal("1 / 2", ((UILabel)photo.Widgets[0]).text);
             TestGame.Do("press PhotosSheet.OnDeletePhoto Delete1");
             Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "PTS_7.jpg")));
         }
