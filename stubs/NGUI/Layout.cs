@@ -1,7 +1,8 @@
 // Stand-in for the NGUI plug-in's layout and scrolling parts (UIPanel, UIScrollView, UIGrid,
 // UICenterOnChild, UIWrapContent, UICamera, NGUITools): a panel is a clip rectangle around its transform;
-// a grid lays its children out in a row; centring on a child (and, once enabled, on the nearest one)
-// moves the clip onto it at once; nothing is drawn or touched. Written from the game's calls; not NGUI's code.
+// a grid lays its children out in a row; centring on a child (and, a frame after being enabled, on the
+// nearest one) moves the clip onto it at once; nothing is drawn or touched. Written from the game's calls;
+// not NGUI's code.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
