@@ -430,7 +430,7 @@ namespace Example
             foreach (LCDText t in lcd.GetComponentsInChildren<LCDText>(true))
             {
                 t.gameObject.AddComponent<TMPro.TMP_Text>();
-                t.gameObject.AddComponent<RectTransform>().rect.width = 12f;
+                t.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(12f, 0f);
             }
         }
 

@@ -452,8 +452,9 @@ public class SSTools
 	
 	public static Bounds CalculateBounds(GameObject go)
     {
-       Bounds bounds = new Bounds(go.transform.position, Vector3.zero);
-       foreach (Collider c in go.GetComponentsInChildren<BoxCollider>())
+       BoxCollider[] colliders = go.GetComponentsInChildren<BoxCollider>();
+       Bounds bounds = colliders.Length > 0 ? colliders[0].bounds : new Bounds(go.transform.position, Vector3.zero);
+       foreach (Collider c in colliders)
        {
            bounds.Encapsulate(c.bounds);
        }

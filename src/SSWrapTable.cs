@@ -170,7 +170,7 @@ public class SSWrapTable: MonoBehaviour
 				}
 			}
 		}
-		mScroll.restrictWithinPanel = !allWithinRange;
+		if (mScroll != null) mScroll.restrictWithinPanel = !allWithinRange;
 	}
 	
 	private void OnValidate () { }

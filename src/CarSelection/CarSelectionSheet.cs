@@ -260,8 +260,6 @@ public class CarSelectionSheet : MenuSheet {
 			}
 		}
 
-		_local.LCDLong = rn;
-
 		rn = ShortLCD.value;
 		if (rn.Length > 3) {
 			_manager.Notification.Add("Short display maximum length is 3 numbers!", true);
@@ -270,6 +268,7 @@ public class CarSelectionSheet : MenuSheet {
 
 		chars.Clear();
 
+		_local.LCDLong = LongLCD.value.ToUpperInvariant();
 		_local.LCDShort = rn;
 		LCDInput.SetActive(false);
 

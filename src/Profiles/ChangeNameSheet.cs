@@ -41,12 +41,12 @@ public class ChangeNameSheet : MenuSheet {
 		data.Add("uniqueid", pro.UniqueId);
 		data.Add("description", SSTools.GetDeviceDescription());
 
+		data.Add("name", pro.Name);
+		if (string.IsNullOrEmpty(_pwdvalue) == false) {
+			data.Add("password", _pwdvalue);
+			data.Add("device", SystemInfo.deviceUniqueIdentifier);
+		}
 		if (pro.ID != 0) {
-			data.Add("name", pro.Name);
-			if (string.IsNullOrEmpty(_pwdvalue) == false) {
-				data.Add("password", _pwdvalue);
-				data.Add("device", SystemInfo.deviceUniqueIdentifier);
-			}
 			data.Add("id", pro.ID);
 		}
 

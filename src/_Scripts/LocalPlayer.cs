@@ -302,8 +302,8 @@ public class LocalPlayer
         int c = SSTools.GetDictInt("Camera", root);
         if (c > 0)
             DriveCam = c == 2 ? 0 : 1;
-
-        DriveCam = SSTools.GetDictInt("DriveCam", root);
+        else
+            DriveCam = SSTools.GetDictInt("DriveCam", root);
 
         if (root.ContainsKey("Gearbox"))
             Gearbox = (GearboxType)SSTools.GetDictInt("Gearbox", root);

@@ -87,7 +87,8 @@ namespace UnityEngine
 
     public class RectTransform : Component
     {
-        public Rect rect;
+        public Vector2 sizeDelta;
+        public Rect rect { get { return new Rect(0f, 0f, sizeDelta.x, sizeDelta.y); } }
     }
 
     public static class ImageConversion

@@ -122,6 +122,13 @@ namespace Game.Tests
             Rename("Alice", "secret");
             Assert.NotEmpty(Notice);
             Assert.True(((ChangeNameSheet)Active).SaveBtn.isEnabled);
+
+            Example.Scenes.Server = Example.Scenes.NewServer();
+            APIManager api = Object.FindObjectOfType<APIManager>();
+            api.Server = api.DuxServer = Server.Url;
+            Rename("Alice", "secret");
+            Assert.Equal("Alice", Local.ActiveProfile.Name);
+            Assert.Equal("secret", Server.Profiles[0].Password);
         }
 
         [Fact]

@@ -156,6 +156,11 @@ namespace Game.Tests
             Assert.True(new Achievement_CoupleOfPassengers().Unlocked);
             Assert.False(new Achievement_MorePassengers().Unlocked);
             Assert.Single(((IList)AchievementManager.Instance.Serialize()["unlocked"]).Cast<string>(), "ACHIEVEMENT_ID_01".Equals);
+            List<object> unlocks = new List<object>();
+            AchievementManager.Instance.UnlockCallback = unlocks.Add;
+            Finish(1);
+            AchievementManager.Instance.UnlockCallback = null;
+            Assert.Empty(unlocks);
         }
     }
 }

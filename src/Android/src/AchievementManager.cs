@@ -126,10 +126,11 @@ public class AchievementManager
 
             for(int i=0; i<list.Count; i++)
             {
+                bool unlocked = list[i].Unlocked;
                 list[i].Report(key, args);
                 if(_unlockCallback != null)
                 {
-                    if(list[i].Unlocked)
+                    if(!unlocked && list[i].Unlocked)
                     {
                         _unlockCallback.Invoke(list[i]);
                     }

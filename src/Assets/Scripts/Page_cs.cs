@@ -152,6 +152,7 @@ public class PhotosSheet : MenuSheet {
 
         UnifiedIO.File.Delete(_files[t.IntValue]);
         _files.RemoveAt(t.IntValue);
+        _loadQueue.Clear();
         Wrap.RedrawAll();
 
         _loadTime = Time.time + 0.1f;

@@ -24,6 +24,7 @@ public class StaticInterop
 	public static void ClearBannerAds()
 	{
 	  _onBannerAdReady = null;
+	  _onBannerAdClosed = null;
 	}
 
 	public static void CallShowMainAd()

@@ -45,7 +45,7 @@ public class TeaserSheet : MenuSheet
 
 			CloseLabel.text = nt.ToString();
 
-			if (nt == 0) {
+			if (nt <= 0) {
 				_closeTime = 0f;
 				OnNextButton();
 			}

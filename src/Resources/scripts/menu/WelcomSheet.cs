@@ -189,7 +189,7 @@ public class WelcomSheet : MenuSheet
 			{
 				PTSGlobals.Special = SSTools.GetDictInt("special", r.Dict);
 				
-				if (!_sheetVisible) {
+				if (_sheetVisible) {
 					if (Special1) {
 						Special1.SetActive((PTSGlobals.Special & 1) > 0);
 					}
