@@ -82,6 +82,8 @@ public class TrafficSystem : MonoBehaviour
 		for (int i = 0; i < _running.Count; ++i)
 		{
 			var tl = _running[i].GetComponent<TrafficLogic>();
+			if (tl == null)
+				continue;
 			Vector3 v = PlayerVehicle.position - tl.transform.position;
 			tl.DoRaycast = v.sqrMagnitude < 30 * 30;
 		}
@@ -89,7 +91,7 @@ public class TrafficSystem : MonoBehaviour
 		for (int i = 0; i < _running.Count; ++i)
 		{
 			var tl1 = _running[i].GetComponent<TrafficLogic>();
-			if (tl1.DoRaycast)
+			if (tl1 == null || tl1.DoRaycast)
 				continue;
 			for (int j = 0; j < _running.Count; ++j)
 			{

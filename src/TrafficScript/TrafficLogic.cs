@@ -343,13 +343,13 @@ public class TrafficLogic : CarController {
 
 		//Animate lights
 		if(_control.brakeInput > 0.1f) {
-			if(_brakeIntensity != 1f) {
+			if(_brakeIntensity != 1f && _brakeMat != null) {
 				_brakeIntensity = 1f;
 				_brakeMat.SetFloat("_Intensity", _brakeIntensity);
 			}
 		}
 		else {
-			if(_brakeIntensity != 0f) {
+			if(_brakeIntensity != 0f && _brakeMat != null) {
 				_brakeIntensity = 0f;
 				_brakeMat.SetFloat("_Intensity", _brakeIntensity);
 			}
@@ -572,6 +572,7 @@ public class TrafficLogic : CarController {
 			}
 		}
 		else {
+			_next.RemovePriorityVehicle(this);
 			_next = temp;
 
 			TrafficSystem.Instance().RemoveRunning(gameObject);

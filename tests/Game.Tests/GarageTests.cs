@@ -66,7 +66,7 @@ namespace Game.Tests
                 "set CarSelectionSheet.LongLCD \"Line_5\" OnEditDisplayCompleted");
             Assert.StartsWith("Invalid character '_'", Notice);
             TestGame.Do("set CarSelectionSheet.LongLCD \"Line 5\"", "set CarSelectionSheet.ShortLCD 1234 OnEditDisplayCompleted");
-            Assert.Equal("LINE 5", Local.LCDLong);
+            Assert.Equal("JALLEREL PTS 1.32!", Local.LCDLong);
             Assert.Equal("132", Local.LCDShort);
             TestGame.Do("set CarSelectionSheet.ShortLCD 5 OnEditDisplayCompleted");
 

@@ -44,6 +44,8 @@ namespace Game.Tests
             DriveTo(-106f, 60f, 25f);
             TaxiStopArea stand = Stand(1, -1);
             Assert.True(stand.Passenger.GetComponent<NPCMovement>().Wave);
+            DriveTo(-106f, 82f, 25f);
+            Assert.InRange(Object.FindObjectsOfType<vp_Timer>().Length, 1, 6);
             DriveTo(-106f, 88f, 25f);
             Halt();
             TestGame.Do("click Doors", "wait 8", "click Doors", "wait 1");

@@ -155,6 +155,9 @@ namespace Game.Tests
             IWManager.Instance.SetRouteTarget(2);
             Assert.Equal("1_0", IWManager.Instance.RouteTarget.key);
             Assert.Equal(IWDirection.IWSouth, IWManager.Instance.RouteTarget.entry);
+            foreach (IWCellData data in IWManager.Instance.Cells.Values) data.destinations = false;
+            IWManager.Instance.BuildRoute(3);
+            Assert.False(IWManager.Instance.SetRouteTarget(0));
 
             cell.ShowDirectionArrow(IWDirection.IWSouth, IWDirection.IWNorth);
             Assert.True(GameObject.Find("ArrowStraight(Clone)"));
@@ -200,6 +203,13 @@ namespace Game.Tests
             Assert.InRange(Walkers, 1, 2);
             IWManager.Instance.ReleaseCell(IWPlayer.Instance.Cell);
             Assert.Equal(0, Walkers);
+            for (int i = 0; i < 3; i++)
+            {
+                IWCell cell = IWManager.Instance.GetCell(0, 0, 0, 1, IWDirection.IWSouth);
+                TestGame.Do("wait 2");
+                Assert.InRange(Walkers, 1, 2);
+                IWManager.Instance.ReleaseCell(cell);
+            }
 
             Play(1, 3, 1, false, PTSQuality.eLow);
             TestGame.Do("wait 2");

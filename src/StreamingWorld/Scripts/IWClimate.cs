@@ -641,6 +641,7 @@ public class IWClimate : MonoBehaviour
 		if (_timeTimer != null)
 		{
 			_timeTimer.Cancel();
+			_timeTimer = null;
 		}
 	}
 	

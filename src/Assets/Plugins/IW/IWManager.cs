@@ -836,7 +836,7 @@ public class IWManager : MonoBehaviour {
 			foreach(IWNPCTarget t in cell.NPCTargets)
 			{
 				t.Transf.parent = null;
-				_npcTargetCache.Add(t);
+				ReleaseNPCTarget(t);
 			}
 			cell.NPCTargets.Clear();
 			cell.Pedestrians = false;
@@ -1863,7 +1863,9 @@ public class IWManager : MonoBehaviour {
 		int freq = minDestDistance;
 		if(minDestDistance > 0) minDestDistance--;
 		_routeVisited.Add(w2.RouteKey,w2);
-		while(dcount > 0)
+		// with no destination of the type within sixteen steps a cell, the walk gives up
+		int steps = 0;
+		while(dcount > 0 && steps++ < _cells.Count * 16)
 		{
 			c = w2.celldata;
 			GameObject go = _prefabs[c.prefabid];
@@ -1873,6 +1875,7 @@ public class IWManager : MonoBehaviour {
 				for(int i = 0; i < c.destassets.Count;i++)
 				{
 					if(c.destassets[i] < 0) continue;
+					if(cell.Destinations.Length <= i) break;
 					IWDestination dest = cell.Destinations[i];
 					if((dest.AccessFrom & w2.entry) > 0 && dest.Type == type)
 					{
@@ -1884,6 +1887,7 @@ public class IWManager : MonoBehaviour {
 						lst0.Add(pd);
 						r.Add(w2);
 						minDestDistance = freq;
+						steps = 0;
 						break;
 					}
 				}
@@ -2011,14 +2015,17 @@ public class IWManager : MonoBehaviour {
 
 	BetterList<IWRoadData> _roadData = new BetterList<IWRoadData>();
 	BetterList<IWRoadData> _roadDataCache = new BetterList<IWRoadData>();
+	HashSet<TrafficWaypoint> _exitVisited = new HashSet<TrafficWaypoint>();
 	IWRoadData FindCellExit(TrafficWaypoint wp,IWCell cell)
 	{
 		cell.GetAllTrafficExits(_roadData,_roadDataCache);
+		_exitVisited.Clear();
 		return _FindCellExit(wp);
 	}
 
 	IWRoadData _FindCellExit(TrafficWaypoint wp)
 	{
+		if(!_exitVisited.Add(wp)) { return null; }
 		foreach(IWRoadData w in _roadData)
 		{
 			if(w.waypoint == wp) { return w; }

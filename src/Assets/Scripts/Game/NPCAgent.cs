@@ -136,7 +136,7 @@ public class NPCAgent : MonoBehaviour {
             select = GetRandomDestination();
             safe++;
         }
-        if (safe < 100) {
+        if (select.IsAvailable()) {
             return select;
         } 
         return null;

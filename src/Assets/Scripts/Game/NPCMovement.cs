@@ -173,6 +173,14 @@ public class NPCMovement : MonoBehaviour {
             _startTimer.Cancel();
             _startTimer = null;
         }
+        if (_lockTimer) {
+            _lockTimer.Cancel();
+            _lockTimer = null;
+        }
+        if (_waveTimer) {
+            _waveTimer.Cancel();
+            _waveTimer = null;
+        }
     }
 
     protected virtual void Update() {
@@ -249,13 +257,13 @@ public class NPCMovement : MonoBehaviour {
             if (_loco != null)
                 _loco.Do(0.0f, 0.0f);
             
-            if (Wave && !_waving && Camera.main) {
+            if (Wave && !_waving && !_waveTimer && Camera.main) {
                 if (((Camera.main.transform.position - _transf.position).sqrMagnitude <= IdleWaveDistance * IdleWaveDistance)) {
                     _waveTimer = vp_Timer.In(Random.Range(0.5f, 2.0f), () => {
                         if (_target == null) {
                             _waving = true;
                             _animator.SetBool("Wave", true);
-                            vp_Timer.In(0.25f, () => {
+                            _waveTimer = vp_Timer.In(0.25f, () => {
                                 _waving = false;
                                 _animator.SetBool("Wave", false);
                             });
