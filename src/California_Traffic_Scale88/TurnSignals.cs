@@ -81,6 +81,7 @@ public class TurnSignals : MonoBehaviour
         _right = right;
 
         _turnStart = _controller.steerInput;
+        _autooff = false;
         _phaseTime = Time.time;
 
         DirLeftMat.SetFloat("_Intensity", InitialIntensity);

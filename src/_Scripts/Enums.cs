@@ -31,10 +31,10 @@ public enum GameMode
     eBus,
     eTaxi,
     eRace,
-    // The bus route missions: the menu and the missions' data name them eBus, the levels eRoute.
-    eRoute = eBus,
     eStory,
-    ePPK
+    ePPK,
+    // The bus route missions: the menu and the missions' data name them eBus, the levels eRoute.
+    eRoute = eBus
 }
 
 public static class GameVehicle

@@ -29,6 +29,13 @@ namespace Game.Tests
 
         static Drivetrain Car { get { return Object.FindObjectOfType<Drivetrain>(); } }
 
+        static void Touches(params Touch[] touches)
+        {
+            Input.touches = touches;
+            TestGame.Do("wait 0.03");
+            Input.touches = new Touch[0];
+        }
+
         static string Gear
         {
             get
@@ -152,6 +159,9 @@ namespace Game.Tests
             Assert.True(seenOn && seenOff);
             TestGame.Do("hold SteerRight", "wait 1", "release SteerRight", "wait 2");
             Assert.False(signals.Right);
+            // switched off by hand in the turn and on again, it stays on
+            TestGame.Do("click DirRight", "hold SteerRight", "wait 1", "click DirRight", "click DirRight", "wait 0.5");
+            Assert.True(signals.Right);
         }
 
         [Fact]
@@ -160,6 +170,20 @@ namespace Game.Tests
             BusInputManager bus = Drive(GearboxType.eAutomatic);
             UILabel name = GameObject.Find("CameraName").GetComponent<UILabel>();
             Assert.Equal("1", name.text);
+            // a finger orbits the camera while another lifts; a cancelled orbit lets a new one start
+            Transform cam = Camera.main.transform;
+            foreach (int finger in new[] { 0, 2 })
+            {
+                Vector3 look = cam.forward;
+                Touches(new Touch { fingerId = finger, position = new Vector2(640f, 400f), phase = TouchPhase.Began });
+                Touches(new Touch { fingerId = finger, position = new Vector2(640f, 400f), phase = TouchPhase.Stationary },
+                    new Touch { fingerId = 1, position = new Vector2(100f, 100f), phase = TouchPhase.Ended });
+                Touches(new Touch { fingerId = finger, position = new Vector2(840f, 400f), phase = TouchPhase.Moved });
+                TestGame.Do("wait 0.5");
+                Assert.True(Vector3.Angle(look, cam.forward) > 5f);
+                Touches(new Touch { fingerId = finger, position = new Vector2(840f, 400f), phase = TouchPhase.Canceled });
+                TestGame.Do("wait 4");
+            }
             TestGame.Do("click DriverCamera");
             Assert.Equal("2", name.text);
             Assert.True(Camera.main.GetComponent<CameraFreeView>().enabled);

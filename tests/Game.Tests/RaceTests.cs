@@ -38,6 +38,8 @@ namespace Game.Tests
             TestGame.Do("wait 4");
             Assert.IsType<CompletedSheet>(Active);
             Assert.True(Local.ActiveMission.Success);
+            Assert.Equal(1, AchievementManager.Instance.GetIntProgress("race_missions"));
+            Assert.Equal(0, AchievementManager.Instance.GetIntProgress("bus_missions"));
             int xp = new Stats(Local.ActiveProfile.Stats[Local.ActiveProfile.Stats.Count - 1] as System.Collections.IDictionary).XP;
             Assert.True(xp > 5 && (xp - 5) % 2 == 0);
         }

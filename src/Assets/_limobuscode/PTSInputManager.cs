@@ -123,6 +123,7 @@ public class PTSInputManager : CarController {
     protected override void Start()
     {
         base.Start();
+        _prevPos = _transf.position;
         Axles axles = GetComponent<Axles>();
         _allWheels.AddRange(axles.allWheels);
         _replayGUI.SetActive(false);
@@ -190,6 +191,8 @@ public class PTSInputManager : CarController {
                         if (target)
                             break;
                     }
+                    else
+                        break;
                 }
             } while (joint != null);
         }
@@ -209,9 +212,9 @@ public class PTSInputManager : CarController {
         if (signals)
             signals.SetSignalsCallback(OnTurnSignals);
 
-        PaintProperties pp = vp.Paints[vp.ActivePaint];
         if (vp.ActivePaint >= 0)
         {
+            PaintProperties pp = vp.Paints[vp.ActivePaint];
             Material leftSignal = null;
             Material rightSignal = null;            
 
@@ -547,7 +550,7 @@ public class PTSInputManager : CarController {
     private void OnHitCameraChanged()
     {
         Tag tag = UIToggle.current.GetComponent<Tag>();
-        HitCameras[tag.IntValue].enabled = UIToggle.current.value;       
+        HitCameras[tag.IntValue].gameObject.SetActive(UIToggle.current.value);       
     }
 
     protected virtual void OnHitContinue()

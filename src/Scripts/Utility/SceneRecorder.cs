@@ -87,7 +87,7 @@ public class SceneRecorder : MonoBehaviour
 			{
 				List<RecordSample> list = Samples[t];
 				RecordSample last = list[list.Count - 1];
-				last.time -= 0.02f + offset;
+				last.time -= 0.02f - offset;
 				for (int i = list.Count; i < iterations; ++i)
 					list.Add(new RecordSample(last.pos, last.rot, last.time));
 			}

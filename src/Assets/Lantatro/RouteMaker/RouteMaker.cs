@@ -354,6 +354,8 @@ public class RouteMaker : MonoBehaviour
 		// cell clicked, check to get other cells
 		cd.Prev.Next = cd;
 		cd.Prev.Exit = IWManager.GetOppositeDirection(cd.Entry);
+		if (cd.Prev == _start)
+			_start.Entry = IWManager.GetOppositeDirection(_start.Exit);
 
 		CellRouteData cr = cd.Prev;
 		UISprite[] scs = cr.GO.GetComponentsInChildren<UISprite>(true);

@@ -56,7 +56,8 @@ public class CarGameManager : GameManager
 			_localVehicle.SetActive (true);
 			//restore original position
 			spawnPoint.position = origPos;
-		} catch (System.Exception) {
+		} catch (System.Exception e) {
+			Debug.LogException(e);
 		}
 	}
 

@@ -23,6 +23,7 @@ public class CheckpointRace : MonoBehaviour
 	public void Initialize (BusGameManager bgm)
 	{
 		ActivateCheckpoint (Checkpoints [0]);
+		_endTime = 0;
 		_idx = 0;
 		_bgm = bgm; 
 		_bgm.TimeLabel.gameObject.SetActive (true);

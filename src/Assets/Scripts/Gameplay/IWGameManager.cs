@@ -68,12 +68,12 @@ public class IWGameManager : BusGameManager
         }
 
         // IW Weather & climate
-        IWClimate.Instance.CanRain = _level.LevelID == 4 || _local.Weather;
+        IWClimate.Instance.CanRain = (_level != null && _level.LevelID == 4) || _local.Weather;
         IWClimate.Instance.DayLength = 100001;    // day & night - anachronism
         // Set day or night at level load
         IWClimate.Instance.SetTime(0.5f);
 
-        if (_level.LevelID == 4)
+        if (_level != null && _level.LevelID == 4)
         {
             IWClimate.Instance.SetState(true, true);
             IWClimate.Instance.SwitchRain();

@@ -1013,9 +1013,8 @@ public class BusInputManager : PTSInputManager
 			_nextStop = _bgm.EndRoute;
 			if (_finishInstance) {
 				GameObject.DestroyImmediate(_finishInstance);
-			} else {
-				_finishInstance = (GameObject) GameObject.Instantiate(FinishPrefab, _bgm.EndRoute.Transf.position, _bgm.EndRoute.Transf.rotation);
 			}
+			_finishInstance = (GameObject) GameObject.Instantiate(FinishPrefab, _bgm.EndRoute.Transf.position, _bgm.EndRoute.Transf.rotation);
 		}
 	}
 
@@ -1377,9 +1376,8 @@ public class BusInputManager : PTSInputManager
 			_nextStop = _bgm.EndRoute;
 			if (_finishInstance) {
 				GameObject.DestroyImmediate(_finishInstance);
-			} else {
-                _finishInstance = (GameObject)GameObject.Instantiate(FinishPrefab, _nextStop.transform.position, _nextStop.transform.rotation);
-            }
+			}
+            _finishInstance = (GameObject)GameObject.Instantiate(FinishPrefab, _nextStop.transform.position, _nextStop.transform.rotation);
 			_path.Clear();
 			FindPath(_currentWaypoint, _nextStop);
 			_route.Clear();
@@ -1458,13 +1456,19 @@ public class BusInputManager : PTSInputManager
 		}
 		md = float.MaxValue;
 		if (exit >= 0) {
-			for (int i = 0; i < exitDoors[exit].childCount; ++i) {
-				var wp = exitDoors[exit].GetChild(i);
-				var diff = wp.position - p;
-				float d = diff.sqrMagnitude;
-				if (d < md) {
-					tr = wp.GetComponent<NPCMovementTarget>();
-					md = d;
+			int door = System.Array.IndexOf(BusDoorAreas, exits[exit]);
+			foreach (Transform doorExit in exitDoors) {
+				if (doorExit != LeaveTargets[door] && (ExtraLeaveTargets == null || door >= ExtraLeaveTargets.Length || doorExit != ExtraLeaveTargets[door])) {
+					continue;
+				}
+				for (int i = 0; i < doorExit.childCount; ++i) {
+					var wp = doorExit.GetChild(i);
+					var diff = wp.position - p;
+					float d = diff.sqrMagnitude;
+					if (d < md) {
+						tr = wp.GetComponent<NPCMovementTarget>();
+						md = d;
+					}
 				}
 			}
 		}

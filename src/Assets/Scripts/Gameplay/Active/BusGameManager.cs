@@ -274,7 +274,7 @@ public class BusGameManager : CarGameManager
 					SceneManager.LoadSceneAsync(TrafficSubLevel, LoadSceneMode.Additive);
             }
 
-            if (!_autoLowQuality && _local.GameQuality == PTSQuality.eLow)
+            if (!_autoLowQuality && _local.GameQuality != PTSQuality.eLow)
             {
                 if (PerfStats.FPS > 0 && PerfStats.FPS < 20)
                 {
@@ -917,6 +917,8 @@ public class BusGameManager : CarGameManager
             SSBundleManager.Instance.Unload(sad);
         }
         _mad.Clear();
+        if (_gamepadInput != null)
+            Destroy(_gamepadInput.gameObject);
     }
 
     public virtual void SuspendNPCs()
@@ -1227,7 +1229,7 @@ public class BusGameManager : CarGameManager
     }
     private void OnAdjustSeatCompleted()
     {
-        PlayerInput[(int)_local.InputMode].gameObject.SetActive(true);
+        PlayerInput[(int)_local.InputMode].gameObject.SetActive(_gamepadInput == null);
         foreach(GameObject go in _uistate.Keys)
         {
             go.SetActive(true);
