@@ -123,7 +123,6 @@ public class PTSInputManager : CarController {
     protected override void Start()
     {
         base.Start();
-        _prevPos = _transf.position;
         Axles axles = GetComponent<Axles>();
         _allWheels.AddRange(axles.allWheels);
         _replayGUI.SetActive(false);
