@@ -53,7 +53,7 @@ public class ProgressScroller : MonoBehaviour {
             _current = XPEnd - XPBegin;
         }
 
-        ActiveValue.text = (ShowSign ? ((_current >= 0) ? "+" : string.Empty) : string.Empty) + _current.ToString();
+        ActiveValue.text = (ShowSign && _current >= 0 ? "+" : string.Empty) + _current.ToString();
         UpdateProgress();
         _tws.ResetToBeginning();
         _tws.PlayForward();

@@ -1863,7 +1863,7 @@ public class IWManager : MonoBehaviour {
 		int freq = minDestDistance;
 		if(minDestDistance > 0) minDestDistance--;
 		_routeVisited.Add(w2.RouteKey,w2);
-		// with no destination of the type within sixteen steps a cell, the walk gives up
+		// the walk gives up after sixteen steps per map cell without a destination of the type
 		int steps = 0;
 		while(dcount > 0 && steps++ < _cells.Count * 16)
 		{
