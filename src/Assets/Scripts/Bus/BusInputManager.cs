@@ -521,8 +521,8 @@ public class BusInputManager : PTSInputManager
                 _doorsOpenedDriving = true;
 				return;
 			}
-			var travel = GetComponent<CarDynamics>();
-			Transform com = travel.centerOfMass;
+			var dynamics = GetComponent<CarDynamics>();
+			Transform com = dynamics.centerOfMass;
 			if (com == null) {
 				com = _transf;
 			}
@@ -582,8 +582,8 @@ public class BusInputManager : PTSInputManager
 			if (EntryCollider3) {
 				EntryCollider3.enabled = false;
 			}
-			for (int i2 = 0; i2 < _leavingpassengers.Count; i2++) {
-				NPCMovement npc = _leavingpassengers[i2];
+			for (int i = 0; i < _leavingpassengers.Count; i++) {
+				NPCMovement npc = _leavingpassengers[i];
 				NPCMovementTarget tg = FindClosestLeaveTarget(npc, entryTargets.ToArray(), exitDoors.ToArray());
 				npc.SetTarget(tg);
 				npc.LeftHandIK = null;
@@ -884,18 +884,18 @@ public class BusInputManager : PTSInputManager
 		var dst = p[0] as IWDestination;
 		var player = IWPlayer.Instance;
 		if (player != null && player.Cell != null) {
-			var tmp = dst.Asset.GetComponentInChildren<BusStopTriggerArea>();
-			if (tmp != null && tmp.Reset) {
-				tmp.Initialize(_bgm.Passengers);
-				tmp.StopEffect.SetActive(true);
+			var stop = dst.Asset.GetComponentInChildren<BusStopTriggerArea>();
+			if (stop != null && stop.Reset) {
+				stop.Initialize(_bgm.Passengers);
+				stop.StopEffect.SetActive(true);
 				if (_busStopRequest == null) {
-					_busStopRequest = tmp;
+					_busStopRequest = stop;
 					int maxpass = FinalTargets.Length - _passengers.Count;
 					if (MaxConcurrentPassengers >= 0 && MaxConcurrentPassengers < maxpass) {
 						maxpass = MaxConcurrentPassengers;
 					}
-					_newpassengers = tmp.Enter(_newpassengers, maxpass);
-					_leavingpassengers = this.ActivateLeaveBus(tmp, _leavingpassengers, _newpassengers.Count);
+					_newpassengers = stop.Enter(_newpassengers, maxpass);
+					_leavingpassengers = this.ActivateLeaveBus(stop, _leavingpassengers, _newpassengers.Count);
 					if (_leavingpassengers.Count > 0 && RequestStop) {
 						RequestStop.Play();
 						var menu = GameMenuHelper.Instance;
@@ -914,22 +914,22 @@ public class BusInputManager : PTSInputManager
 			foreach (var dst in cell.Destinations) {
 				if (dst.Type == IWDestinationType.IWDestination1) {
 					if (dst.Asset != null && IsWaypointsConnected(wp, dst.Waypoint, 2)) {
-						var tmp = dst.Asset.GetComponentInChildren<BusStopTriggerArea>();
+						var stop = dst.Asset.GetComponentInChildren<BusStopTriggerArea>();
 						_prevBusStop = null;
-						if (tmp != null && tmp.Reset) {
-							tmp.Initialize(_bgm.Passengers);
-							tmp.StopEffect.SetActive(true);
+						if (stop != null && stop.Reset) {
+							stop.Initialize(_bgm.Passengers);
+							stop.StopEffect.SetActive(true);
 							if (_busRouteData == null) {
-								_busRouteData = new BusRouteData(dst.Waypoint, tmp, null);
+								_busRouteData = new BusRouteData(dst.Waypoint, stop, null);
 							} else {
-								_busRouteData.BusStopTrigger = tmp;
+								_busRouteData.BusStopTrigger = stop;
 								_busRouteData.BusStopWaypoint = dst.Waypoint;
 							}
 						} else {
 							if (_busRouteData == null) {
-								_busRouteData = new BusRouteData(dst.Waypoint, tmp, null);
+								_busRouteData = new BusRouteData(dst.Waypoint, stop, null);
 							} else {
-								_busRouteData.BusStopTrigger = tmp;
+								_busRouteData.BusStopTrigger = stop;
 								_busRouteData.BusStopWaypoint = dst.Waypoint;
 							}
 						}
@@ -947,10 +947,10 @@ public class BusInputManager : PTSInputManager
 			if (rcell.EnableDestinations) {
 				foreach (var dst in rcell.Destinations) {
 					if (dst.Type == IWDestinationType.IWDestination1 && dst.Asset != null && item.entry == dst.AccessFrom) {
-						var tmp = dst.Asset.GetComponentInChildren<BusStopTriggerArea>();
-						if (tmp != null && tmp.Reset) {
-							tmp.Initialize(_bgm.Passengers);
-							tmp.StopEffect.SetActive(true);
+						var stop = dst.Asset.GetComponentInChildren<BusStopTriggerArea>();
+						if (stop != null && stop.Reset) {
+							stop.Initialize(_bgm.Passengers);
+							stop.StopEffect.SetActive(true);
 						}
 						break;
 					}
@@ -965,13 +965,13 @@ public class BusInputManager : PTSInputManager
 		int idx = (int) p[2];
 		int tgt = (int)p[3];
 		Debug.Log("OnIWTargetReached: " + idx + ", " + tgt);
-		var tmp = dst.Asset.GetComponentInChildren<BusStopTriggerArea>();
+		var stop = dst.Asset.GetComponentInChildren<BusStopTriggerArea>();
 		_prevBusStop = null;
-		if (tmp != null) {
-			if (tmp.Reset) {
-    			tmp.Initialize(_bgm.Passengers);
+		if (stop != null) {
+			if (stop.Reset) {
+    			stop.Initialize(_bgm.Passengers);
             }
-			tmp.StopEffect.SetActive(true);
+			stop.StopEffect.SetActive(true);
 			IWCustomStop sstop = dst.Asset as IWCustomStop;
 			if (sstop != null) {
 				IWBusTerminal term = dst.Asset.GetComponentInParent<IWBusTerminal>();
@@ -984,19 +984,19 @@ public class BusInputManager : PTSInputManager
 				}
 			}
 			if (_busRouteData == null) {
-				_busRouteData = new BusRouteData(dst.Waypoint, tmp, null);
+				_busRouteData = new BusRouteData(dst.Waypoint, stop, null);
 			} else {
-				_busRouteData.BusStopTrigger = tmp;
+				_busRouteData.BusStopTrigger = stop;
 				_busRouteData.BusStopWaypoint = dst.Waypoint;
 			}
-			if (_busStopRequest != tmp) {
-				_busStopRequest = tmp;
+			if (_busStopRequest != stop) {
+				_busStopRequest = stop;
 				int maxpass = FinalTargets.Length - _passengers.Count;
 				if (MaxConcurrentPassengers >= 0 && MaxConcurrentPassengers < maxpass) {
 					maxpass = MaxConcurrentPassengers;
 				}
-				_newpassengers = tmp.Enter(_newpassengers, maxpass);
-				_leavingpassengers = this.ActivateLeaveBus(tmp, _leavingpassengers, _newpassengers.Count);
+				_newpassengers = stop.Enter(_newpassengers, maxpass);
+				_leavingpassengers = this.ActivateLeaveBus(stop, _leavingpassengers, _newpassengers.Count);
 				if (_leavingpassengers.Count > 0 && RequestStop) {
 					RequestStop.Play();
 					var menu = GameMenuHelper.Instance;
@@ -1630,8 +1630,8 @@ public class BusInputManager : PTSInputManager
 		if (wp1 == wp2) {
 			return true;
 		}
-		foreach (var tmp in wp1.Destinations) {
-			if (tmp == wp2) {
+		foreach (var dest in wp1.Destinations) {
+			if (dest == wp2) {
 				return true;
 			}
 		}

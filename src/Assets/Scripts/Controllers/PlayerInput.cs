@@ -156,7 +156,7 @@ public abstract class PlayerInput : MonoBehaviour
 				_clutchWarningTime = -1f;
 				yield break;
 			}
-			lbl.color = ((i % 2 != 1) ? Color.red : Color.green);
+			lbl.color = i % 2 != 1 ? Color.red : Color.green;
 			yield return new WaitForSeconds(0.1f);
 		}
 		yield return new WaitForSeconds(0.5f);
@@ -215,8 +215,8 @@ public abstract class PlayerInput : MonoBehaviour
 	{
 		if (_doorsAction != null)
 		{
-			Tag component = UIButton.current.GetComponent<Tag>();
-			_doorsAction((!(component != null)) ? (-1) : component.IntValue);
+			Tag tag = UIButton.current.GetComponent<Tag>();
+			_doorsAction(tag != null ? tag.IntValue : -1);
 		}
 	}
 
@@ -245,11 +245,11 @@ public abstract class PlayerInput : MonoBehaviour
 	public void SetDoorsState(bool open, int door)
 	{
 		UnityEngine.Debug.Log("DoorState" + open + ", " + door);
-		bool flag = false;
+		bool anyOpen = false;
 		if (_doorCount == 1)
 		{
 			_doorState[0] = open;
-			flag = open;
+			anyOpen = open;
 		}
 		else
 		{
@@ -259,7 +259,7 @@ public abstract class PlayerInput : MonoBehaviour
 				{
 					break;
 				}
-				UIButton component = Doors[i].GetComponent<UIButton>();
+				UIButton button = Doors[i].GetComponent<UIButton>();
 				if (door != -1 && door != i - 1)
 				{
 					continue;
@@ -267,42 +267,41 @@ public abstract class PlayerInput : MonoBehaviour
 				_doorState[i] = open;
 				if (open)
 				{
-					component.defaultColor = Color.red;
-					component.hover = Color.red;
-					component.pressed = Color.red;
+					button.defaultColor = Color.red;
+					button.hover = Color.red;
+					button.pressed = Color.red;
 				}
 				else
 				{
-					component.defaultColor = Color.white;
-					component.hover = Color.white;
-					component.pressed = Color.white;
+					button.defaultColor = Color.white;
+					button.hover = Color.white;
+					button.pressed = Color.white;
 				}
-				component.UpdateColor(true);
+				button.UpdateColor(true);
 			}
-			bool[] doorState = _doorState;
-			foreach (bool flag2 in doorState)
+			foreach (bool state in _doorState)
 			{
-				if (flag2)
+				if (state)
 				{
-					flag = true;
+					anyOpen = true;
 					break;
 				}
 			}
 		}
-		UIButton component2 = Doors[0].GetComponent<UIButton>();
-		if (flag)
+		UIButton allDoors = Doors[0].GetComponent<UIButton>();
+		if (anyOpen)
 		{
-			component2.defaultColor = Color.red;
-			component2.hover = Color.red;
-			component2.pressed = Color.red;
-			component2.UpdateColor(true);
+			allDoors.defaultColor = Color.red;
+			allDoors.hover = Color.red;
+			allDoors.pressed = Color.red;
+			allDoors.UpdateColor(true);
 		}
 		else
 		{
-			component2.defaultColor = Color.white;
-			component2.hover = Color.white;
-			component2.pressed = Color.white;
-			component2.UpdateColor(true);
+			allDoors.defaultColor = Color.white;
+			allDoors.hover = Color.white;
+			allDoors.pressed = Color.white;
+			allDoors.UpdateColor(true);
 		}
 	}
 
@@ -324,16 +323,16 @@ public abstract class PlayerInput : MonoBehaviour
 
 	public void OnGear()
 	{
-		Tag component = UIButton.current.GetComponent<Tag>();
-		if (component != null && _GearboxAction != null)
+		Tag tag = UIButton.current.GetComponent<Tag>();
+		if (tag != null && _GearboxAction != null)
 		{
-			if (component.IntValue < 0)
+			if (tag.IntValue < 0)
 			{
 				_GearboxAction(new object[] { true, _drivetrain.firstReverse });
 			}
 			else
 			{
-				_GearboxAction(new object[] { true, component.IntValue + _drivetrain.first });
+				_GearboxAction(new object[] { true, tag.IntValue + _drivetrain.first });
 			}
 		}
 	}
@@ -347,16 +346,15 @@ public abstract class PlayerInput : MonoBehaviour
 		}
 		for (int i = 0; i < Gearboxes.Length; i++)
 		{
-			if (!(Gearboxes[i] == null))
+			if (Gearboxes[i] != null)
 			{
 				Gearboxes[i].SetActive(i == box);
 			}
 		}
 		_maxgears = 0;
-		float[] gearRatios = drive.gearRatios;
-		foreach (float num in gearRatios)
+		foreach (float ratio in drive.gearRatios)
 		{
-			if (num > 0f)
+			if (ratio > 0f)
 			{
 				_maxgears++;
 			}
@@ -409,12 +407,12 @@ public abstract class PlayerInput : MonoBehaviour
 			_gear = gear;
 			return;
 		}
-		int num = _gear - _drivetrain.first - _uigearstart;
+		int prevUigear = _gear - _drivetrain.first - _uigearstart;
 		if (gear == _drivetrain.firstReverse)
 		{
 			if (_gear >= _drivetrain.first)
 			{
-				EnableGearObject(Gears[num], false);
+				EnableGearObject(Gears[prevUigear], false);
 			}
 			_uigearstart = 0;
 			UpdateGears(_drivetrain.first);
@@ -423,21 +421,21 @@ public abstract class PlayerInput : MonoBehaviour
 			_gear = gear;
 			return;
 		}
-		int num2 = gear - _drivetrain.first;
-		int num3 = num2 - _uigearstart;
-		if (num2 < 0)
+		int gearidx = gear - _drivetrain.first;
+		int uigear = gearidx - _uigearstart;
+		if (gearidx < 0)
 		{
 			return;
 		}
-		if (num3 < 0)
+		if (uigear < 0)
 		{
-			num3 = 0;
+			uigear = 0;
 			_uigearstart = 0;
 			UpdateGears(gear);
 		}
-		int num4 = num2 / 2;
-		int num5 = _uigearstart / 2;
-		int num6 = num5 + 2;
+		int gearPair = gearidx / 2;
+		int firstPair = _uigearstart / 2;
+		int lastPair = firstPair + 2;
 		if (_gear >= 0)
 		{
 			if (_gear == _drivetrain.firstReverse)
@@ -446,48 +444,48 @@ public abstract class PlayerInput : MonoBehaviour
 			}
 			else
 			{
-				EnableGearObject(Gears[num], false);
+				EnableGearObject(Gears[prevUigear], false);
 			}
 		}
 		_gear = gear;
-		if (num4 == num6)
+		if (gearPair == lastPair)
 		{
-			if (num2 < _maxgears && _uigearstart + 5 < _maxgears)
+			if (gearidx < _maxgears && _uigearstart + 5 < _maxgears)
 			{
 				_uigearstart += 2;
 				UpdateGears(_gear);
 			}
 		}
-		else if (num4 == num5 && num2 > 0 && _uigearstart > 0)
+		else if (gearPair == firstPair && gearidx > 0 && _uigearstart > 0)
 		{
 			_uigearstart -= 2;
 			UpdateGears(_gear);
 		}
-		num3 = num2 - _uigearstart;
-		EnableGearObject(Gears[num3], true);
+		uigear = gearidx - _uigearstart;
+		EnableGearObject(Gears[uigear], true);
 	}
 
 	private void UpdateGears(int gear)
 	{
-		int num = gear - _drivetrain.first - _uigearstart;
+		int uigear = gear - _drivetrain.first - _uigearstart;
 		for (int i = 0; i < Gears.Length - 1; i++)
 		{
-			GameObject gameObject = Gears[i];
-			UILabel componentInChildren = gameObject.GetComponentInChildren<UILabel>();
-			Tag component = gameObject.GetComponent<Tag>();
+			GameObject go = Gears[i];
+			UILabel lbl = go.GetComponentInChildren<UILabel>();
+			Tag tag = go.GetComponent<Tag>();
 			if (_uigearstart + i < _maxgears)
 			{
-				componentInChildren.text = (_uigearstart + i + 1).ToString();
-				component.IntValue = _uigearstart + i;
-				EnableGearObject(gameObject, num == i);
-				gameObject.GetComponent<Collider>().enabled = true;
+				lbl.text = (_uigearstart + i + 1).ToString();
+				tag.IntValue = _uigearstart + i;
+				EnableGearObject(go, uigear == i);
+				go.GetComponent<Collider>().enabled = true;
 			}
 			else
 			{
-				componentInChildren.text = string.Empty;
-				component.IntValue = 0;
-				EnableGearObject(gameObject, false);
-				gameObject.GetComponent<Collider>().enabled = false;
+				lbl.text = string.Empty;
+				tag.IntValue = 0;
+				EnableGearObject(go, false);
+				go.GetComponent<Collider>().enabled = false;
 			}
 		}
 		EnableGearObject(Gears[5], gear == _drivetrain.firstReverse);
@@ -495,30 +493,29 @@ public abstract class PlayerInput : MonoBehaviour
 
 	private void EnableGearObject(GameObject go, bool enable)
 	{
-		go.GetComponentInChildren<UILabel>().color = ((!enable) ? Color.white : Color.green);
-		UIButton component = go.GetComponent<UIButton>();
-		component.normalSprite = ((!enable) ? "Empty" : "Gear_Knob");
+		go.GetComponentInChildren<UILabel>().color = enable ? Color.green : Color.white;
+		UIButton button = go.GetComponent<UIButton>();
+		button.normalSprite = enable ? "Gear_Knob" : "Empty";
 	}
 
 	public void ShowDoors(bool show)
 	{
 		if (Doors != null && Doors.Length > 0)
 		{
-			GameObject[] doors = Doors;
-			foreach (GameObject gameObject in doors)
+			foreach (GameObject door in Doors)
 			{
-				gameObject.SetActive(show);
+				door.SetActive(show);
 			}
 		}
 	}
 
 	public void ShowDirections(bool show)
 	{
-		if ((bool)DirRight)
+		if (DirRight)
 		{
 			DirRight.SetActive(show);
 		}
-		if ((bool)DirLeft)
+		if (DirLeft)
 		{
 			DirLeft.SetActive(show);
 		}
@@ -526,7 +523,7 @@ public abstract class PlayerInput : MonoBehaviour
 
 	public void ShowHorn(bool show)
 	{
-		if ((bool)Horn)
+		if (Horn)
 		{
 			Horn.SetActive(show);
 		}
@@ -573,7 +570,7 @@ public abstract class PlayerInput : MonoBehaviour
 				DirLeft.GetComponent<UISprite>().color = Color.white;
 			}
 		}
-		if (!(DirRight != null) || !DirRight.activeSelf)
+		if (DirRight == null || !DirRight.activeSelf)
 		{
 			return;
 		}

@@ -130,10 +130,10 @@ public class OverlayManager : MonoBehaviour
 
 	public void SetText(string text)
 	{
-		UILabel componentInChildren = Overlay.GetComponentInChildren<UILabel>(true);
-		if ((bool)componentInChildren)
+		UILabel lbl = Overlay.GetComponentInChildren<UILabel>(true);
+		if (lbl)
 		{
-			componentInChildren.text = text;
+			lbl.text = text;
 		}
 	}
 }

@@ -21,8 +21,6 @@ public class PerformanceStats : MonoBehaviour
 
 	private float _lastSecond;
 
-	private UILabel _help;
-
 	public float FPS
 	{
 		get
@@ -68,7 +66,6 @@ public class PerformanceStats : MonoBehaviour
 		_lastSecond = Time.timeSinceLevelLoad + 4f;
 		_startTime = Time.realtimeSinceStartup;
 		_startFrames = Time.frameCount;
-		_help = StatsLabel;
 	}
 
 	private void OnEnable()
@@ -111,11 +108,11 @@ public class PerformanceStats : MonoBehaviour
 			}
 			if (ShowStats)
 			{
-				_help.text = "PTS " + PTSGlobals.VERSION + "\nFPS " + _fps + " | " + _lowfps + " | " + _highfps;
+				StatsLabel.text = "PTS " + PTSGlobals.VERSION + "\nFPS " + _fps + " | " + _lowfps + " | " + _highfps;
 			}
 			else
 			{
-				_help.text = "PTS " + PTSGlobals.VERSION;
+				StatsLabel.text = "PTS " + PTSGlobals.VERSION;
 			}
 		}
 	}

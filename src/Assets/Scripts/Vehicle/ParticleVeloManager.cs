@@ -19,13 +19,13 @@ public class ParticleVeloManager : MonoBehaviour
 
 	private void FixedUpdate()
 	{
-		float num = (_pos - _transf.position).sqrMagnitude / Time.deltaTime;
-		num += _prevSpd;
-		num /= 2f;
-		_prevSpd = num;
+		float spd = (_pos - _transf.position).sqrMagnitude / Time.deltaTime;
+		spd += _prevSpd;
+		spd /= 2f;
+		_prevSpd = spd;
 		_pos = _transf.position;
-		_ps.gravityModifier = Mathf.Lerp(0.2f, 1.5f, num / 5f);
-		_ps.startLifetime = Mathf.Lerp(3f, 1f, num / 5f);
-		_ps.emissionRate = Mathf.Lerp(100f, 300f, num / 5f);
+		_ps.gravityModifier = Mathf.Lerp(0.2f, 1.5f, spd / 5f);
+		_ps.startLifetime = Mathf.Lerp(3f, 1f, spd / 5f);
+		_ps.emissionRate = Mathf.Lerp(100f, 300f, spd / 5f);
 	}
 }

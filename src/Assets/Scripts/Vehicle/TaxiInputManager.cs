@@ -297,11 +297,11 @@ public class TaxiInputManager : BusInputManager {
 
 	private void OnIWTargetReached(object arg)
 	{
-		object[] array = arg as object[];
-		IWDestination to = array[0] as IWDestination;
-		IWManager.IWRouteData data = array[1] as IWManager.IWRouteData;
-		int pathidx = (int)array[2];
-		int pathcnt = (int)array[3];
+		object[] args = arg as object[];
+		IWDestination to = args[0] as IWDestination;
+		IWManager.IWRouteData data = args[1] as IWManager.IWRouteData;
+		int pathidx = (int)args[2];
+		int pathcnt = (int)args[3];
 
 		_iwMax = pathcnt;
 
@@ -338,11 +338,11 @@ public class TaxiInputManager : BusInputManager {
 
 	private void OnIWNextTarget(object arg)
 	{
-		object[] array = arg as object[];
-		IWDestination to = array[0] as IWDestination;
-		IWManager.IWRouteData data = array[1] as IWManager.IWRouteData;
-		int pathidx = (int)array[2];
-		int pathcnt = (int)array[3];
+		object[] args = arg as object[];
+		IWDestination to = args[0] as IWDestination;
+		IWManager.IWRouteData data = args[1] as IWManager.IWRouteData;
+		int pathidx = (int)args[2];
+		int pathcnt = (int)args[3];
 
 		TaxiStopArea tsa = to.Asset.GetComponent<TaxiStopArea>();
 		if (tsa)
