@@ -507,9 +507,9 @@ public class IWGameManager : BusGameManager
         SceneManager.sceneLoaded -= SceneManager_sceneLoaded;
     }
 
-    private void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        if (arg0.name == this.TrafficSubLevel)
+        if (scene.name == this.TrafficSubLevel)
         {
             TrafficSystem.Instance().VehicleLimit = _level.LevelData.TrafficLimit;
         }
