@@ -163,7 +163,7 @@ public class TrafficLogic : CarController {
 		_trafficCheckDistance = Mathf.Clamp(drivetrain.FakeVeloKmh / 2f, 5f, 50f);
 
 
-		Vector3 temp = _transf.forward;
+		Vector3 forward = _transf.forward;
 		Vector3 dir;
 		if(_malfunction) {
 			_doRaycast = false;
@@ -190,7 +190,7 @@ public class TrafficLogic : CarController {
 		if(_doRaycast && (_nextRay < Time.time)) {
 
 			// Get traffic in front
-			if(Physics.SphereCast(RaycastOrigin.position, 1.1f, temp, out _lastHit, _trafficCheckDistance, Traffic.value, QueryTriggerInteraction.Ignore)) {
+			if(Physics.SphereCast(RaycastOrigin.position, 1.1f, forward, out _lastHit, _trafficCheckDistance, Traffic.value, QueryTriggerInteraction.Ignore)) {
 				_nextRay = Time.time + 0.04f;
 				_hit = true;
 			}
@@ -276,7 +276,7 @@ public class TrafficLogic : CarController {
 							if(tl.Depends(this)) {
 								_forced_drive = true;
 							}
-							else if(Vector3.Angle(temp, tl._transf.forward) > 90f && Priority > tl.Priority){
+							else if(Vector3.Angle(forward, tl._transf.forward) > 90f && Priority > tl.Priority){
 								_forced_drive = true;
 							}
 						}
@@ -310,8 +310,8 @@ public class TrafficLogic : CarController {
 			}
 		}
 
-		float a = SidedAngle(temp, dir);
-		float b = SidedAngle(temp, _next.Transf.forward);
+		float a = SidedAngle(forward, dir);
+		float b = SidedAngle(forward, _next.Transf.forward);
 		a = (a + a) / 2f;
 
 
@@ -517,11 +517,10 @@ public class TrafficLogic : CarController {
 		Vector3 B = vec2; B.y = 0f; B.Normalize();
 
 		// Get angle from camera forward to target wp from -180  to 180
-		float f1 = Vector3.Angle(B, A);
-		float f2 = (Vector3.Dot(B, normal) > 0f) ? 1f : -1f;
-		float value = (f2 * f1);
+		float angle = Vector3.Angle(B, A);
+		float sign = (Vector3.Dot(B, normal) > 0f) ? 1f : -1f;
 
-		return value;
+		return sign * angle;
 	}
 
 	void OnTriggerEnter(Collider col) {
@@ -532,12 +531,12 @@ public class TrafficLogic : CarController {
 		if(_malfunction) {
 			_malfwpcount++;
 		}
-		TrafficWaypoint tempw = col.GetComponent<TrafficWaypoint>();
-		if(tempw == null) {
+		TrafficWaypoint tw = col.GetComponent<TrafficWaypoint>();
+		if(tw == null) {
 			return;
 		}
 		
-		_SetNextWaypoint(tempw);
+		_SetNextWaypoint(tw);
 	}
 
 	private void _SetNextWaypoint(TrafficWaypoint tw) {
@@ -552,20 +551,20 @@ public class TrafficLogic : CarController {
 		}
 		
 		_last = _next;
-		TrafficWaypoint temp;
+		TrafficWaypoint next;
 		if(_forward != null) {
-			temp = _forward;
+			next = _forward;
 		}
 		else {
-			temp = GetNextWaypoint(_next);
+			next = GetNextWaypoint(_next);
 		}
 		
-		if(temp) {
+		if(next) {
 
-			_forward = GetNextWaypoint(temp);
+			_forward = GetNextWaypoint(next);
 			if(_forward) {
-				_fwddistance = (temp.transform.position - _forward.transform.position).magnitude;
-				UpdateNextWaypoint(temp);
+				_fwddistance = (next.transform.position - _forward.transform.position).magnitude;
+				UpdateNextWaypoint(next);
 			}
 			else {
 				TrafficSystem.Instance().RemoveRunning(gameObject);
@@ -573,7 +572,7 @@ public class TrafficLogic : CarController {
 		}
 		else {
 			_next.RemovePriorityVehicle(this);
-			_next = temp;
+			_next = next;
 
 			TrafficSystem.Instance().RemoveRunning(gameObject);
 		}
@@ -610,11 +609,11 @@ public class TrafficLogic : CarController {
 
 	}
 
-	private void UpdateNextWaypoint(TrafficWaypoint temp) {
+	private void UpdateNextWaypoint(TrafficWaypoint wp) {
 		_next.RemovePriorityVehicle(this);
-		temp.AddPriorityVehicle(this);
+		wp.AddPriorityVehicle(this);
 
-		_next = temp;
+		_next = wp;
 		TravelDistance += _totalDistance;
 		_totalDistance = (_next.transform.position - _transf.position).magnitude;
 

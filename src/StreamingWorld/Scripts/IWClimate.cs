@@ -510,13 +510,13 @@ public class IWClimate : MonoBehaviour
 	public void	OnEffectChanged(object arg)
 	{
 		object[]	pair = arg as object[];
-		int	num = (int)pair[0];
+		int	effect = (int)pair[0];
 		bool	active = (bool)pair[1];
 		_isOutside = active;
 		IWEffectManager.Instance.Effects[1]/*RainFX*/.SetActive(_isOutside);
 		IWEffectManager.Instance.Effects[0]/*SnowFX*/.SetActive(_isOutside);
 		
-		bool	snow = (num == 2);
+		bool	snow = (effect == 2);
 		if (snow != _issnow)
 		{
 			if (_israining)

@@ -1750,10 +1750,10 @@ public class IWManager : MonoBehaviour {
 							IWAssetData cd0 = null;
 							for(int j = 0; j < cd.assets.Count;j++)
 							{
-								IWAssetData a0 = cd.assets[j];
-								if(a0.idx == cd.destassets[i])
+								IWAssetData asset = cd.assets[j];
+								if(asset.idx == cd.destassets[i])
 								{
-									cd0 = a0;
+									cd0 = asset;
 									break;
 								}
 							}

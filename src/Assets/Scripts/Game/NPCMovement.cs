@@ -225,8 +225,8 @@ public class NPCMovement : MonoBehaviour {
                     }
                 }
             } else {
-                Vector3 v1 = Quaternion.Inverse(_transf.rotation) * d;
-                float deltaangle = Mathf.Atan2(v1.x, v1.z) * 180.0f / 3.14159f;
+                Vector3 localDir = Quaternion.Inverse(_transf.rotation) * d;
+                float deltaangle = Mathf.Atan2(localDir.x, localDir.z) * 180.0f / 3.14159f;
                 if (Mathf.Abs(deltaangle) > 5.0f) {
                     float addangle = Time.deltaTime * TurnSpeed;
                     if (Mathf.Abs(deltaangle) < addangle) {
