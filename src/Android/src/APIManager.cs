@@ -46,17 +46,17 @@ public class APIManager : MonoBehaviour
 
         if(request != null)
         {
-            string m5 = SSTools.GetBase64(SSTools.GetMD5(Offset + "SS" + MiniJSONSS.Json.Serialize(request) + Offset));
+            string serial = SSTools.GetBase64(SSTools.GetMD5(Offset + "SS" + MiniJSONSS.Json.Serialize(request) + Offset));
 
             if(post)
             {
                 postbytes = System.Text.Encoding.UTF8.GetBytes(MiniJSONSS.Json.Serialize(request));
                 postbytes = System.Text.Encoding.UTF8.GetBytes("data=" + SSTools.GetBase64(postbytes));
-                url = url + "?serial=" + m5;                
+                url = url + "?serial=" + serial;                
             }else
             {
                 byte[] bytes = System.Text.Encoding.UTF8.GetBytes(MiniJSONSS.Json.Serialize(request));
-                url = url + "?data=" + SSTools.GetBase64(bytes) + "&serial=" + m5;
+                url = url + "?data=" + SSTools.GetBase64(bytes) + "&serial=" + serial;
             }
 	    }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PelneVia = SSTools;
 
 public class IronSourceAd : AdOffers {
 
@@ -28,7 +27,7 @@ public class IronSourceAd : AdOffers {
 		IronSourceEvents.onOfferwallAvailableEvent += OfferwallAvailableEvent;
 	}
 
-	public override void Initialize(string userid, PelneVia.CallbackArg onAvailabilityChanged = null) {
+	public override void Initialize(string userid, SSTools.CallbackArg onAvailabilityChanged = null) {
 		base.Initialize(userid, onAvailabilityChanged);
 		if (!_init) {
 			IronSource.Agent.setUserId(userid);
@@ -50,7 +49,7 @@ public class IronSourceAd : AdOffers {
 		return _videoAvailable;
 	}
 
-	public override void ShowVideo(PelneVia.CallbackArg success, PelneVia.Callback fail) {
+	public override void ShowVideo(SSTools.CallbackArg success, SSTools.Callback fail) {
 		base.ShowVideo(success, fail);
 		IronSource.Agent.showRewardedVideo("DefaultRewardedVideo");
 	}
@@ -72,7 +71,7 @@ public class IronSourceAd : AdOffers {
 		}
 	}
 
-	public override void ShowWall(PelneVia.CallbackArg onCompleted) {
+	public override void ShowWall(SSTools.CallbackArg onCompleted) {
 		base.ShowWall(onCompleted);
 		IronSource.Agent.showOfferwall();
 	}
@@ -170,7 +169,7 @@ public class IronSourceAd : AdOffers {
 	void OfferwallAdCreditedEvent(Dictionary<string, object> dict)
 	{
 		Debug.Log("IronSource: OfferwallAdCreditedEvent - currentCredits = " + dict["credits"]  + ", totalCredits = " + dict["totalCredits"] );
-		_totalCredits = PelneVia.GetDictInt("totalCredits", dict);
+		_totalCredits = SSTools.GetDictInt("totalCredits", dict);
 	}
 	
 	void GetOfferwallCreditsFailedEvent(IronSourceError error)

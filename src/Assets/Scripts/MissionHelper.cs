@@ -1,5 +1,4 @@
 using UnityEngine;
-using PelneVia = SSTools;
 
 public class MissionHelper : MonoBehaviour {
 	public MissionData Mission;
@@ -8,7 +7,7 @@ public class MissionHelper : MonoBehaviour {
 	public GameObject Locked;
 	public UILabel NumberLabel;
 	public UISprite Background;
-	public PelneVia.Callback OnCheckedCallback;
+	public SSTools.Callback OnCheckedCallback;
 
 	public void OnChecked() {
 		if (OnCheckedCallback != null) {

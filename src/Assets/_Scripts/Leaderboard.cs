@@ -133,8 +133,8 @@ public class Leaderboard : MonoBehaviour
                 int index = c.Offset;
                 foreach (object item in l)
                 {
-                    IList tmp = item as IList;
-                    _chunk[index] = tmp;
+                    IList row = item as IList;
+                    _chunk[index] = row;
                     index++;
                 }
                 Wrap.minIndex = _chunk.GetMinIndex(c.Offset) - _rowBase;
@@ -153,10 +153,10 @@ public class Leaderboard : MonoBehaviour
             return;
         if (p.ID <= 0)
             return;
-        bool tmp = _showMe;
+        bool prevShowMe = _showMe;
 
         _showMe = !_showMe;
-        if (tmp != _showMe)
+        if (prevShowMe != _showMe)
         {
             if (_showMe)
             {
@@ -185,8 +185,8 @@ public class Leaderboard : MonoBehaviour
             int index = 0;
             foreach (object item in l)
             {
-                IList tmp = item as IList;
-                if (showme < 0 && tmp[0].ToString() == LocalPlayer.Instance().ActiveProfile.Name)
+                IList row = item as IList;
+                if (showme < 0 && row[0].ToString() == LocalPlayer.Instance().ActiveProfile.Name)
                 {
                     showme = offset + index;
                     _rowHigh = showme + MAXROWS / 2;
@@ -195,7 +195,7 @@ public class Leaderboard : MonoBehaviour
                         _rowLow = 0;
                     _rowBase = _rowLow;
                 }
-                _chunk[offset + index] = tmp;
+                _chunk[offset + index] = row;
                 index++;
             }
             Wrap.minIndex = _chunk.GetMinIndex(offset) - _rowBase;
