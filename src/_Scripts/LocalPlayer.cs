@@ -231,20 +231,20 @@ public class LocalPlayer
         if (!PlayerPrefs.HasKey("save"))
             return false;
 
-        string s1 = PlayerPrefs.GetString("save");
+        string data = PlayerPrefs.GetString("save");
         string serial = PlayerPrefs.GetString("serial");
         string key = PlayerPrefs.GetString("uniqueid");
         if (serial.Length == 0)
             return false;
 
         if (string.IsNullOrEmpty(key))
-            s1 = SSTools.Decrypt(s1, ("SS" + SystemInfo.deviceUniqueIdentifier), SSTools.GetBytes(serial));
+            data = SSTools.Decrypt(data, ("SS" + SystemInfo.deviceUniqueIdentifier), SSTools.GetBytes(serial));
         else
-            s1 = SSTools.Decrypt(s1, "SS" + key, SSTools.GetBytes(serial));
-        if (s1 == null)
+            data = SSTools.Decrypt(data, "SS" + key, SSTools.GetBytes(serial));
+        if (data == null)
             return false;
 
-        byte[] md5 = SSTools.GetMD5(s1);
+        byte[] md5 = SSTools.GetMD5(data);
         string sd = SSTools.GetBase64(md5);
 
         if (sd != serial)
@@ -252,7 +252,7 @@ public class LocalPlayer
             return false;
         }
 
-        return LoadFromString(s1, gdp);
+        return LoadFromString(data, gdp);
     }
 
     public bool LoadServerSave(IDictionary data, GameDataProperties gdp, string offset)
